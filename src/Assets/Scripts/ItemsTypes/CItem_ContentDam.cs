@@ -1,0 +1,12 @@
+using I2.Loc;
+using MoonSharp.Interpreter;
+using UnityEngine;
+
+public class CItem_ContentDam : CItem_Content
+{
+    public override void FillSelectionUI(bool fullReset, int2 coords, SSceneHud_Selection.UI uiSelection)
+    {
+        base.FillSelectionUI(fullReset, coords, uiSelection);
+        uiSelection.textAdditional.Set(SLoc.Get("UI_Selection_Dam_Detail", (int)(damHeight * 100f)), false);
+    }
+}

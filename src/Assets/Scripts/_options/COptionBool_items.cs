@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class COptionBool_ItemsFx : COptionBool
+{
+	public override void Apply()
+	{
+		GDrones.modelsPool.ApplyModelsFxOption();
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using MoonSharp.Interpreter;
+
+[MoonSharpUserData]
+public class CItem_Greenhousegas : CItem
+{
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class CBadgeSetup : MonoBehaviour
+{
+    public MeshRenderer badgeMesh;
+    public MeshRenderer cityPanel;
+}
