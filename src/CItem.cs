@@ -226,7 +226,7 @@ public class CItem : CLuaEntity
     {
     }
 
-    public virtual bool Update_TryToBuild(int2 coords, int2 coordsLastFrame, int indexInSelection)
+    public virtual bool Update_TryToBuild(int2 coords, int2 coordsLastFrame, int indexInSelection = 0)
     {
         return false;
     }

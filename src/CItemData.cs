@@ -14,6 +14,8 @@ public class CItemData
     public CItemData()
     {
     }
+    public enum BitCount { B1 = 1, B2, B3, B4 }
+    public CItemData(BitCount bits, int valueMax_) : this((int)bits, valueMax_) { }
     public CItemData(int bitNb_, int valueMax_)
     {
         bitNb = bitNb_;

@@ -2,8 +2,6 @@ using UnityEngine;
 
 using System;
 using System.Collections.Generic;
-using TriLibCore.Interfaces;
-using Lean.Pool;
 
 public class CMesh_List : CMesh
 {
@@ -67,7 +65,7 @@ public class CMesh_List : CMesh
         mesh.SetNormals(normals);
         mesh.SetUVs(0, uvs);
         mesh.SetColors(colors);
-        mesh.SetTriangles(triangles, subMesh: 0);
+        mesh.SetTriangles(triangles, 0);
 
         if (tangents.Count > 0)
         {
@@ -97,7 +95,7 @@ public class CMesh_List : CMesh
     {
         SDebug.DrawHexa(coords, Color.red);
         var center = SWorld.Inst.GetPosAbove(coords, upOffset, isFloatable);
-        var nbNeis = SWorld.Inst.GetNeighborsPosAbove(coords, neiPos, neiWorldCoords: null, useWater: true, upOffset, isFloatable);
+        var nbNeis = SWorld.Inst.GetNeighborsPosAbove(coords, neiPos, null, true, upOffset, isFloatable);
 
         for (int i = 0; i < nbNeis * 2; i++)
         {
@@ -154,7 +152,7 @@ public class CMesh_List : CMesh
             {
                 var nbNeighbors = SWorld.Inst.GetNeighborsCoords(neis[i], neighbors, true);
 
-                var nbPos = SWorld.Inst.GetNeighborsPosAbove(neis[i], neiPos, neiWorldCoords: null, useWater: true, upOffset, force: true);
+                var nbPos = SWorld.Inst.GetNeighborsPosAbove(neis[i], neiPos, null, true, upOffset, force: true);
                 var center = SWorld.Inst.GetPosAbove(neis[i], upOffset, isFloatable: true);
 
                 var nbVerticesDepotCenter = vertices.Count;
@@ -262,7 +260,7 @@ public class CMesh_List : CMesh
     {
         var nbNeighbors = SWorld.Inst.GetNeighborsCoords(coords, neighbors, true);
 
-        var nbPos = SWorld.Inst.GetNeighborsPosAbove(coords, neiPos, neiWorldCoords: null, useWater: true, upOffset, force: true);
+        var nbPos = SWorld.Inst.GetNeighborsPosAbove(coords, neiPos, null, true, upOffset, force: true);
         var center = SWorld.Inst.GetPosAbove(coords, upOffset, isFloatable: true);
 
         var nbVerticesDepotCenter = vertices.Count;
@@ -378,7 +376,7 @@ public class CMesh_List : CMesh
 
         var nbVertices = vertices.Count;
 
-        var nbPos = SWorld.Inst.GetNeighborsPosAbove(coords, neiPos, neiWorldCoords: null, useWater: true, upOffset, addWater);
+        var nbPos = SWorld.Inst.GetNeighborsPosAbove(coords, neiPos, null, true, upOffset, addWater);
         for (int i = 0; i < nbPos; i++)
         {
             var ip1 = (i + 1) % nbPos;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Rendering;
 
-using TriLibCore.Interfaces;
 
 public class CViewBlock
 {

@@ -1,8 +1,6 @@
 using System.Collections;
 using System.IO;
 using System.Linq;
-using TriLibCore.Extensions;
-using Unity.Mathematics;
 using UnityEngine;
 using static SCompressor_CLZF2;
 
@@ -31,7 +29,7 @@ public class SLoad : SSingleton<SLoad>
         return _loadedHeader.tags != null && _loadedHeader.tags.Contains(tag.ToString());
     }
 
-    public (float, string) GetLoadProgress()
+    public (float progress, string loadingTxt) GetLoadProgress()
     {
         return (_progress, _loadText);
     }
@@ -120,6 +118,10 @@ public class SLoad : SSingleton<SLoad>
         string nextStepDetail = method.Method.DeclaringType.Name + "." + method.Method.Name;
         yield return LoadingStep_detail(progress, method, nextStepDetail, additionalTabs);
     }
+
+    public enum ProgressBarFlags { None, IsDll }
+    public IEnumerator LoadingStep(float progress, string nextStepDetail, ProgressBarFlags flags) => LoadingStep(progress, nextStepDetail);
+    public IEnumerator LoadingStep(float progress, System.Action method, ProgressBarFlags flags) => LoadingStep(progress, method);
 
     public IEnumerator LoadingStep_FromFileWithLabel(float progress, System.Action<CBinaryReader> method, CBinaryReader r, int additionalTabs = 0)
     {

@@ -1,4 +1,3 @@
-using Sirenix.OdinInspector;
 using System.Collections.Generic;
 using UnityEngine;
 using MoonSharp.Interpreter;
@@ -52,7 +51,8 @@ public static class GScene3D
 		Drag,
 		Duplicate,
 		Minimap,
-		Animal
+		Animal,
+		NONE = None, Normal = None, Select = None, Hover = None // names of other versions
 	}
 
 	public static ActionModes actionMode = ActionModes.None;

@@ -1,5 +1,4 @@
 using MoonSharp.Interpreter;
-using Sirenix.OdinInspector;
 using System.Collections.Generic;
 using UnityEngine;
 

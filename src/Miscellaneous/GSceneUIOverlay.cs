@@ -1,7 +1,5 @@
-using Sirenix.OdinInspector;
 using UnityEngine;
 using MoonSharp.Interpreter;
-using TMPro;
 
 [GlobalData]
 [MoonSharpUserData]

@@ -1,4 +1,3 @@
-using Sirenix.OdinInspector;
 
 /// <summary>
 /// Non-generic base class for all <see cref="SSingleton{T}"/> types.

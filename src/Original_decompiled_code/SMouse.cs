@@ -1,5 +1,4 @@
 using System;
-using GameLogic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -31,7 +31,7 @@ public class SWays_Generation : SSingleton<SWays_Generation> {
         defaultNormal = meshPos.normalized;
 
         // Check neis has same way
-        int nbNeis = SWorld.Inst.GetNeighborsCoords(coords, _neis, diagonalNeis: !hasRail);
+        int nbNeis = SWorld.Inst.GetNeighborsCoords(coords, _neis, !hasRail);
         int neiHasWayCount = 0;
         for (int i = 0; i < nbNeis; i++) {
             int2 ncoords = _neis[i];

@@ -1,5 +1,3 @@
-using static GLayer;
-using globals;
 using System.Diagnostics.CodeAnalysis;
 
 public static class GCreativeMode

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using globals;
 using MoonSharp.Interpreter;
 
 //Manage the list of languages

@@ -1,4 +1,3 @@
-using globals;
 using MoonSharp.Interpreter;
 
 [GlobalData]
@@ -30,6 +29,7 @@ public static class GOptions
     public static COptionBool_depthOfField depthOfField = new COptionBool_depthOfField() { defaultValue = true };
     public static COption_AnimalViewDistance animalViewDistance = new COption_AnimalViewDistance() { defaultValue = 50 };
 
+    public enum OptionCategory { General, Graphics, Controls }
     //MUST be in the same order than enum Tabs
     public static COption[][] listOptions = new COption[][]
     {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using globals;
 using MoonSharp.Interpreter;
 
 [GlobalData]

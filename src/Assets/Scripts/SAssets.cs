@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.U2D;
-using globals;
 
 public class SAssets : SSingleton<SAssets>
 {

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using UnityEngine;
-using globals;
 
 public static class SBuildInfos
 {

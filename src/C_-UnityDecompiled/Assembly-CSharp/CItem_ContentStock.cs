@@ -143,7 +143,7 @@ public class CItem_ContentStock : CItem_Content, IStacksOwner
 	{
 		if (SSingleton<SSelection>.Inst.selection.Count <= 1)
 		{
-			SSingleton<SWorld>.Inst.ApplyOnNeighbors(coords, 3, includingSelf: false, delegate(int idx, int2 nei, int range)
+			SSingleton<SWorld>.Inst.ApplyOnNeighbors(coords, 3, false, delegate(int idx, int2 nei, int range)
 			{
 				if ((SSingleton<SWorld>.Inst.GetContent(nei) as CItem_ContentDepot)?.range >= range)
 				{

@@ -34,7 +34,7 @@ public class CItem_CreativeInstantAction : CItem_Content
 		CItem_Ground ground = SSingleton<SWorld>.Inst.GetGround(coords);
 		if (waterAdded != 0f)
 		{
-			SSingleton<SWorld>.Inst.GetNeighborsCoordsRange(coords, waterRange, includingSelf: true, null, _neis);
+			SSingleton<SWorld>.Inst.GetNeighborsCoordsRange(coords, waterRange, true, null, _neis);
 			float num2 = num * waterAdded;
 			float num3 = 0f;
 			for (int i = 0; i < 5; i++)

@@ -12,7 +12,7 @@ public class CItem_CreativePaintGround : CItem_Content
 
 	public override void Build(int2 coords, int indexInSelection, bool fx = true)
 	{
-		SSingleton<SWorld>.Inst.GetNeighborsCoordsRange(coords, range, includingSelf: true, null, _neis);
+		SSingleton<SWorld>.Inst.GetNeighborsCoordsRange(coords, range, true, null, _neis);
 		for (int i = 0; i < _neis.Count; i++)
 		{
 			int2 @int = _neis[i];

@@ -8,9 +8,6 @@ using System.IO;
 using MoonSharp.Interpreter;
 using MoonSharp.Interpreter.Loaders;
 using MoonSharp.Interpreter.REPL;
-using Priority_Queue;
-using ICSharpCode.SharpZipLib.Core;
-using SimpleFileBrowser;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

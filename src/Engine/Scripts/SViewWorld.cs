@@ -1,5 +1,4 @@
 using UnityEngine;
-using TriLibCore.Utils;
 using static CMesh;
 using static CViewBlock;
 

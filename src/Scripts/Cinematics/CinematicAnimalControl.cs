@@ -261,7 +261,7 @@ public class CinematicAnimalControl : Cinematic
 				targetVerticalAngle = 0f;
 			}
 			birdVerticalAngle = Mathf.MoveTowards(birdVerticalAngle, targetVerticalAngle, 90f * ((birdVerticalAngle < -20f) ? 0.5f : 1f) * ((!muchTooLow) ? 1 : 2) * Time.deltaTime);
-			transform.Rotate(0f - birdRight, birdVerticalAngle, Space.World);
+			transform.Rotate(-birdRight, birdVerticalAngle, Space.World);
 			animator.SetBool("isFlying", verticalInput > 0f || birdForcedUpTime > 0f);
 			animator.speed = ((!muchTooLow) ? 1 : 2);
 			birdForcedUpTime = Mathf.Max(0f, birdForcedUpTime - Time.deltaTime);
@@ -371,7 +371,7 @@ public class CinematicAnimalControl : Cinematic
 		GCamera.focusCoords = SSingleton<SWorld>.Inst.GetCoordsOnSphere_FromPos(GCamera.focusPosition.GetPos());
 		SDebug.DrawHexa(GCamera.focusCoords, Color.red, false, 0.1f, false, false);
 		float maxViewDistance = SSingleton<SViewArea_ComputeArea>.Inst.GetMaxViewDistance();
-		SSingleton<SCamera>.Inst.SetDepthOfField(enable: true, maxViewDistance * 0.6f, maxViewDistance * 0.8f, GCamera.zoomDepthOfField_AnimalControlRadius);
+		SSingleton<SCamera>.Inst.SetDepthOfField(true, maxViewDistance * 0.6f, maxViewDistance * 0.8f, GCamera.zoomDepthOfField_AnimalControlRadius);
 		base.Update();
 	}
 

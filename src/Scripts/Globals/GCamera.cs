@@ -10,7 +10,9 @@ public static class GCamera
 	{
 		Close = 3,
 		Intermediary = 4,
+		RoadsSystem = 5,
 		Far = 6,
+		QuarterWorld = Far,
 		FarWithClouds = 7
 	}
 

@@ -4,7 +4,7 @@ using UnityEngine;
 [ExecuteInEditMode]
 public class CUiLine : MonoBehaviour
 {
-	public enum Type { Building, BuildingInvalid, LineSelected, MouseOver, MouseOverSecondary }
+	public enum Type { Building, BuildingInvalid, LineSelected, MouseOver, MouseOverSecondary, Build = Building, Blue = Building, Red = BuildingInvalid }
 
 
 	public Transform mainTr;

@@ -217,7 +217,7 @@ public class CUiMinimapOverlay : CUiMinimap
 				var dir = label.TextDir;
 				var dirBest = 0;
 
-				for (var k = 0; k < nbDirs; k++)
+				for (var k = 0; k < CUiMinimapLabel.nbDirs; k++)
 				{
 					label.SetDir(k);
 					var cost = ComputeOverlapScore(nbLabels, label);
@@ -295,7 +295,7 @@ public class CUiMinimapOverlay : CUiMinimap
 
 	private float GetSurface_MalusTextNotCentered(CUiMinimapLabel label)
 	{
-		return ((float) costPerDir[label.TextDir] / nbDirs) * .2f * label.RectPoint.width * label.RectPoint.height;
+		return ((float) costPerDir[label.TextDir] / CUiMinimapLabel.nbDirs) * .2f * label.RectPoint.width * label.RectPoint.height;
 	}
 	
 	private float GetSurface_OutOfMinimap(CUiMinimapLabel label)

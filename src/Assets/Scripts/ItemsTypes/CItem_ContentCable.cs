@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using I2.Loc;
 using MoonSharp.Interpreter;
-using TriLibCore.Utils;
 using UnityEngine;
 
 [MoonSharpUserData]

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using I2.Loc;
 using MoonSharp.Interpreter;
-using TriLibCore.Utils;
 using UnityEngine;
 
 [MoonSharpUserData]

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using I2.Loc;
 using MoonSharp.Interpreter;
 using UnityEngine;
 using UnityEngine.Events;

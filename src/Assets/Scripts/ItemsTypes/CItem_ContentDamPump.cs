@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using MoonSharp.Interpreter;
 using UnityEngine;
-using UnityEngine.Rendering.Universal.Internal;
 
 [MoonSharpUserData]
 public class CItem_ContentDamPump : CItem_ContentDam

@@ -433,7 +433,7 @@ public class SSelection : SSingleton<SSelection>
             if (selection[s].coords.Negative)
                 continue;
 
-            (selection[s].item as CItem_Content).Destroy(selection[s].coords, buildGround: false, buildStocks: false);
+            (selection[s].item as CItem_Content).Destroy(selection[s].coords, false, false);
             selection[s].item.nbOwned++;
             SSingleton<SViewArea>.Inst.OnChangeHex(selection[s].coords, SViewArea.FlagsUpdate.All);
         }

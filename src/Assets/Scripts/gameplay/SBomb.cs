@@ -305,7 +305,7 @@ public class SBomb : SSingleton<SBomb>
 			expl.transform.GetChild(p).localScale = Vector3.one * destructionRange;
 		bomb.objectiveCoords = int2.negative;
 		Destroy(bomb.model);
-		lastBombTime = GMain.simuUnitsTime;
+		lastBombTime = (float)GMain.simuUnitsTime;
 	}
 }
 
@@ -353,7 +353,7 @@ public class SCities : SSingleton<SCities>
 		return newCityName;
 	}
 
-	public void DeleteCity(CCity city, bool spawnDead) {
+	public void DeleteCity(CCity city, bool spawnDead = false) {
 		foreach (int2 c in city.hexes)
 			city.RemoveHex(c, spawnDead);
 		GGame.cities.Remove(city);

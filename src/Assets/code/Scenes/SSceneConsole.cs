@@ -28,11 +28,11 @@ public class SSceneConsole : SSceneSingleton<SSceneConsole>
     //runtime
     bool                _consoleOpen;
     int                 _commandIndex; //0: current, 1+: history
-    List<string>        _history;
-    List<CUiMessageConsole>  _messages;
+    List<string>        _history = new List<string> { "" };
+    List<CUiMessageConsole>  _messages = new List<CUiMessageConsole>();
 
     [HideInInspector]
-    public List<Command> Commands { get; private set; }
+    public List<Command> Commands { get; private set; } = new List<Command>();
 
     //info
     public CUiMessageConsole Log(           string s) => Print(s, colorLog);

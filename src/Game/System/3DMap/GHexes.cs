@@ -40,7 +40,7 @@ public static class GHexes
     public static Vector3[,] pos;
     public static float[,] altitude;
     public static float[,] altitudePreview;
-    public enum TerrainPreviewHexType { Center, InEffectRadius, InBorderRadius, Outside }
+    public enum TerrainPreviewHexType { Center, InEffectRadius, InBorderRadius, Outside, Border = InBorderRadius }
     public static TerrainPreviewHexType[,] altitudePreviewHexType;
     public static Vector3[,] upVector;
     public static Vector3[,] normal;

@@ -7,7 +7,7 @@ public static class SPF
     static CPF_OpenList _pfOpenList = new();
     static int2[] _bufferCoords = new int2[7];
     static Queue<int2> queue = new();
-    public static (float min, float max) GetFocusAltitude(int2 coords, Vector3 focusPosOnSphere, int nb)
+    public static (float min, float max) GetFocusAltitude(int2 coords, Vector3 focusPosOnSphere, int nb = 50)
     {
 
         float max = -1;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.BOXOPHOBIC;
 using UnityEngine.UI;
 
 public class SSceneHud_ItemsBars : SSceneSingleton<SSceneHud_ItemsBars>

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using UnityToolbag;
 
 [GlobalData]
 public class SSceneHud_Infos : SSceneSingleton<SSceneHud_Infos>

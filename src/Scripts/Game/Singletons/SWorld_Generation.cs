@@ -151,7 +151,7 @@ public class SWorld_Generation : SSingleton<SWorld_Generation>
         SDll.Dll_Compute_HexesPos();
     }
 
-    public IEnumerator Compute_HexesAltitudeData(bool isLoadingFromSave, int stepBase)
+    public IEnumerator Compute_HexesAltitudeData(bool isLoadingFromSave = false, int stepBase = 40)
     {
         if (isLoadingFromSave) // filter moutains below 0 has it is unitialized. Game saved before 09/01/2021 didn't filter altitude < 0
         {
@@ -173,7 +173,7 @@ public class SWorld_Generation : SSingleton<SWorld_Generation>
         SDll.Dll_Compute_HexesNormal();
         if (!isLoadingFromSave)
         {
-            int[] mountainsId = System.Array.ConvertAll(GItems.itemsMountain, x => x.id); // Id required to determine larges mounts location
+            int[] mountainsId = System.Array.ConvertAll(GItems.itemsMountain, x => (int)x.id); // Id required to determine larges mounts location
             SDll.Dll_Compute_MoutainAreas_FromContentData(GWorld.angleMountain, mountainsId.Length, SDll.GetPtr(mountainsId), isLoadingFromSave);
 
             yield return SSingleton<SLoad>.Inst.LoadingStep(stepBase + 6, "SDll.Dll_Compute_MountainsHexa7", SLoad.ProgressBarFlags.IsDll);

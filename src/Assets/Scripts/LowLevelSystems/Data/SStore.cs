@@ -3,15 +3,11 @@ using System.Collections.Generic;
 
 
 #if !DISABLESTEAMWORKS
-using Steamworks;
 #endif
 
 using System;
 using UnityEngine;
 using static GLoc;
-using static GStat;
-using static GUI_Store;
-using SFB;
 using System.Reflection;
 
 

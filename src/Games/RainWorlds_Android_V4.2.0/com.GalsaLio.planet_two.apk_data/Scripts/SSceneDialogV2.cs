@@ -137,7 +137,7 @@ public class SSceneDialogV2 : SSceneSingleton<SSceneDialogV2>
         if ((levelCompleteTimer < 0f) && GGame.level.IsObjectiveComplete() && !SSceneSingleton<SSceneLevels>.Inst.Active)
         {
             Debug.Log("- Dialogs: display Level Complete message (level " + GGame.level.levelNumber + ")");
-            SlideReset(setFullOut: true);
+            SlideReset(true);
             levelCompleteTimer = 0f;
             goLevelComplete.SetActive(value: true);
         }
@@ -192,12 +192,12 @@ public class SSceneDialogV2 : SSceneSingleton<SSceneDialogV2>
             }
             else if (!goDialog.activeSelf)
             {
-                SlideReset(setFullOut: false);
+                SlideReset(false);
                 SetDialogsGOActive(visible: true);
             }
             else if (_slideInT != 1f)
             {
-                Slide(towardIn: true, 0.3f);
+                Slide(true, 0.3f);
             }
             else
             {
@@ -232,7 +232,7 @@ public class SSceneDialogV2 : SSceneSingleton<SSceneDialogV2>
         {
             if (_slideInT != 0f)
             {
-                Slide(towardIn: false, 0.3f);
+                Slide(false, 0.3f);
             }
             else if (goDialog.activeSelf)
             {

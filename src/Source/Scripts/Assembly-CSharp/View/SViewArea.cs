@@ -15,7 +15,15 @@ public class SViewArea : SSingleton<SViewArea>
     Containers = 8, // just 8 because 4 is used
     Models = 16,
     
-    Everything = Models | Containers | UVs | Vertices | Neighbors
+    Everything = Models | Containers | UVs | Vertices | Neighbors,
+
+    // names used by other versions of the callers, mapped onto the updates above
+    All = Everything, REFRESH_SURROUNDING = Neighbors,
+    Visuals = Vertices | UVs, Normal = Vertices, TextureAlt = Vertices | UVs,
+    Color = UVs, TransformTexturePos = UVs, TextureMountainMask = UVs, OverlayData = UVs,
+    Content = Models, Model = Models, ModelsOnly = Models, GroundModels = Models, Transforms = Models, Fx = Models, Roads = Models,
+    RedoMinerals = Models, CoveredRedoMinerals = Models, LANDMARK_REFRESH = Models, ContentChanged = Models | Containers,
+    adjustToGround = Models, allRotations = Models, buoyVisible = Models, newBridgeHeight = Models
   }
 
   public const int bufferNbHexesLoaded = 50000;

@@ -94,10 +94,10 @@ public class SWorld : SSingleton<SWorld>
 		return new CTransform(pos, Quaternion.LookRotation(rightVector, upVector));
 	}
 
-	public Vector3 GetPosAbove(int2 coords,float altitude=0,bool addWater=false)
+	public Vector3 GetPosAbove(int2 coords,float hMod=0,bool isFloatable=false)
 	{
 		if (coords.x < 0) return Vector3.zero;
-		return GHexes.upVector[coords.x,coords.y]*(GWorld.worldRadius+GHexes.altitude[coords.x,coords.y] + altitude + (addWater?GHexes.water[coords.x,coords.y]:0));
+		return GHexes.upVector[coords.x,coords.y]*(GWorld.worldRadius+GHexes.altitude[coords.x,coords.y] + hMod + (isFloatable?GHexes.water[coords.x,coords.y]:0));
 	}
 	
 	public int2 GetCoordsOnSphere_FromPos(Vector3 pos)
@@ -139,7 +139,7 @@ public class SWorld : SSingleton<SWorld>
 		return new int2(i, j1);
 	}
 	
-	public int2 GetNextValidCoords(int2 coords, int direction)
+	public int2 GetNextValidCoords(int2 coords, int direction = 1)
 	{
 		int2 size = GWorld.size;
 		int2 oldCoords = coords;

@@ -1,8 +1,6 @@
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
-using Pix.Utils;
-using Pix;
 
 public class SViewBlocks : SSingleton<SViewBlocks>
 {

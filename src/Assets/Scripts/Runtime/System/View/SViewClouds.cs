@@ -1,13 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Talronex;
-using Pix.Geometry;
-using Pix.Threading;
-using Pix.BlueNoise;
-using Pix.Sampling;
-using Pix;
-using Pix.Extension;
 
 public class SViewClouds : SSingleton<SViewClouds>
 {

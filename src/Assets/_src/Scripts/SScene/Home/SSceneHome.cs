@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using System;
-using TriLibCore.Utils;
 using static UnityEngine.ParticleSystem;
 
 public class SSceneHome : SSceneSingleton<SSceneHome>

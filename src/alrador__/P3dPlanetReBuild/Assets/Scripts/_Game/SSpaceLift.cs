@@ -1,5 +1,4 @@
 using UnityEngine;
-using static GConfigs;
 
 public class SSpaceLift : SSingleton<SSpaceLift>
 {

@@ -39,7 +39,8 @@ public class CItem_TerrainTool : CItem_Content
 	{
 		Point,
 		Line,
-		MultiLine
+		MultiLine,
+		Subtractive
 	}
 
 	public BuildModeType BuildMode
@@ -654,7 +655,7 @@ public class CItem_TerrainTool : CItem_Content
 		for (int i = 0; i < _hexPreviewed.Count; i++)
 		{
 			var c = _hexPreviewed[i];
-			SSingleton<SWorld_Generation>.Inst.Recompute1Hex_AltitudeData(c,forceRecalculation:false,forceRecalculationNei:true,forceRecalculateTerrainTx:true);
+			SSingleton<SWorld_Generation>.Inst.Recompute1Hex_AltitudeData(c,false,true,true);
 			SSingleton<SViewWorld>.Inst.OnBuildItem_UpdateTxWorld(c);
 			SSingleton<SViewWorld>.Inst.OnAltitudeTxChange(c);
 			SSingleton<SViewWater>.Inst.UpdateWaterAltitudeChanged(c);

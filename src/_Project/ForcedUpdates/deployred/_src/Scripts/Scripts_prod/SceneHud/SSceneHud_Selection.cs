@@ -1,11 +1,9 @@
-using shared;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using static GGame;
-using static shared.Pinpong;
 
 public class SSceneHud_Selection : SSceneSingleton<SSceneHud_Selection>
 {
@@ -138,7 +136,7 @@ public class SSceneHud_Selection : SSceneSingleton<SSceneHud_Selection>
                 if (isTranslateMode) {
                     uiSelection.buildMode.Set();
                 } else {
-                    uiSelection.selectionCommon.Set(SSelection.Inst.CanDragSelection(), allowCopy: true);
+                    uiSelection.selectionCommon.Set(SSelection.Inst.CanDragSelection(), true);
                 }
             } else if (SSelection.Inst.selection.Count == 1 || itemPicked is CItem_TerrainTool) {
                 if (itemPicked != null) {
@@ -160,7 +158,7 @@ public class SSceneHud_Selection : SSceneSingleton<SSceneHud_Selection>
                         }
                         var content = SSelection.Inst.GetSelectionFirstItem() as CItem_Content;
                         bool isMovable = !(content?.preventDestroy ?? false);
-                        uiSelection.selectionCommon.Set(SSelection.Inst.CanDragSelection(), allowCopy: isMovable);
+                        uiSelection.selectionCommon.Set(SSelection.Inst.CanDragSelection(), isMovable);
                     }
                 }
             }
@@ -315,14 +313,14 @@ public class SSceneHud_Selection : SSceneSingleton<SSceneHud_Selection>
             for (int selectionIndex = 0; selectionIndex < SSelection.Inst.selection.Count; selectionIndex++) {
                 int2 coords = SSelection.Inst.selection[selectionIndex].coords;
                 depot.dataSecondarySupply.SetValue(coords, state ? 1 : 0);
-                SSceneSingleton<SViewArea>.Inst.OnChangeHex(coords, SViewArea.FlagsUpdate.LANDMARK_REFRESH | SViewArea.FlagsUpdate.REFRESH_SURROUNDING);
+                SSingleton<SViewArea>.Inst.OnChangeHex(coords, SViewArea.FlagsUpdate.LANDMARK_REFRESH | SViewArea.FlagsUpdate.REFRESH_SURROUNDING);
             }
         }
         if (item is CItem_ContentCityInOut landMark) {
             for (int selectionIndex = 0; selectionIndex < SSelection.Inst.selection.Count; selectionIndex++) {
                 int2 coords = SSelection.Inst.selection[selectionIndex].coords;
                 landMark.dataSecondarySupply.SetValue(coords, state ? 1 : 0);
-                SSceneSingleton<SViewArea>.Inst.OnChangeHex(coords, SViewArea.FlagsUpdate.LANDMARK_REFRESH | SViewArea.FlagsUpdate.REFRESH_SURROUNDING);
+                SSingleton<SViewArea>.Inst.OnChangeHex(coords, SViewArea.FlagsUpdate.LANDMARK_REFRESH | SViewArea.FlagsUpdate.REFRESH_SURROUNDING);
             }
         }
     }
