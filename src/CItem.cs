@@ -6,6 +6,7 @@ using MoonSharp.Interpreter;
 
 
 using UnityEngine;
+using static UnityEngine.Object;
 using Debug = UnityEngine.Debug;
 
 [MoonSharpUserData]

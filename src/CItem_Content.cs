@@ -7,6 +7,7 @@ using System.Linq;
 using MoonSharp.Interpreter;
 
 using UnityEngine;
+using static UnityEngine.Object;
 
 [MoonSharpUserData]
 public class CItem_Content : CItem

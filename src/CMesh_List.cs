@@ -146,13 +146,13 @@ public class CMesh_List : CMesh
         {
             var neis = SWorld.Inst.GetNeighborsCoordsRange(coords, range, true
                 , null
-                , neighborsCoords: null);
+                , null);
 
             for (int i = 0; i < neis.Count; i++)
             {
                 var nbNeighbors = SWorld.Inst.GetNeighborsCoords(neis[i], neighbors, true);
 
-                var nbPos = SWorld.Inst.GetNeighborsPosAbove(neis[i], neiPos, null, true, upOffset, force: true);
+                var nbPos = SWorld.Inst.GetNeighborsPosAbove(neis[i], neiPos, null, true, upOffset, true);
                 var center = SWorld.Inst.GetPosAbove(neis[i], upOffset, isFloatable: true);
 
                 var nbVerticesDepotCenter = vertices.Count;
@@ -260,7 +260,7 @@ public class CMesh_List : CMesh
     {
         var nbNeighbors = SWorld.Inst.GetNeighborsCoords(coords, neighbors, true);
 
-        var nbPos = SWorld.Inst.GetNeighborsPosAbove(coords, neiPos, null, true, upOffset, force: true);
+        var nbPos = SWorld.Inst.GetNeighborsPosAbove(coords, neiPos, null, true, upOffset, true);
         var center = SWorld.Inst.GetPosAbove(coords, upOffset, isFloatable: true);
 
         var nbVerticesDepotCenter = vertices.Count;
@@ -360,7 +360,7 @@ public class CMesh_List : CMesh
         {
             var neis = SWorld.Inst.GetNeighborsCoordsRange(coords, range, true
                 , null
-                , neighborsCoords: null);
+                , null);
 
             for (int i = 0; i < neis.Count; i++)
             {

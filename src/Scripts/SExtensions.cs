@@ -14,3 +14,22 @@ public static class ArrayExtensions
     return result;
   }
 }
+
+public static class MiscExtensions
+{
+  // Element at index, wrapping around both ends of the list
+  public static T At<T>(this System.Collections.Generic.List<T> list, int index)
+  {
+    return list[SMisc.Mod(index, list.Count)];
+  }
+
+  public static void Shuffle<T>(this System.Collections.Generic.List<T> list)
+  {
+    SMisc.Shuffle(list);
+  }
+
+  public static void DestroyChildren(this Transform transform, Transform except = null)
+  {
+    SMisc.DestroyChildren(transform, except);
+  }
+}

@@ -69,7 +69,7 @@ public class SItems : SSingleton<SItems>
   public void Reset()
   {
     nbTreeO2counter = -1;
-    foreach (CContainerModel model in GItems.containersModels)
+    foreach (CAssetModelsContainers model in GItems.containersModels)
       model.GenerateCombinedContainerUpTo4();
 
     GItems.itemsDll = new CItemDll[GItems.items.Count];

@@ -107,7 +107,6 @@ public class Player
 		}
 		field.text = text;
 		Input.SetKey(KeyCode.Return, true);
-		field.onEndEdit.Invoke(text);
 		foreach (var scene in LoadedComponents(typeof(SScene)))
 		{
 			MethodInfo submit = scene.GetType().GetMethod("OnSubmit", new[] { typeof(string) });

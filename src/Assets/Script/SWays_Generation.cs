@@ -1,4 +1,5 @@
 using UnityEngine;
+using static UnityEngine.Object;
 using System.Collections.Generic;
 
 public class SWays_Generation : SSingleton<SWays_Generation> {
@@ -24,8 +25,8 @@ public class SWays_Generation : SSingleton<SWays_Generation> {
         meshTriangles.Clear();
         meshNormals.Clear();
 
-        const CItem_WayType wayTypeRail = CItem_WayType.Rail;
-        const CItem_WayType wayTypeRoad = CItem_WayType.Road;
+        const uint wayTypeRail = (uint)CItem_WayType.Rail;
+        const uint wayTypeRoad = (uint)CItem_WayType.Road;
         bool hasRail = (itemWay.wayTypes & wayTypeRail) != 0;
 
         defaultNormal = meshPos.normalized;

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using static UnityEngine.Object;
 using UnityEngine.SceneManagement;
 
 public class SAssets : SSingleton<SAssets>

@@ -41,7 +41,7 @@ public class CItem_ContentStock : CItem_Content, IStacksOwner
 		{
 			for (int i = 0; i < cStacks.stacks.Length; i++)
 			{
-				if (cStacks.stacks[i].demand == REqDem.Types.Productivity && cStacks.stacks[i].item != null)
+				if (cStacks.stacks[i].demand == CStack.Demand.Producer && cStacks.stacks[i].item != null)
 				{
 					return cStacks.stacks[i].item;
 				}

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using MoonSharp.Interpreter;
 using UnityEngine;
+using static UnityEngine.Object;
 
 [MoonSharpUserData]
 public class CItem_ContentCable : CItem_Content

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using MoonSharp.Interpreter;
 using UnityEngine;
+using static UnityEngine.Object;
 using UnityEngine.Events;
 
 [MoonSharpUserData]

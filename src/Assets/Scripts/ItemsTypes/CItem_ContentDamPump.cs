@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using MoonSharp.Interpreter;
 using UnityEngine;
+using static UnityEngine.Object;
 
 [MoonSharpUserData]
 public class CItem_ContentDamPump : CItem_ContentDam

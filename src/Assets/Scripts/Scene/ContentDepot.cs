@@ -1,4 +1,5 @@
 using UnityEngine;
+using static UnityEngine.Object;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using System.Linq;

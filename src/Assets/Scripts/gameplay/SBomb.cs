@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using static UnityEngine.Object;
 
 [MoonSharp.Interpreter.MoonSharpUserData]
 public class SBomb : SSingleton<SBomb>

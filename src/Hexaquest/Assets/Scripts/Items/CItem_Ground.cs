@@ -2,6 +2,7 @@ using MoonSharp.Interpreter;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using static UnityEngine.Object;
 
 
 // Ground items. Simple items that level up the affected hex.

@@ -23,7 +23,7 @@ public class CItem_ContentExtractor : CItem_ContentStock
 
     public override void FillSelectionUI(bool fullReset, int2 coords, SSceneHud_Selection.UI uiSelection)
     {
-        ICTile tile = SSingleton<SWorld>.Inst.GetGround(coords);
+        CItem_Ground tile = SSingleton<SWorld>.Inst.GetGround(coords);
         if (tile is CItem_GroundMineral && fullReset)
         {
             uiSelection.textAdditional.Set(SLoc.Get("UI_Selection_Extractor_Detail", (GPlanetOptions.MineralsInfinite ? "∞" : GHexes.GroundData(coords).ToString())));

@@ -1,6 +1,7 @@
 using MoonSharp.Interpreter;
 using System.Collections.Generic;
 using UnityEngine;
+using static UnityEngine.Object;
 
 
 [MoonSharpUserData]

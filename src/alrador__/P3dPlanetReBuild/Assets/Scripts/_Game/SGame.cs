@@ -184,7 +184,7 @@ public class SGame : SSingleton<SGame>
         // compute new
         GGame.population = 0;
         for (int i = 0; i < GGame.cities.Count; i++)
-            GGame.population += GGame.cities[i].population;
+            GGame.population += (long)GGame.cities[i].population;
         CheckAchievements();
 
         // repair level 12 saves without spacelift

@@ -1,0 +1,5 @@
+// Store (workshop) side of a mod.
+public class CModStoreInfos
+{
+    public ulong id;    // workshop item id
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using MoonSharp.Interpreter;
+
+// Item groups of the item bar, filled by main.lua (e.g. GItemsUIGroups.uiGroups = CreateLuaEntityList("CItemUIGroup", {...})).
+[GlobalData]
+[MoonSharpUserData]
+public static class GItemsUIGroups
+{
+    public static List<CItemUIGroup> uiGroups = new List<CItemUIGroup>();
+    public static CItemUIGroup itemGroupFavorites; // the group that shows the items marked as favorite
+}

@@ -1,0 +1,12 @@
+// Stand-in for Steamworks.NET CSteamID (Steam user id): a plain 64-bit id.
+namespace Steamworks
+{
+    public struct CSteamID
+    {
+        public ulong m_SteamID;
+
+        public CSteamID(ulong id) { m_SteamID = id; }
+
+        public override string ToString() => m_SteamID.ToString();
+    }
+}
