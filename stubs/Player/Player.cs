@@ -80,7 +80,19 @@ public class Player
 			case "quit": _quit = true; break;
 			default: Console.WriteLine("Player: unknown action \"" + line + "\""); break;
 		}
+		ShowScreen();
 		return !Ended;
+	}
+
+	// Unity draws the screen; the Player prints the texts of the active scenes that appeared or changed during an action.
+	readonly Dictionary<Text, string> _shown = new Dictionary<Text, string>();
+	void ShowScreen()
+	{
+		foreach (SScene scene in LoadedComponents(typeof(SScene)))
+			if (scene.Active)
+				foreach (Text t in scene.GetComponentsInChildren<Text>())
+					if (!string.IsNullOrEmpty(t.text) && (!_shown.TryGetValue(t, out string old) || old != t.text))
+						Console.WriteLine("[" + scene.name + "] " + (_shown[t] = t.text));
 	}
 
 	public void Run(TextReader script)
@@ -111,7 +123,8 @@ public class Player
 		{
 			MethodInfo submit = scene.GetType().GetMethod("OnSubmit", new[] { typeof(string) });
 			if (submit != null && scene.GetType().GetFields().Any(f => ReferenceEquals(f.GetValue(scene), field)))
-				submit.Invoke(scene, new object[] { text });
+				try { submit.Invoke(scene, new object[] { text }); }
+				catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
 		}
 		Frames(1);
 		Input.SetKey(KeyCode.Return, false);
@@ -134,7 +147,8 @@ public class Player
 			return;
 		}
 		object[] args = w.Length > 1 ? new[] { Convert.ChangeType(w[1], method.GetParameters()[0].ParameterType, CultureInfo.InvariantCulture) } : null;
-		method.Invoke(method.IsStatic ? null : target, args);
+		try { method.Invoke(method.IsStatic ? null : target, args); }
+		catch (TargetInvocationException e) { Debug.LogException(e.InnerException); } // as Unity logs an exception of a UI event
 	}
 
 	static IEnumerable<Component> LoadedComponents(Type type)

@@ -11,7 +11,7 @@ namespace UnityEngine
 {
     internal static class Placeholders
     {
-        const int MaxDepth = 4;
+        const int MaxDepth = 6;
         const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         static readonly Assembly Stubs = typeof(Object).Assembly, CoreLib = typeof(object).Assembly;
 

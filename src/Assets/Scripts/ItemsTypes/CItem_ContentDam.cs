@@ -1,6 +1,7 @@
 using MoonSharp.Interpreter;
 using UnityEngine;
 
+[MoonSharpUserData]
 public class CItem_ContentDam : CItem_Content
 {
     public override void FillSelectionUI(bool fullReset, int2 coords, SSceneHud_Selection.UI uiSelection)

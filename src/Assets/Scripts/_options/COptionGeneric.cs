@@ -22,6 +22,12 @@ public class COptionGeneric<T> : COption where T : IEquatable<T>
 		base.Reset();
 	}
 
+	public override void Save_IfChanged()
+	{
+		if (!System.Collections.Generic.EqualityComparer<T>.Default.Equals(value, GetSavedValue()))
+			DoSave();
+	}
+
 	protected virtual T GetSavedValue()
 	{
 		return default(T);

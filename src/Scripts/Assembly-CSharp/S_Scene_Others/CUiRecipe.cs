@@ -12,28 +12,12 @@ public class CUiRecipe : MonoBehaviour
 	public RectTransform inputsParent;
 	public RectTransform outputsParent;
 	public Text textDuration;
+	public Color colorNormal = new Color(1f, 1f, 1f, .1f);	// background of an element
 	public Color colorRed = new Color(1f, .3f, .3f, 1f);
 	public Color colorFull = new Color(1f, .6f, 0f, 1f);
 
 	List<CUiItem> _inputs = new List<CUiItem>();
 	List<CUiItem> _outputs = new List<CUiItem>();
-	Color _colorBackground;
-	bool _isInit;
-
-	void Awake()
-	{
-		InitIFN();
-	}
-
-	// The widget may be filled while still inactive (before its Awake)
-	void InitIFN()
-	{
-		if (_isInit)
-			return;
-		_isInit = true;
-		_colorBackground = uiElementRef.imageBackground.color;
-		uiElementRef.gameObject.SetActive(false);
-	}
 
 	public void SetCallback(UnityAction onClick)
 	{
@@ -44,7 +28,6 @@ public class CUiRecipe : MonoBehaviour
 	// coords: the building showing the recipe (default when none); outputs not in containers go to the owned items
 	public void SetRecipe(CRecipe recipe, bool isOutputAButton, int2 coords, bool producesOutputContainers)
 	{
-		InitIFN();
 		button.interactable = isOutputAButton;
 		SetElements(_inputs, inputsParent, recipe?.inputs);
 		SetElements(_outputs, outputsParent, recipe?.outputs);
@@ -55,7 +38,7 @@ public class CUiRecipe : MonoBehaviour
 
 	public void SetIsRed(bool isOut, int index, bool isRed)
 	{
-		(isOut ? _outputs : _inputs)[index].imageBackground.color = isRed ? colorRed : _colorBackground;
+		(isOut ? _outputs : _inputs)[index].imageBackground.color = isRed ? colorRed : colorNormal;
 	}
 
 	public void SetIsFull(bool isOut, int index, bool isFull)
@@ -66,6 +49,7 @@ public class CUiRecipe : MonoBehaviour
 	void SetElements(List<CUiItem> uis, RectTransform parent, List<CRecipe.CRecipeElement> elements)
 	{
 		int nb = elements?.Count ?? 0;
+		uiElementRef.gameObject.SetActive(false);
 		while (uis.Count < nb)
 			uis.Add(Instantiate(uiElementRef, parent));
 		for (int i = 0; i < uis.Count; i++)
@@ -75,7 +59,7 @@ public class CUiRecipe : MonoBehaviour
 				continue;
 			uis[i].SetItem(elements[i].item, elements[i].nb);
 			uis[i].textAdditional.text = null;
-			uis[i].imageBackground.color = _colorBackground;
+			uis[i].imageBackground.color = colorNormal;
 			uis[i].imageIcon.color = Color.white;
 		}
 	}

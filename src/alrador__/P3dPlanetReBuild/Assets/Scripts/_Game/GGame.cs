@@ -14,8 +14,8 @@ public static class GGame
     // Debug & cheats
     public static bool debugDevMode = false;
     public static bool debugInfos = false;
-    public static bool AllFree = false;
-    public static bool AllUnlocked = false;
+    public static bool AllFree => GCreativeMode.allFree.On;
+    public static bool AllUnlocked => GCreativeMode.allUnlocked.On;
 
     // State
     public static bool isPlaying = false;

@@ -34,10 +34,10 @@ public class SMain : MonoBehaviour
 
     void Start()
     {
-        SBomb.Inst.Init();
         SScenesManager.Inst.LoadScenes_Scene3D();
         SScenesManager.Inst.LoadScenes_OtherScenes();
         SScenesManager.Inst.LoadScenes_Finalize();
+        SBomb.Inst.Init();
         SScenesManager.Inst.InitAllScenes();
         _booted = true;
     }
@@ -65,10 +65,14 @@ public class SMain : MonoBehaviour
         }
 
         SInputs.Inst.Update();
-        SMouse.Inst.Update();
-        SCursor.Inst.Update();
+        if (GGame.isPlaying)
+        {
+            SMouse.Inst.Update();
+            SCursor.Inst.Update();
+        }
         SScenesManager.Inst.UpdateAllScenes();
-        SCamera.Inst.Update();
+        if (GGame.isPlaying)
+            SCamera.Inst.Update();
         SStore.Inst.Update();
         SSounds.Inst.Update();
         SMusics.Inst.Update();
