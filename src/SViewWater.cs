@@ -280,7 +280,7 @@ public class SViewWater : SSingleton<SViewWater>
                     int2 neiCoords2 = _neis[(neiIndex + 1) % nbNeis];
                     
                     // If any neighbors are not on the mesh, stop the triangle strip
-                    if (_waterVertexIndex[neiCoords1.x, neiCoords1.y] <  0 ||
+                    if (neiCoords1.Negative || neiCoords2.Negative || _waterVertexIndex[neiCoords1.x, neiCoords1.y] <  0 ||
                         _waterVertexIndex[neiCoords2.x, neiCoords2.y] <  0)
                         continue;
 
@@ -326,7 +326,7 @@ public class SViewWater : SSingleton<SViewWater>
             int2 neiCoords2 = _neis[(neiIndex + 1) % nbNeis];
                     
             // If any neighbors are not on the mesh, stop the search
-            if (_waterVertexIndex[neiCoords1.x, neiCoords1.y] <  0 ||
+            if (neiCoords1.Negative || neiCoords2.Negative || _waterVertexIndex[neiCoords1.x, neiCoords1.y] <  0 ||
                 _waterVertexIndex[neiCoords2.x, neiCoords2.y] <  0)
                 continue;
 

@@ -106,7 +106,6 @@ end
 -- New item of a class, with its fields set from a table
 function Item(className, fields)
 	local item = New(className)
-	if item == nil then return nil end
 	for k, v in pairs(fields) do item[k] = v end
 	return item
 end
@@ -283,7 +282,7 @@ truck = Item("CItem_Vehicle", { uiGroup = groupTransport, colorItem = RGB(230, 1
 train = Item("CItem_Vehicle", { uiGroup = groupTransport, colorItem = RGB(60, 90, 200), wayType = 2, wayDefault = rail, models = Models("locomotive", "wagon"),
 	nbStacks = 4, nbContainersPerStack = 2, speedMax = 2, acceleration = 0.3, accelerationBraking = 0.6, distSideWay = 0, wagonLength = 0.35, frontTargetDist = 0.2, canUTurn = false,
 	soundDeparture = Sound("train_departure", 0.5) })
-ship = Item("CItem_Vehicle", { uiGroup = groupTransport, colorItem = RGB(40, 160, 180), wayType = 4, wayShip = shipway, isFloatable = true, models = Models("container_ship"),
+containerShip = Item("CItem_Vehicle", { uiGroup = groupTransport, colorItem = RGB(40, 160, 180), wayType = 4, wayShip = shipway, isFloatable = true, models = Models("container_ship"),
 	nbStacks = 1, nbContainersPerStack = 14, containerShipStack = true, rideOnNeighbors = true, sinkStacksEmpty = 0, sinkStacksFull = 0.05,
 	speedMax = 1.5, acceleration = 0.2, accelerationBraking = 0.4, distSideWay = 0, wagonLength = 0.8, frontTargetDist = 0.4, soundDeparture = Sound("ship_departure", 0.5) })
 
@@ -291,7 +290,7 @@ truckStop = Item("CItem_WayStop", { uiGroup = groupTransport, colorItem = RGB(23
 	modelsAlt = Models("truck_stop_start"), modelsAlt2 = Models("truck_stop_end") })
 trainStation = Item("CItem_WayStop", { uiGroup = groupTransport, colorItem = RGB(80, 110, 210), wayTypes = 2, itemVehicle = train, isDynamic = true,
 	modelsAlt = Models("station_start"), modelsAlt2 = Models("station_end"), modelsSignal = Models("train_signal") })
-port = Item("CItem_WayStop", { uiGroup = groupTransport, colorItem = RGB(40, 170, 190), wayTypes = 4, itemVehicle = ship, isDynamic = true, hasWayPath = false,
+port = Item("CItem_WayStop", { uiGroup = groupTransport, colorItem = RGB(40, 170, 190), wayTypes = 4, itemVehicle = containerShip, isDynamic = true, hasWayPath = false,
 	isFloatable = true, isBuildableInWater = true, models = Models("port_start", "port_end") })
 
 -- =====================================================================================================================
@@ -331,7 +330,7 @@ GItems.items = CreateLuaEntityList("CItem", {
 	cable = cable, spaceliftBroken = spaceliftBroken, spacelift = spacelift, spaceliftBase = spaceliftBase,
 	alienShip = alienShip, racing = racing, beacon = beacon,
 	road = road, rail = rail, shipway = shipway, crossing = crossing,
-	truck = truck, train = train, ship = ship, truckStop = truckStop, trainStation = trainStation, port = port,
+	truck = truck, train = train, containerShip = containerShip, truckStop = truckStop, trainStation = trainStation, port = port,
 	water = water, creativeWaterAdd = creativeWaterAdd, creativeWaterRemove = creativeWaterRemove, creativeMissile = creativeMissile,
 	creativeCityAdd = creativeCityAdd, creativeCityRemove = creativeCityRemove, creativePopDouble = creativePopDouble,
 	creativeMountain = creativeMountain, creativePaintGrass = creativePaintGrass, creativeWaterSource = creativeWaterSource,
@@ -373,7 +372,7 @@ level1 = Item("CLevel", { levelNumber = 1, objective = Condition("CCondition_Pop
 level2 = Item("CLevel", { levelNumber = 2, objective = Condition("CCondition_Warmer", { degrees = 1 }),
 	unlockItems = { ghgFactory, recycling, rail, trainStation, train } })
 level3 = Item("CLevel", { levelNumber = 3, objective = Condition("CCondition_Pop", { population = 1000 }),
-	unlockItems = { iceExtractor, pumpingStation, silo, farm, forest, dam, damPump, shipway, port, ship } })
+	unlockItems = { iceExtractor, pumpingStation, silo, farm, forest, dam, damPump, shipway, port, containerShip } })
 level4 = Item("CLevel", { levelNumber = 4, objective = Condition("CCondition_Warmer", { degrees = 20 }),
 	unlockItems = { labo, shield } })
 level5 = Item("CLevel", { levelNumber = 5, objective = Condition("CCondition_FinishSpaceLiftRecipe"),

@@ -11,7 +11,7 @@ namespace UnityEngine
 {
     internal static class Placeholders
     {
-        const int MaxDepth = 6;
+        const int MaxDepth = 6, WiredArrayLength = 4;
         const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         static readonly Assembly Stubs = typeof(Object).Assembly, CoreLib = typeof(object).Assembly;
 
@@ -43,10 +43,14 @@ namespace UnityEngine
             return type == typeof(GameObject) ? go : go.AddComponentInternal(type, true, 1);
         }
 
+        // Each wired object sits in a container of its own under its owner, as in a scene (code that clears the siblings
+        // of a template object then clears nothing else).
         internal static GameObject NewChild(GameObject owner, string name)
         {
+            var holder = new GameObject(name + " container", true) { _placeholder = true };
+            holder._transform.AttachTo(owner._transform);
             var go = new GameObject(name, true) { _placeholder = true };
-            go._transform.AttachTo(owner._transform);
+            go._transform.AttachTo(holder._transform);
             return go;
         }
 
@@ -84,8 +88,21 @@ namespace UnityEngine
                 o._name = name;
                 return o;
             }
-            if (ft.IsArray) return Array.CreateInstance(ft.GetElementType(), 0);
-            if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(ft);
+            if (ft.IsArray)     // arrays of scene references hold a few blank ones (the code indexes them), other arrays stay empty
+            {
+                Type et = ft.GetElementType();
+                Array a = Array.CreateInstance(et, typeof(Object).IsAssignableFrom(et) && !et.IsAbstract ? WiredArrayLength : 0);
+                for (int i = 0; i < a.Length; i++) a.SetValue(Make(et, name + i, owner, depth), i);
+                return a;
+            }
+            if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))  // lists likewise
+            {
+                var list = (IList)Activator.CreateInstance(ft);
+                Type et = ft.GetGenericArguments()[0];
+                if (typeof(Object).IsAssignableFrom(et) && !et.IsAbstract)
+                    for (int i = 0; i < WiredArrayLength; i++) list.Add(Make(et, name + i, owner, depth));
+                return list;
+            }
             if (!ft.IsClass || ft.IsAbstract || typeof(Delegate).IsAssignableFrom(ft)) return null;
             if (IsGame(ft) && ft.IsDefined(typeof(SerializableAttribute), false))
             {

@@ -75,7 +75,7 @@ namespace UnityEngine
     public sealed class RenderSettings : Object
     {
         public static bool fog { get; set; }
-        public static Material skybox { get; set; }
+        public static Material skybox { get; set; } = new Material(); // the scene's skybox: blank
     }
 
     public sealed class GL

@@ -9,7 +9,7 @@ namespace UnityEngine.UI
         Material m_Material;
 
         public virtual Color color { get => m_Color; set => m_Color = value; }
-        public virtual Material material { get => m_Material; set { m_Material = value; SetMaterialDirty(); } }
+        public virtual Material material { get => m_Material ??= new Material(); set { m_Material = value; SetMaterialDirty(); } } // never null, as Unity falls back on a default material
         public RectTransform rectTransform => transform as RectTransform;
 
         // The nearest enabled Canvas up the hierarchy.

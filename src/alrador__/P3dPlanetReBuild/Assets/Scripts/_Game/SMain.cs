@@ -16,7 +16,6 @@ public class SMain : MonoBehaviour
     void Awake()
     {
         Inst = this;
-        DontDestroyOnLoad(gameObject);
 
         SModding.Inst.CreateSingletons();
         SBuildInfos.LoadFromBuildFile();

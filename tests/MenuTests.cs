@@ -1,0 +1,58 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class MenuTests
+{
+	[Fact] // J1
+	public void StartShowsTheHomeMenuWithTheBuildVersionAndQuitEndsTheProgram()
+	{
+		var (exitCode, output) = Game.RunPlayer("frames 30\npress SSceneHome.OnClick_Quit\nframes 30\npress SSceneHome.OnClick_Help\n");
+		Assert.Equal(0, exitCode);
+		Assert.Contains("Init scene SceneHome", output);
+		Assert.Contains("[SceneHome] Version 1.0 build 1000", output);
+		Assert.Contains("Application.Quit", output);
+		Assert.DoesNotContain("Player: nothing to press", output);
+	}
+
+	[Fact] // J1
+	public void EveryBuildSceneIsInitialisedAndOnlyTheHomeMenuIsShown()
+	{
+		Game.Home();
+		Assert.True(Game.Scene<SSceneHome>().Active);
+		Assert.False(Game.Scene<SSceneLauncher>().Active);
+		Assert.False(Game.Scene<SScene3D>().Active);
+		Assert.False(GGame.isPlaying);
+	}
+
+	[Fact] // J2
+	public void HomeLinksOpenTheirAddresses()
+	{
+		string output = Game.OutputOf("press SSceneHome.OnClick_Link_Wiki", "press SSceneHome.OnClick_Link_Twitch");
+		Assert.Contains("Application.OpenURL: https://planbterraform.wiki.gg/wiki/Plan_B_Terraform_Wiki", output);
+		Assert.Contains("Application.OpenURL: https://www.twitch.tv/gaddygames", output);
+	}
+
+	[Fact] // J2
+	public void HelpOpensAndEscapeClosesIt()
+	{
+		Game.Home();
+		Game.Do("press SSceneHome.OnClick_Help");
+		Assert.True(Game.Scene<SSceneHelp>().Active);
+		Game.Do("key Escape");
+		Assert.False(Game.Scene<SSceneHelp>().Active);
+	}
+
+	[Fact] // J2
+	public void CreditsAndWordleShowTheirContent()
+	{
+		Game.Home();
+		Game.Do("press SSceneHome.OnClick_Credits");
+		Assert.True(Game.Scene<SSceneCredits>().Active);
+		Game.Do("key Escape");
+		string output = Game.OutputOf("press SSceneHome.OnClick_Wordle");
+		Assert.Contains("Getting best wordle words ...", output);
+		Assert.Contains("- Best wordle words", output);
+	}
+}
