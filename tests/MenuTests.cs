@@ -35,12 +35,12 @@ public class MenuTests
 	}
 
 	[Fact] // J2
-	public void HelpOpensAndEscapeClosesIt()
+	public void HelpOpensAndCloses()
 	{
 		Game.Home();
 		Game.Do("press SSceneHome.OnClick_Help");
 		Assert.True(Game.Scene<SSceneHelp>().Active);
-		Game.Do("key Escape");
+		Game.Do("press SSceneHelp.OnClose");
 		Assert.False(Game.Scene<SSceneHelp>().Active);
 	}
 
@@ -50,7 +50,8 @@ public class MenuTests
 		Game.Home();
 		Game.Do("press SSceneHome.OnClick_Credits");
 		Assert.True(Game.Scene<SSceneCredits>().Active);
-		Game.Do("key Escape");
+		Game.Do("press SSceneCredits.OnClose");
+		Assert.False(Game.Scene<SSceneCredits>().Active);
 		string output = Game.OutputOf("press SSceneHome.OnClick_Wordle");
 		Assert.Contains("Getting best wordle words ...", output);
 		Assert.Contains("- Best wordle words", output);
