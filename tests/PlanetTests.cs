@@ -39,11 +39,11 @@ public class PlanetTests
 		Game.Planet();
 		float[] altitudes = GHexes.altitude.Cast<float>().ToArray();
 		Game.Do("press SSceneHud.OnClick_Pause", "press SScenePause.OnClick_SaveAndQuitToMenu");
-		Game.Do("press SSceneHome.OnClick_Play", "press SScenePlay.OnNew", "press SSceneNewPlanet.OnClick_OptionWater 4", "press SSceneNewPlanet.OnClick_Start");
+		Game.Do("press SSceneHome.OnClick_Play", "press SScenePlay.OnNew", "press SSceneNewPlanet.OnClick_OptionResources 4", "press SSceneNewPlanet.OnClick_Start");
 		for (int i = 0; i < 400 && !GGame.isPlaying; i++)
 			Game.Do("frames 5");
 		Assert.True(GGame.isPlaying);
-		Assert.Equal(4, GPlanetOptions.water.value);
+		Assert.Equal(4, GPlanetOptions.resources.value);
 		Assert.NotEqual(altitudes, GHexes.altitude.Cast<float>().ToArray());
 	}
 
@@ -92,7 +92,7 @@ public class PlanetTests
 	{
 		Game.Planet();
 		var hud = Game.Scene<SSceneHud>();
-		Game.Do("key F4", "frames 20");
+		Game.Fast(20);
 		string date = hud.textDate.text;
 		Assert.Contains(SPlanet.Inst.GetYear().ToString(), date);
 		Assert.Equal(SMisc.FormatNumberRegional(GGame.population), hud.textPopulation.text);
@@ -108,7 +108,7 @@ public class PlanetTests
 		Game.Do("press SSceneHud.OnClick_Chart");
 		Assert.True(Game.Scene<SSceneCharts>().Active);
 		int days = GPlanet.dailyTemperature.Count;
-		Game.Do("key F4", "frames 60");
+		Game.Fast(60);
 		Assert.InRange(GPlanet.dailyTemperature.Count - days, 4, 6);
 		Assert.Equal(GPlanet.dailyTemperature.Count, GPlanet.dailySF6.Count);
 		Game.Do("press SSceneCharts.OnClickClose");

@@ -73,6 +73,7 @@ public class Player
 			case "scroll": Input.AddScroll(new Vector2(0f, Float(arg))); Frames(1); break;
 			case "click":
 				int b = arg.Length > 0 ? int.Parse(arg) : 0;
+				EventSystem.current?.SetSelectedGameObject(null); // UI is not laid out: a click lands on the world, which takes the focus
 				Input.SetMouseButton(b, true); Frames(1); Input.SetMouseButton(b, false); Frames(1);
 				break;
 			case "type": Type(arg); break;
