@@ -78,7 +78,10 @@ public class SSteam : SStore
             SteamUserStats.StoreStats();
     }
 
-    public override Dictionary<string, string> GetAllStats(bool achievementsToo)
+    public override Dictionary<string, string> GetAllStats(bool achievementsToo) => StatsOf(achievementsToo);
+
+    // Achievements and stats of GAchievements, by name (also the offline store's)
+    public static Dictionary<string, string> StatsOf(bool achievementsToo)
     {
         var stats = new Dictionary<string, string>();
         foreach (FieldInfo field in typeof(GAchievements).GetFields())

@@ -61,18 +61,7 @@ public class SStore_Offline : SStore
         SaveStat(stat.name, stat.value);
     }
 
-    public override Dictionary<string, string> GetAllStats(bool achievementsToo)
-    {
-        var stats = new Dictionary<string, string>();
-        foreach (FieldInfo field in typeof(GAchievements).GetFields())
-        {
-            object stat = field.GetValue(null);
-            if (stat is CAchievement a) { if (achievementsToo) stats[a.name] = a.value.ToString(); }
-            else if (stat is CStat<int> si) stats[si.name] = si.value.ToString();
-            else if (stat is CStat<float> sf) stats[sf.name] = sf.value.ToString();
-        }
-        return stats;
-    }
+    public override Dictionary<string, string> GetAllStats(bool achievementsToo) => SSteam.StatsOf(achievementsToo);
 
     public override void ResetAllStats(bool achievementsToo)
     {
