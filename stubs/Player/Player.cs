@@ -42,7 +42,7 @@ public class Player
 		for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
 			if (File.Exists(Path.Combine(dir.FullName, "Assembly-CSharp.csproj")))
 				return dir.FullName;
-		return Directory.GetCurrentDirectory();
+		return typeof(Player).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "RepositoryRoot").Value;
 	}
 
 	public void Frames(int n)
