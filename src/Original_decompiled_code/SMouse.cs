@@ -97,7 +97,7 @@ public class SMouse : SSingleton<SMouse>
 			ground.Raycast( new Ray( cpo1, cpp1 - cpo1), out float dist1);
 			var zpf = cpo1 + (cpp1 - cpo1).normalized * dist1;
 			
-			if( zoomChanged && SSingleton<SSceneCinematic>.Inst.IsCameraOverrided() == false)
+			if( zoomChanged && SSceneSingleton<SSceneCinematic>.Inst.IsCameraOverrided() == false)
 			{
 				GCamera.zoomLog = SMisc.SmoothDamp_realtime( GCamera.zoomLog, newZoomLog, 4f * (GInputs.shift.IsKey() ? GCamera.slowCameraMult : 1f));
 				SSingleton<SCamera>.Inst.SetCameraOnFocus();

@@ -143,6 +143,9 @@ namespace UnityEngine
                 Transform next = null;
                 foreach (Transform c in t._children)
                     if (c._go._name == part) { next = c; break; }
+                if (next == null && t._go._placeholder)     // made by an earlier Find: the same child again
+                    foreach (Transform c in t._children)
+                        if (c._go._name == part + " container" && c._children.Count > 0 && c._children[0]._go._name == part) { next = c._children[0]; break; }
                 if (next == null)
                 {
                     if (!t._go._placeholder) return null;
