@@ -38,6 +38,7 @@ public class BuildTests
 			Game.Do("key Escape");  // the intro is skipped, the story dialogs are read
 		foreach (string give in gives)
 			Game.Console("/give " + give);
+		Game.Do("key Alpha1");  // the camera goes to the first city
 		UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null);   // the console's field lets go of the keys
 		if (Game.Scene<SScenePause>().Active)
 			Game.Do("key Escape");
@@ -178,5 +179,30 @@ public class BuildTests
 		Unpick();
 		Assert.Same(road, SSingleton<SWorld>.Inst.GetContent(start));
 		Assert.Same(road, SSingleton<SWorld>.Inst.GetContent(end));
+	}
+
+	[Fact] // J35
+	public void ClickingBothEndsOfARoadMakesALineWithItsTruck()
+	{
+		Clear("road 20", "truck 4", "truckStop 4");
+		int2 start = FreeLandSpot();
+		int2 end = HexesNearFocus(c => FreeLand(c) && SSingleton<SWorld>.Inst.GetNeighborsCoordsRange(start, 4, false).Contains(c)
+			&& !SSingleton<SWorld>.Inst.GetNeighborsCoordsRange(start, 3, true).Contains(c)).First();
+		PickItem(Item("road"));
+		Game.Do(ClickOn(start));
+		Game.Do(MouseOn(end), "frames 2", "click", "frames 1");
+		Unpick();
+		int lines = GWays.lines.Count(l => l != null);
+		PickItem(Item("truck"));
+		Game.Do(ClickOn(start));
+		Game.Do(MouseOn(end), "frames 2", "click", "frames 1");
+		Unpick();
+		Assert.IsAssignableFrom<CItem_WayStop>(SSingleton<SWorld>.Inst.GetContent(start));
+		Assert.IsAssignableFrom<CItem_WayStop>(SSingleton<SWorld>.Inst.GetContent(end));
+		CLine line = GWays.lines.Last(l => l != null);
+		Assert.Equal(lines + 1, GWays.lines.Count(l => l != null));
+		Assert.NotEmpty(line.vehicles);
+		Game.Fast(60);
+		Assert.True(line.vehicles[0].placed);   // on the loop, waiting at the first stop for the containers to carry
 	}
 }

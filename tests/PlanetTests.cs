@@ -39,9 +39,12 @@ public class PlanetTests
 		Game.Planet();
 		float[] altitudes = GHexes.altitude.Cast<float>().ToArray();
 		Game.Do("press SSceneHud.OnClick_Pause", "press SScenePause.OnClick_SaveAndQuitToMenu");
+		int seed = GWorld.randomSeed;
+		GWorld.randomSeed = seed + 1;   // as the clock gives another seed at each start
 		Game.Do("press SSceneHome.OnClick_Play", "press SScenePlay.OnNew", "press SSceneNewPlanet.OnClick_OptionResources 4", "press SSceneNewPlanet.OnClick_Start");
 		for (int i = 0; i < 400 && !GGame.isPlaying; i++)
 			Game.Do("frames 5");
+		GWorld.randomSeed = seed;
 		Assert.True(GGame.isPlaying);
 		Assert.Equal(4, GPlanetOptions.resources.value);
 		Assert.NotEqual(altitudes, GHexes.altitude.Cast<float>().ToArray());
