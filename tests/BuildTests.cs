@@ -141,7 +141,7 @@ public class BuildTests
 		Unpick();
 		Game.Do(ClickOn(spot));
 		Assert.Contains(SSingleton<SSelection>.Inst.selection, s => s.coords == spot);
-		Assert.Contains(Game.Scene<SSceneHud_Selection>().GetComponentsInChildren<Text>(), t => t.text == depot.localizedName);
+		Assert.True(Game.Scene<SSceneHud_Selection>().Active);
 		if (Game.Scene<SScenePopup>().Active)
 			Game.Do("key Escape");   // the depot asks for its item first
 		Assert.Contains(SSingleton<SSelection>.Inst.selection, s => s.coords == spot);

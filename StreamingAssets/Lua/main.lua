@@ -140,6 +140,7 @@ groupCity		= Item("CItemUIGroup", { icon = Sprite("group_city"), showInItemBar =
 groupTerraform	= Item("CItemUIGroup", { icon = Sprite("group_terraform"), showInItemBar = true })
 groupCreative	= Item("CItemUIGroup", { icon = Sprite("group_creative"), showInItemBar_IfCreative = true })
 groupDebug		= Item("CItemUIGroup", { icon = Sprite("group_debug"), showInItemBar_IfDevMode = true, isDebug = true })
+groupResources	= Item("CItemUIGroup", { icon = Sprite("group_resources") })	-- containers and ores, listed in the pick popups
 
 GItemsUIGroups.uiGroups = CreateLuaEntityList("CItemUIGroup", {
 	favorites = groupFavorites,
@@ -149,6 +150,7 @@ GItemsUIGroups.uiGroups = CreateLuaEntityList("CItemUIGroup", {
 	terraform = groupTerraform,
 	creative = groupCreative,
 	debug = groupDebug,
+	resources = groupResources,
 })
 GItemsUIGroups.itemGroupFavorites = groupFavorites
 
@@ -158,7 +160,7 @@ GItemsUIGroups.itemGroupFavorites = groupFavorites
 
 dirt = Item("CItem_GroundDirt", { colorItem = RGB(120, 95, 75), hiddenInItemBar = true })
 grass = Item("CItem_GroundGrass", { colorItem = RGB(90, 150, 60), colorGroundSpecific = RGB(80, 140, 50), colorGroundSpecific2 = RGB(140, 150, 70), colorGroundSpecificRate = 1, models = Models("grass_1", "grass_2") })
-iron = Item("CItem_GroundMineral", { colorItem = RGB(170, 90, 60), colorGroundSpecific = RGB(150, 80, 55), colorGroundSpecificRate = 0.8, colorWorld_itemRate = 0.8, quantityMax = 800, models = Models("iron_full"), modelsAlt = Models("iron_medium"), modelsAlt2 = Models("iron_low"), containersModels = containers })
+iron = Item("CItem_GroundMineral", { uiGroup = groupResources, colorItem = RGB(170, 90, 60), colorGroundSpecific = RGB(150, 80, 55), colorGroundSpecificRate = 0.8, colorWorld_itemRate = 0.8, quantityMax = 800, models = Models("iron_full"), modelsAlt = Models("iron_medium"), modelsAlt2 = Models("iron_low"), containersModels = containers })
 
 mountain = Item("CItem_GroundMountain", { colorItem = RGB(110, 100, 95), colorGroundSpecific = RGB(100, 95, 90), colorGroundSpecificRate = 1, models = Models("mountain_1", "mountain_2"), modelsAlt = Models("mountain_flat"), modelsAlt2 = Models("mountain_grouped") })
 volcano = Item("CItem_GroundMountain", { colorItem = RGB(70, 50, 45), colorGroundSpecific = RGB(60, 40, 35), colorGroundSpecificRate = 1, models = Models("volcano_1"), modelsAlt = Models("volcano_flat"), modelsAlt2 = Models("volcano_grouped") })
@@ -168,14 +170,14 @@ mountainDynamite = Item("CItem_GroundMountain", { colorItem = RGB(130, 115, 100)
 -- Containers and resources
 -- =====================================================================================================================
 
-goods = Item("CItem_Intermediary", { colorItem = RGB(230, 200, 60), containersModels = containers })
-waste = Item("CItem_Intermediary", { colorItem = RGB(110, 120, 70), containersModels = containers })
-waterTank = Item("CItem_Intermediary", { colorItem = RGB(70, 140, 230), containersModels = containers })
-food = Item("CItem_Intermediary", { colorItem = RGB(240, 150, 60), containersModels = containers })
-science = Item("CItem_Intermediary", { colorItem = RGB(180, 90, 220), containersModels = containers })
+goods = Item("CItem_Intermediary", { uiGroup = groupResources, colorItem = RGB(230, 200, 60), containersModels = containers })
+waste = Item("CItem_Intermediary", { uiGroup = groupResources, colorItem = RGB(110, 120, 70), containersModels = containers })
+waterTank = Item("CItem_Intermediary", { uiGroup = groupResources, colorItem = RGB(70, 140, 230), containersModels = containers })
+food = Item("CItem_Intermediary", { uiGroup = groupResources, colorItem = RGB(240, 150, 60), containersModels = containers })
+science = Item("CItem_Intermediary", { uiGroup = groupResources, colorItem = RGB(180, 90, 220), containersModels = containers })
 o2 = Item("CItem", { colorItem = RGB(170, 230, 250), containersModels = containers })
-sf6 = Item("CItem_Greenhousegas", { colorItem = RGB(240, 110, 60) })
-nf3 = Item("CItem_Greenhousegas", { colorItem = RGB(240, 60, 120) })
+sf6 = Item("CItem_Greenhousegas", { uiGroup = groupResources, colorItem = RGB(240, 110, 60) })
+nf3 = Item("CItem_Greenhousegas", { uiGroup = groupResources, colorItem = RGB(240, 60, 120) })
 multiSelectionDifferent = Item("CItem", { colorItem = RGB(200, 200, 200), hiddenInItemBar = true })
 
 -- =====================================================================================================================
@@ -368,13 +370,13 @@ GItems.initialItems = {
 -- =====================================================================================================================
 
 level1 = Item("CLevel", { levelNumber = 1, objective = Condition("CCondition_Pop", { population = 20 }),
-	unlockItems = { extractor, depot, factory, road, truckStop, truck, cityIn, cityOut, landmark, terrainTool } })
+	unlockItems = { extractor, depot, factory, road, truckStop, truck, cityIn, cityOut, landmark, terrainTool, iron, goods, waste } })
 level2 = Item("CLevel", { levelNumber = 2, objective = Condition("CCondition_Warmer", { degrees = 1 }),
-	unlockItems = { ghgFactory, recycling, rail, trainStation, train } })
+	unlockItems = { ghgFactory, recycling, rail, trainStation, train, sf6, nf3 } })
 level3 = Item("CLevel", { levelNumber = 3, objective = Condition("CCondition_Pop", { population = 1000 }),
-	unlockItems = { iceExtractor, pumpingStation, silo, farm, forest, dam, damPump, shipway, port, containerShip } })
+	unlockItems = { iceExtractor, pumpingStation, silo, farm, forest, dam, damPump, shipway, port, containerShip, waterTank, food } })
 level4 = Item("CLevel", { levelNumber = 4, objective = Condition("CCondition_Warmer", { degrees = 20 }),
-	unlockItems = { labo, shield } })
+	unlockItems = { labo, shield, science } })
 level5 = Item("CLevel", { levelNumber = 5, objective = Condition("CCondition_FinishSpaceLiftRecipe"),
 	unlockItems = {} })
 level6 = Item("CLevel", { levelNumber = 6, objective = Condition("CCondition_ProduceMultiple", { item = shield, count = 3, itemFactory = spacelift }),

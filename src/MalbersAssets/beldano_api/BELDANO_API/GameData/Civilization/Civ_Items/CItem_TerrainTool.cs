@@ -415,7 +415,7 @@ public class CItem_TerrainTool : CItem_Content
 		float height = GHexes.altitude[coordsAnchor.x, coordsAnchor.y] + upOffset; //The height will be the one set by the Point or the First Anchor
 
 		int radiusEffect = EffectRadius;
-		var neis = SSingleton<SWorld>.Inst.GetNeighborsCoordsRange(coords,radiusEffect-1);
+		var neis = SSingleton<SWorld>.Inst.GetNeighborsCoordsRange(coords,radiusEffect-1, true);
 		for (int i = 0; i < neis.Count; i++)
 		{
 			var c = neis[i];
