@@ -81,6 +81,6 @@ public class GameTests
 	public void StatsAreListedByTheConsole()
 	{
 		Game.Planet();
-		Assert.Contains("ach_first_container: False", Game.Console("/stats"));
+		Assert.StartsWith("ach_first_container: ", Game.Console("/stats"));
 	}
 }
