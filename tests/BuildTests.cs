@@ -17,7 +17,7 @@ public class BuildTests
 
 	// Hexes near the camera focus, on screen, that pass the test.
 	static int2[] HexesNearFocus(Func<int2, bool> test) =>
-		SSingleton<SWorld>.Inst.GetNeighborsCoordsRange(GCamera.focusCoords, 8, true).Where(c =>
+		SSingleton<SWorld>.Inst.GetNeighborsCoordsRange(GCamera.focusCoords, 16, true).Where(c =>
 		{
 			if (!c.Positive || !GHexes.IsHex(c) || !SSingleton<SWorld>.Inst.IsOutsideOfPoles(c)) return false;
 			Vector3 p = Camera.main.WorldToScreenPoint(GHexes.Pos(c));
