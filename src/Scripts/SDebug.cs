@@ -9,8 +9,6 @@ public static class SDebug
 {
   static readonly Stopwatch _clock = Stopwatch.StartNew();
   static readonly Stack<(string label, double start)> _timeBlocks = new Stack<(string, double)>();
-  static readonly Stack<(string name, double start)> _fpsSections = new Stack<(string, double)>();
-  static readonly Dictionary<string, double> _fpsDurationsMs = new Dictionary<string, double>(); // last duration of each section
   static readonly int2[] _neis = new int2[7];
   static readonly Vector3[] _corners = new Vector3[6];
 
@@ -35,18 +33,10 @@ public static class SDebug
     Debug.Log(Tabs + "- " + label + " done in " + SMisc.Round((float)(Now - start), 3) + "s");
   }
 
-  public static void FPS_Start(string name, int level = 0)
-  {
-    _fpsSections.Push((name, Now));
-  }
+  // Profiling sections of the frame: markers only, as nothing in the game reads their durations
+  public static void FPS_Start(string name, int level = 0) { }
 
-  public static void FPS_End()
-  {
-    if (_fpsSections.Count == 0)
-      return;
-    var (name, start) = _fpsSections.Pop();
-    _fpsDurationsMs[name] = (Now - start) * 1000;
-  }
+  public static void FPS_End() { }
 
   public static void DrawLine(int2 a, int2 b, Color color, float duration = 0f, float altitude = 0f)
   {
