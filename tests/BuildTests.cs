@@ -1,71 +1,10 @@
-using System;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
+using static Building;
 
 public class BuildTests
 {
-	// The screen point of a hex, where the player puts the mouse.
-	static string MouseOn(int2 c)
-	{
-		Vector3 p = Camera.main.WorldToScreenPoint(GHexes.Pos(c));
-		return $"mouse {Mathf.RoundToInt(p.x)} {Mathf.RoundToInt(p.y)}";
-	}
-
-	static string[] ClickOn(int2 c) => new[] { MouseOn(c), "frames 1", "click", "frames 1" };
-
-	// Hexes near the camera focus, on screen, that pass the test.
-	static int2[] HexesNearFocus(Func<int2, bool> test) =>
-		SSingleton<SWorld>.Inst.GetNeighborsCoordsRange(GCamera.focusCoords, 16, true).Where(c =>
-		{
-			if (!c.Positive || !GHexes.IsHex(c) || !SSingleton<SWorld>.Inst.IsOutsideOfPoles(c)) return false;
-			Vector3 p = Camera.main.WorldToScreenPoint(GHexes.Pos(c));
-			return p.z > 0 && p.x > 50 && p.x < 1870 && p.y > 50 && p.y < 1030 && test(c);
-		}).ToArray();
-
-	static bool FreeLand(int2 c) => !GHexes.IsMountain(c) && GHexes.water[c.x, c.y] < 0.01f && SSingleton<SWorld>.Inst.GetContent(c) == null;
-
-	// A free land hex whose neighbours are free land too.
-	static int2 FreeLandSpot() => HexesNearFocus(c => FreeLand(c)
-		&& SSingleton<SWorld>.Inst.GetNeighborsCoordsRange(c, 1, false).All(FreeLand)).First();
-
-	// The planet with nothing picked nor selected, after the console gave the items.
-	static void Clear(params string[] gives)
-	{
-		Game.Planet();
-		for (int i = 0; i < 6 && (Game.Scene<SSceneCinematic>().Current != null || Game.Scene<SSceneDialogV2>().IsOpen()); i++)
-			Game.Do("key Escape");  // the intro is skipped, the story dialogs are read
-		foreach (string give in gives)
-			Game.Console("/give " + give);
-		Game.Do("key Alpha1");  // the camera goes to the first city
-		UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null);   // the console's field lets go of the keys
-		if (Game.Scene<SScenePause>().Active)
-			Game.Do("key Escape");
-		Unpick();
-		SSingleton<SSelection>.Inst.UnselectAll();
-	}
-
-	static void PickItem(CItem item)
-	{
-		Game.Do("key Keypad0");
-		int group = GSceneHud.itemGroupsInBar.Where(g => g.showInItemBar).ToList().IndexOf(item.uiGroup) + 1;
-		Game.Do("key Keypad" + group);
-		var items = GItems.items.Where(i => i != null && i.uiGroup == item.uiGroup && (i.IsItemUnlocked() || GItems.initialItems.Contains(i)) && !i.hiddenInItemBar).ToList();
-		Game.Do("key Keypad" + (items.IndexOf(item) + 1));
-		Assert.Same(item, GSceneHud.itemInBarSelected);
-	}
-
-	// Escape out of the item's popup and the item bar.
-	static void Unpick()
-	{
-		for (int i = 0; i < 4 && (Game.Scene<SScenePopup>().Active || GSceneHud.itemInBarSelected != null || GSceneHud.groupInBarSelected != null); i++)
-			Game.Do("key Escape");
-		Assert.False(Game.Scene<SScenePause>().Active);
-	}
-
-	static CItem Item(string codeName) => GItems.items.First(i => i?.codeName == codeName);
-
 	[Fact] // J26
 	public void KeypadPicksAGroupThenAnItemAndEntersBuildMode()
 	{
@@ -89,7 +28,7 @@ public class BuildTests
 		PickItem(depot);
 		int2 spot = FreeLandSpot();
 		Game.Do(ClickOn(spot));
-		Assert.Same(depot, SSingleton<SWorld>.Inst.GetContent(spot));
+		Assert.Same(depot, World.GetContent(spot));
 		Assert.Equal(owned - 1, depot.nbOwned);
 		Game.Do("key Escape");
 	}
@@ -105,7 +44,7 @@ public class BuildTests
 		{
 			PickItem(depot);
 			string output = Game.OutputOf(ClickOn(spot));
-			Assert.Null(SSingleton<SWorld>.Inst.GetContent(spot));
+			Assert.Null(World.GetContent(spot));
 			Assert.Contains(SLoc.Get("Message_TooMuchWater"), output);
 		}
 		finally { GHexes.water[spot.x, spot.y] = 0f; Game.Do("key Escape"); }
@@ -124,7 +63,7 @@ public class BuildTests
 		Game.Do("key Delete");
 		Assert.True(Game.Scene<SSceneHud_ItemsBars>().IsDeleteOn());
 		Game.Do(ClickOn(spot));
-		Assert.Null(SSingleton<SWorld>.Inst.GetContent(spot));
+		Assert.Null(World.GetContent(spot));
 		Assert.Equal(owned + (GItems.refundItemsOnDestroy ? 1 : 0), depot.nbOwned);
 		Game.Do("key Delete");
 		Assert.False(Game.Scene<SSceneHud_ItemsBars>().IsDeleteOn());
@@ -157,12 +96,12 @@ public class BuildTests
 		PickItem(depot);
 		int2 spot = FreeLandSpot();
 		Game.Do(ClickOn(spot));
-		Assert.Same(depot, SSingleton<SWorld>.Inst.GetContent(spot));
+		Assert.Same(depot, World.GetContent(spot));
 		Unpick();
 		Game.Do("hold LeftControl", "key Z", "release LeftControl");
-		Assert.Null(SSingleton<SWorld>.Inst.GetContent(spot));
+		Assert.Null(World.GetContent(spot));
 		Game.Do("hold LeftControl", "hold LeftShift", "key Z", "release LeftShift", "release LeftControl");
-		Assert.Same(depot, SSingleton<SWorld>.Inst.GetContent(spot));
+		Assert.Same(depot, World.GetContent(spot));
 	}
 
 	[Fact] // J34
@@ -171,23 +110,24 @@ public class BuildTests
 		Clear("road 20");
 		CItem road = Item("road");
 		int2 start = FreeLandSpot();
-		int2 end = HexesNearFocus(c => FreeLand(c) && SSingleton<SWorld>.Inst.GetNeighborsCoordsRange(start, 3, false).Contains(c)
-			&& !SSingleton<SWorld>.Inst.GetNeighborsCoordsRange(start, 2, true).Contains(c)).First();
+		int2 end = HexesNearFocus(c => FreeLand(c) && World.GetNeighborsCoordsRange(start, 3, false).Contains(c)
+			&& !World.GetNeighborsCoordsRange(start, 2, true).Contains(c)).First();
 		PickItem(road);
 		Game.Do(ClickOn(start));
 		Game.Do(MouseOn(end), "frames 2", "click", "frames 1");
 		Unpick();
-		Assert.Same(road, SSingleton<SWorld>.Inst.GetContent(start));
-		Assert.Same(road, SSingleton<SWorld>.Inst.GetContent(end));
+		Assert.Same(road, World.GetContent(start));
+		Assert.Same(road, World.GetContent(end));
 	}
 
-	[Fact] // J35
-	public void ClickingBothEndsOfARoadMakesALineWithItsTruck()
+	// A road between two free hexes, then a truck line clicked on both ends.
+	static CLine TruckLine(out int2 start, out int2 end)
 	{
 		Clear("road 20", "truck 4", "truckStop 4");
-		int2 start = FreeLandSpot();
-		int2 end = HexesNearFocus(c => FreeLand(c) && SSingleton<SWorld>.Inst.GetNeighborsCoordsRange(start, 4, false).Contains(c)
-			&& !SSingleton<SWorld>.Inst.GetNeighborsCoordsRange(start, 3, true).Contains(c)).First();
+		start = FreeLandSpot();
+		int2 from = start;
+		end = HexesNearFocus(c => FreeLand(c) && World.GetNeighborsCoordsRange(from, 4, false).Contains(c)
+			&& !World.GetNeighborsCoordsRange(from, 3, true).Contains(c)).First();
 		PickItem(Item("road"));
 		Game.Do(ClickOn(start));
 		Game.Do(MouseOn(end), "frames 2", "click", "frames 1");
@@ -197,12 +137,92 @@ public class BuildTests
 		Game.Do(ClickOn(start));
 		Game.Do(MouseOn(end), "frames 2", "click", "frames 1");
 		Unpick();
-		Assert.IsAssignableFrom<CItem_WayStop>(SSingleton<SWorld>.Inst.GetContent(start));
-		Assert.IsAssignableFrom<CItem_WayStop>(SSingleton<SWorld>.Inst.GetContent(end));
-		CLine line = GWays.lines.Last(l => l != null);
 		Assert.Equal(lines + 1, GWays.lines.Count(l => l != null));
+		return GWays.lines.Last(l => l != null);
+	}
+
+	[Fact] // J35
+	public void ClickingBothEndsOfARoadMakesALineWithItsTruck()
+	{
+		CLine line = TruckLine(out int2 start, out int2 end);
+		Assert.IsAssignableFrom<CItem_WayStop>(World.GetContent(start));
+		Assert.IsAssignableFrom<CItem_WayStop>(World.GetContent(end));
 		Assert.NotEmpty(line.vehicles);
 		Game.Fast(60);
 		Assert.True(line.vehicles[0].placed);   // on the loop, waiting at the first stop for the containers to carry
+	}
+
+	[Fact] // J36
+	public void TheStopPanelAddsATruckInvertsAndRemovesTheLine()
+	{
+		CLine line = TruckLine(out int2 start, out int2 end);
+		Game.Do(ClickOn(start));
+		var panel = Game.Scene<SSceneHud_Selection>().uiSelection;
+		int trucks = line.vehicles.Count;
+		panel.valueModifiable.buttonAdd.onClick.Invoke();
+		Assert.Equal(trucks + 1, line.vehicles.Count);
+		panel.vehicles.btInverse.onClick.Invoke();
+		Assert.Equal(end, line.stops[0].coords);
+		int lines = GWays.lines.Count(l => l != null);
+		panel.vehicles.btDestroy.onClick.Invoke();
+		Assert.Equal(lines - 1, GWays.lines.Count(l => l != null));
+		Game.Do("key Escape");
+	}
+
+	// A depot built and selected, and a free spot away from it.
+	static (int2 spot, int2 to) SelectedDepot()
+	{
+		Clear("depot 5");
+		int2 spot = FreeLandSpot(2);
+		Build(Item("depot"), spot);
+		Unpick();
+		Game.Do("frames 20", MouseOn(spot), "frames 1", "click", "frames 1");  // not a double click, which selects all the depots
+		if (Game.Scene<SScenePopup>().Active)
+			Game.Do("key Escape");   // the depot asks for its item first
+		Assert.Single(SSingleton<SSelection>.Inst.selection);
+		int2 to = HexesNearFocus(c => FreeLand(c) && World.GetNeighborsCoordsRange(c, 1, false).All(FreeLand)
+			&& !World.GetNeighborsCoordsRange(spot, 3, true).Contains(c)).First();
+		return (spot, to);
+	}
+
+	[Fact] // J31
+	public void CtrlCDuplicatesTheSelectionWhereThePlayerClicksAndCtrlXMovesIt()
+	{
+		var (spot, to) = SelectedDepot();
+		Game.Do("hold LeftControl", "key C", "release LeftControl");
+		Assert.Equal(GScene3D.ActionModes.Duplicate, GScene3D.actionMode);
+		Game.Do(ClickOn(to));
+		Assert.Same(Item("depot"), World.GetContent(to));
+		Assert.Same(Item("depot"), World.GetContent(spot));
+		Game.Do("key Escape");
+		SSingleton<SSelection>.Inst.UnselectAll();
+		Game.Do(ClickOn(spot));
+		Game.Do("hold LeftControl", "key X", "release LeftControl");
+		Assert.Equal(GScene3D.ActionModes.Drag, GScene3D.actionMode);
+		int2 free = HexesNearFocus(c => FreeLand(c) && !World.GetNeighborsCoordsRange(to, 2, true).Contains(c)
+			&& World.GetNeighborsCoordsRange(c, 1, false).All(FreeLand)).First();
+		Game.Do(ClickOn(free));
+		Assert.Same(Item("depot"), World.GetContent(free));
+		Assert.Null(World.GetContent(spot));
+	}
+
+	[Fact] // J32
+	public void ShiftCExportsTheSelectionAndShiftVImportsIt()
+	{
+		var (spot, to) = SelectedDepot();
+		Game.Do("hold LeftShift", "key C", "release LeftShift");
+		Game.Do("key Escape");
+		SSingleton<SSelection>.Inst.UnselectAll();
+		Game.Do(MouseOn(to), "frames 1", "hold LeftShift", "key V", "release LeftShift");
+		Assert.Equal(GScene3D.ActionModes.Duplicate, GScene3D.actionMode);
+		Game.Do(ClickOn(to));
+		Assert.Same(Item("depot"), World.GetContent(to));
+		Game.Do("key Escape");
+
+		var otherProgram = new TextEditor { text = "not a selection" };
+		otherProgram.SelectAll();
+		otherProgram.Copy();
+		string output = Game.OutputOf("hold LeftShift", "key V", "release LeftShift");
+		Assert.Contains(SLoc.Get("Message_PasteFromClipboardInvalid"), output);
 	}
 }

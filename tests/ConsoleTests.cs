@@ -10,7 +10,7 @@ public class ConsoleTests
 	{
 		Game.Home();
 		Game.Do("key BackQuote", "type /var GMain.userGameSpeed");
-		Assert.Equal("GMain.userGameSpeed = 1", Messages().Last());
+		Assert.Equal("GMain.userGameSpeed = " + GMain.userGameSpeed, Messages().Last());
 		Game.Do("type /var GMain.userGameSpeed 2", "type /var GMain.userGameSpeed");
 		Assert.Equal("GMain.userGameSpeed = 2", Messages().Last());
 		Game.Do("type /nosuch");

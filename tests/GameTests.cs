@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class GameTests
@@ -8,7 +9,7 @@ public class GameTests
 	public void EscapeOpensThePauseMenuWhichPausesTheGame()
 	{
 		Game.Planet();
-		Game.Do("key Escape", "key Escape", "key Escape");
+		Game.Do("key Escape");
 		Assert.True(Game.Scene<SScenePause>().Active);
 		double t = GMain.simuPlanetTime;
 		Game.Do("frames 10");
@@ -82,5 +83,61 @@ public class GameTests
 	{
 		Game.Planet();
 		Assert.StartsWith("ach_first_container: ", Game.Console("/stats"));
+	}
+
+	[Fact] // J39
+	public void TheBirdFollowedInDevModeIsFlownWithEAndLeftWithEscape()
+	{
+		Game.Planet();
+		Game.Console("/var GGame.debugDevMode true");
+		AnimalInfos birds = GEnvironmentFX.animals.First(a => a.canFly);
+		float o2 = birds.o2Minimum;
+		birds.o2Minimum = 0;    // oxygen enough for birds
+		try
+		{
+			Game.Do("frames 2", "key B");
+			Assert.Equal(GScene3D.ActionModes.Animal, GScene3D.actionMode);
+			Transform bird = SSingleton<SEnvironmentFXAnimals>.Inst.bird.gameObject.transform;
+			Game.Do("key E");
+			Assert.IsType<CinematicAnimalControl>(Game.Scene<SSceneCinematic>().Current);
+			Assert.True(GGame.isAnimalMode);
+			Vector3 from = bird.position;
+			Game.Do("hold W", "frames 30", "release W");
+			Assert.NotEqual(from, bird.position);
+			Game.Do("key Escape");
+			Assert.False(GGame.isAnimalMode);
+			Assert.Null(Game.Scene<SSceneCinematic>().Current);
+		}
+		finally { birds.o2Minimum = o2; Game.Console("/var GGame.debugDevMode false"); }
+	}
+
+	[Fact] // J53
+	public void DevModeSpeedsThePlanetWithPageUpAndTheConsoleShowsDepotPriorities()
+	{
+		Game.Planet();
+		Game.Console("/var GGame.debugDevMode true");
+		try
+		{
+			Game.Do("hold PageUp", "frames 1");
+			Assert.Equal(10, GMain.simuPlanetTime_Scale);
+			Game.Do("release PageUp", "frames 1");
+			Assert.Equal(1, GMain.simuPlanetTime_Scale);
+			bool priorities = SSceneDebug.Inst.debugPriority;
+			Assert.Equal("Show depots priority:" + !priorities, Game.Console("/debugprio"));
+			Assert.Equal(!priorities, SSceneDebug.Inst.debugPriority);
+		}
+		finally { Game.Console("/var GGame.debugDevMode false"); }
+	}
+
+	[Fact] // J22
+	public void TheHudTogglesTheMinimapWhichLabelsTheCities()
+	{
+		Game.Planet();
+		Game.Do("press SSceneHud.OnToggle_Minimap false");
+		Assert.False(Game.Scene<SSceneHud_Minimap>().Active);
+		Game.Do("press SSceneHud.OnToggle_Minimap true", "frames 2");
+		Assert.True(Game.Scene<SSceneHud_Minimap>().Active);
+		string[] labels = Game.Scene<SSceneHud_Minimap>().GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
+		Assert.Contains(labels, l => l.EndsWith(GGame.cities[0].name));
 	}
 }

@@ -56,4 +56,27 @@ public class MenuTests
 		Assert.Contains("Getting best wordle words ...", output);
 		Assert.Contains("- Best wordle words", output);
 	}
+
+	[Fact] // J54
+	public void TheKioskTrailerPlaysAfterFiveIdleSecondsAndAKeyStopsIt()
+	{
+		Game.Home();
+		SSceneTrailer trailer = Game.Scene<SSceneTrailer>();
+		long cycle = trailer.cycleLength;
+		GGame.isPGW = true;
+		trailer.Activate(); // as the kiosk build starts
+		trailer.cycleLength = 1;    // every second of the show's cycle may start the trailer
+		try
+		{
+			Game.Console("/right");
+			Assert.Equal(SSceneTrailer.Side.Right, trailer.side);
+			Game.Do("key Space", "frames 200");
+			Assert.False(trailer.videoPlayer.isPlaying);
+			Game.Do("frames 200");  // 5 s idle
+			Assert.True(trailer.videoPlayer.isPlaying);
+			Game.Do("key A");
+			Assert.False(trailer.videoPlayer.isPlaying);
+		}
+		finally { GGame.isPGW = false; trailer.cycleLength = cycle; trailer.Deactivate(); }
+	}
 }

@@ -3,6 +3,33 @@ using Xunit;
 
 public class StoryTests
 {
+	[Fact] // J37
+	public void ANewPlanetOpensOnTheIntroWhichEscapeSkips()
+	{
+		string output = Game.Planet();  // generated, then Escape while a cinematic plays
+		Assert.Contains("Play IntroCinematicText", output);
+		Assert.Null(Game.Scene<SSceneCinematic>().Current);
+		Assert.True(Game.Scene<SSceneHud>().Active);
+	}
+
+	[Fact] // J20
+	public void AStoryDialogTypesItsTextThenNextCompletesAndClosesIt()
+	{
+		Game.Planet();
+		CDialog welcome = GGame.dialogs[0];
+		welcome.isComplete = false; // to be read again (once a level-complete message is gone)
+		SSceneDialogV2 dialog = Game.Scene<SSceneDialogV2>();
+		for (int i = 0; i < 400 && !(dialog.IsOpen() && dialog.textDialog.text.Length > 0); i++)
+			Game.Do("frames 1");
+		Assert.True(dialog.IsOpen());
+		Assert.NotEqual(welcome.textLocalized, dialog.textDialog.text);   // typed letter by letter
+		Game.Do("press SSceneDialogV2.OnClickNext");
+		Assert.Equal(welcome.textLocalized, dialog.textDialog.text);
+		Game.Do("press SSceneDialogV2.OnClickNext");
+		Assert.False(dialog.IsOpen());
+		Assert.True(welcome.isComplete);
+	}
+
 	[Fact] // J41, J38
 	public void TheConsoleRenamesThePlanetAndTheCameraFollowsAHex()
 	{

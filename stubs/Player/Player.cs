@@ -18,11 +18,13 @@ public class Player
 	bool _quit;
 
 	// Every SScene class is a scene named after it without the leading 'S'; scene 0 is Scene3D, which also carries SMain.
+	// Then the HUD, which opens the pause menu on Escape: SScenesManager asks the last scenes first, so every other screen
+	// (cinematic, dialog, console, popups...) takes Escape before it.
 	public static List<(string name, Type[] components)> BuildScenes()
 	{
 		var scenes = Game.GetTypes()
 			.Where(t => t.IsSubclassOf(typeof(SScene)) && !t.IsAbstract && !t.IsGenericType)
-			.OrderBy(t => t.Name == "SScene3D" ? "" : t.Name, StringComparer.Ordinal)
+			.OrderBy(t => t.Name == "SScene3D" ? 0 : t.Name == "SSceneHud" ? 1 : 2).ThenBy(t => t.Name, StringComparer.Ordinal)
 			.Select(t => (t.Name.Substring(1), t.Name == "SScene3D" ? new[] { t, Game.GetType("SMain") } : new[] { t }))
 			.ToList();
 		return scenes;

@@ -143,7 +143,7 @@ public class IntroCinematicText : Cinematic
 public class IntroCinematicCamera : Cinematic
 {
     public float fov = 60f;
-    public float distanceFromPlanet;
+    public float distanceFromPlanet = 1f; // a value of the scene; 1 keeps the zoom where the scene is absent (log10(0) made the camera NaN)
     public AnimationCurve distanceOverTime;
     public AnimationCurve angleOverTime;
     public float skyboxRotationOffset = 10f;

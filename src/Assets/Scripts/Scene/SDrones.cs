@@ -28,7 +28,11 @@ public class SDrones : SSingleton<SDrones>
                 drone.UpdateDepotPriority_02s();
         }
         for (int i = 0; i < GDrones.drones.Count; i++)
-            GDrones.drones[i].Draw();
+        {
+            int2 c = GDrones.drones[i].depotCoords;
+            if (GHexes.modelsContent[c.x, c.y]?.Count != 0) // not while the depot's models wait to be spawned again
+                GDrones.drones[i].Draw();
+        }
         SDebug.FPS_End();
     }
 

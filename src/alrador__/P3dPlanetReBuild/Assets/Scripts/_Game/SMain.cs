@@ -71,7 +71,10 @@ public class SMain : MonoBehaviour
         }
         SScenesManager.Inst.UpdateAllScenes();
         if (GGame.isPlaying)
+        {
+            SSceneCinematic.Inst.UpdateJustBeforeCamera();
             SCamera.Inst.Update();
+        }
         SStore.Inst.Update();
         SSounds.Inst.Update();
         SMusics.Inst.Update();
