@@ -75,7 +75,7 @@ public class ProductionTests
 	public void ACitySuppliedGrowsThenShrinksWithoutSupplies()
 	{
 		Clear();
-		CCity city = GGame.cities.First();
+		CCity city = GGame.cities.Last();  // away from the first city, where the other tests build supply centres
 		double pop = city.population;
 		try
 		{
@@ -139,5 +139,22 @@ public class ProductionTests
 			Assert.Equal(spot, GCamera.focusCoords);
 		}
 		finally { GHexes.water[spot.x, spot.y] = 0f; }
+	}
+
+	[Fact] // J43: a supply centre next to a city hands it the goods it holds (as the depots' drones fill it)
+	public void ASupplyCentreNextToACityHandsItsGoodsToTheCity()
+	{
+		Clear("cityIn 1");
+		var centre = Item<CItem_ContentCityInOut>("cityIn");
+		int2 spot = HexesNearFocus(c => FreeLand(c) && World.GetNeighborsCoordsRange(c, 1, false).Any(n => World.GetContent(n) is CItem_ContentCity)).First();
+		Build(centre, spot);
+		Unpick();
+		CCity city = centre.GetInOutData(spot).city;
+		CStack goods = centre.GetStacks(spot).GetStack(false, 0);
+		goods.Add(goods.nbMax);
+		int full = goods.nb;
+		Game.Fast(300);
+		Assert.True(goods.nb < full, "goods taken");
+		Assert.True(city.GetInOutData(false).score > 0);
 	}
 }
