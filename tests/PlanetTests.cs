@@ -39,7 +39,7 @@ public class PlanetTests
 		Game.Planet();
 		float[] altitudes = GHexes.altitude.Cast<float>().ToArray();
 		Game.Do("press SSceneHud.OnClick_Pause", "press SScenePause.OnClick_SaveAndQuitToMenu");
-		int seed = GWorld.randomSeed;
+		int seed = GWorld.randomSeed, resources = GPlanetOptions.resources.value;
 		GWorld.randomSeed = seed + 1;   // as the clock gives another seed at each start
 		Game.Do("press SSceneHome.OnClick_Play", "press SScenePlay.OnNew", "press SSceneNewPlanet.OnClick_OptionResources 4", "press SSceneNewPlanet.OnClick_Start");
 		for (int i = 0; i < 400 && !GGame.isPlaying; i++)
@@ -48,6 +48,8 @@ public class PlanetTests
 		Assert.True(GGame.isPlaying);
 		Assert.Equal(4, GPlanetOptions.resources.value);
 		Assert.NotEqual(altitudes, GHexes.altitude.Cast<float>().ToArray());
+		GPlanetOptions.resources.value = resources;
+		Game.Home();    // the next tests play the usual planet
 	}
 
 	[Fact] // J14

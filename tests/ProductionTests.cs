@@ -157,4 +157,29 @@ public class ProductionTests
 		Assert.True(goods.nb < full, "goods taken");
 		Assert.True(city.GetInOutData(false).score > 0);
 	}
+
+	[Fact] // J28: a site that builds an item (no containers out) waits while the owned item is at its limit
+	public void AConstructionSiteWaitsWhileItsOutputIsAtItsLimit()
+	{
+		Clear();
+		Game.Console("/spaceliftAdd");
+		int2 site = SSpaceLift.Inst.coordsOnPlanet;
+		var builder = (CItem_ContentFactory)GItems.spaceliftBase;
+		foreach (CStack input in builder.GetStacks(site).stacks)
+			input.Add(input.nbMax); // the drones brought the iron and goods
+		CItem lift = builder.GetRecipe(site).outputs[0].item;
+		int progress = builder.dataProgress.GetValue(site);
+		lift.nbOwnedMax = lift.nbOwned;
+		try
+		{
+			Game.Do("frames 30");
+			Assert.Equal(progress, builder.dataProgress.GetValue(site));
+		}
+		finally { lift.nbOwnedMax = -1; }
+		Game.Do("frames 30");
+		Assert.True(builder.dataProgress.GetValue(site) > progress);
+		foreach (CStack input in builder.GetStacks(site).stacks)
+			input.nb = 0;
+		builder.dataProgress.SetValue(site, progress);  // the site stays a site for the space lift test
+	}
 }
