@@ -225,4 +225,27 @@ public class BuildTests
 		string output = Game.OutputOf("hold LeftShift", "key V", "release LeftShift");
 		Assert.Contains(SLoc.Get("Message_PasteFromClipboardInvalid"), output);
 	}
+
+	[Fact] // J29: Backspace deletes what is selected
+	public void BackspaceDeletesTheSelectedBuilding()
+	{
+		var (spot, _) = SelectedDepot();
+		Game.Do("key Backspace");
+		Assert.Null(World.GetContent(spot));
+		Assert.Empty(SSingleton<SSelection>.Inst.selection);
+	}
+
+	[Fact] // J29: a stop whose line has trucks is deleted only with Shift held
+	public void AStopWithTrucksIsDeletedOnlyWithShift()
+	{
+		TruckLine(out int2 start, out int2 _);
+		Game.Do("key Delete");
+		string output = Game.OutputOf(ClickOn(start));
+		Assert.IsAssignableFrom<CItem_WayStop>(World.GetContent(start));
+		Assert.Contains(SLoc.Get("Message_NeedShiftToDestroy"), output);
+		Game.Do("hold LeftShift");
+		Game.Do(ClickOn(start));
+		Game.Do("release LeftShift", "key Delete");
+		Assert.False(World.GetContent(start) is CItem_WayStop);
+	}
 }
