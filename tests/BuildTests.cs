@@ -25,10 +25,7 @@ public class BuildTests
 		Clear("depot 5");
 		CItem depot = Item("depot");
 		int owned = depot.nbOwned;
-		PickItem(depot);
-		int2 spot = FreeLandSpot();
-		Game.Do(ClickOn(spot));
-		Assert.Same(depot, World.GetContent(spot));
+		Build(depot, FreeLandSpot());
 		Assert.Equal(owned - 1, depot.nbOwned);
 		Game.Do("key Escape");
 	}
@@ -55,9 +52,8 @@ public class BuildTests
 	{
 		Clear("depot 5");
 		CItem depot = Item("depot");
-		PickItem(depot);
 		int2 spot = FreeLandSpot();
-		Game.Do(ClickOn(spot));
+		Build(depot, spot);
 		Unpick();
 		int owned = depot.nbOwned;
 		Game.Do("key Delete");
@@ -73,10 +69,8 @@ public class BuildTests
 	public void ClickingABuildingSelectsItAndShowsItsPanel()
 	{
 		Clear("depot 5");
-		CItem depot = Item("depot");
 		int2 spot = FreeLandSpot();
-		PickItem(depot);
-		Game.Do(ClickOn(spot));
+		Build(Item("depot"), spot);
 		Unpick();
 		Game.Do(ClickOn(spot));
 		Assert.Contains(SSingleton<SSelection>.Inst.selection, s => s.coords == spot);
@@ -93,15 +87,27 @@ public class BuildTests
 	{
 		Clear("depot 5");
 		CItem depot = Item("depot");
-		PickItem(depot);
 		int2 spot = FreeLandSpot();
-		Game.Do(ClickOn(spot));
-		Assert.Same(depot, World.GetContent(spot));
+		Build(depot, spot);
 		Unpick();
 		Game.Do("hold LeftControl", "key Z", "release LeftControl");
 		Assert.Null(World.GetContent(spot));
 		Game.Do("hold LeftControl", "hold LeftShift", "key Z", "release LeftShift", "release LeftControl");
 		Assert.Same(depot, World.GetContent(spot));
+	}
+
+	// A free land hex at that distance from the start.
+	static int2 FreeLandAt(int2 start, int distance) => HexesNearFocus(c => FreeLand(c)
+		&& World.GetNeighborsCoordsRange(start, distance, false).Contains(c)
+		&& !World.GetNeighborsCoordsRange(start, distance - 1, true).Contains(c)).First();
+
+	// Roads and lines: the item picked, then a click on each end.
+	static void ClickBothEnds(CItem item, int2 start, int2 end)
+	{
+		PickItem(item);
+		Game.Do(ClickOn(start));
+		Game.Do(MouseOn(end), "frames 2", "click", "frames 1");
+		Unpick();
 	}
 
 	[Fact] // J34
@@ -110,12 +116,8 @@ public class BuildTests
 		Clear("road 20");
 		CItem road = Item("road");
 		int2 start = FreeLandSpot();
-		int2 end = HexesNearFocus(c => FreeLand(c) && World.GetNeighborsCoordsRange(start, 3, false).Contains(c)
-			&& !World.GetNeighborsCoordsRange(start, 2, true).Contains(c)).First();
-		PickItem(road);
-		Game.Do(ClickOn(start));
-		Game.Do(MouseOn(end), "frames 2", "click", "frames 1");
-		Unpick();
+		int2 end = FreeLandAt(start, 3);
+		ClickBothEnds(road, start, end);
 		Assert.Same(road, World.GetContent(start));
 		Assert.Same(road, World.GetContent(end));
 	}
@@ -125,18 +127,10 @@ public class BuildTests
 	{
 		Clear("road 20", "truck 4", "truckStop 4");
 		start = FreeLandSpot();
-		int2 from = start;
-		end = HexesNearFocus(c => FreeLand(c) && World.GetNeighborsCoordsRange(from, 4, false).Contains(c)
-			&& !World.GetNeighborsCoordsRange(from, 3, true).Contains(c)).First();
-		PickItem(Item("road"));
-		Game.Do(ClickOn(start));
-		Game.Do(MouseOn(end), "frames 2", "click", "frames 1");
-		Unpick();
+		end = FreeLandAt(start, 4);
+		ClickBothEnds(Item("road"), start, end);
 		int lines = GWays.lines.Count(l => l != null);
-		PickItem(Item("truck"));
-		Game.Do(ClickOn(start));
-		Game.Do(MouseOn(end), "frames 2", "click", "frames 1");
-		Unpick();
+		ClickBothEnds(Item("truck"), start, end);
 		Assert.Equal(lines + 1, GWays.lines.Count(l => l != null));
 		return GWays.lines.Last(l => l != null);
 	}

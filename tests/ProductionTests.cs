@@ -145,6 +145,7 @@ public class ProductionTests
 	public void ASupplyCentreNextToACityHandsItsGoodsToTheCity()
 	{
 		Clear("cityIn 1");
+		Game.Do("key Alpha2");  // the second city, away from where the other tests build
 		var centre = Item<CItem_ContentCityInOut>("cityIn");
 		int2 spot = HexesNearFocus(c => FreeLand(c) && World.GetNeighborsCoordsRange(c, 1, false).Any(n => World.GetContent(n) is CItem_ContentCity)).First();
 		Build(centre, spot);

@@ -29,6 +29,14 @@ public class TerraformTests
 		Unpick();
 	}
 
+	// A creative tool picked, used on a hex, put back.
+	static void UseCreative(CItem tool, int2 c)
+	{
+		PickCreative(tool);
+		Game.Do(ClickOn(c));
+		Unpick();
+	}
+
 	[Fact] // J50
 	public void CreativeToolsAddWaterAndCreateACity()
 	{
@@ -38,35 +46,26 @@ public class TerraformTests
 		try
 		{
 			int2 spot = FreeLandSpot(2);
-			PickCreative(Item("creativeWaterAdd"));
-			Game.Do(ClickOn(spot));
-			Unpick();
+			UseCreative(Item("creativeWaterAdd"), spot);
 			var wet = World.GetNeighborsCoordsRange(spot, 2, true).ToList();
 			Assert.True(wet.Sum(c => GHexes.water[c.x, c.y]) > 0.9f);
-			PickCreative(Item("creativeWaterRemove"));
-			Game.Do(ClickOn(spot));
-			Unpick();
+			UseCreative(Item("creativeWaterRemove"), spot);
 			Assert.True(wet.Sum(c => GHexes.water[c.x, c.y]) < 0.1f);
 
 			int cities = GGame.cities.Count;
 			int2 spot2 = HexesNearFocus(c => FreeLand(c) && World.GetNeighborsCoordsRange(c, 1, true).All(FreeLand)
 				&& !World.GetNeighborsCoordsRange(spot, 4, true).Contains(c)).First();
-			PickCreative(Item("creativeCityAdd"));
-			Game.Do(ClickOn(spot2));
-			Unpick();
+			UseCreative(Item("creativeCityAdd"), spot2);
 			Assert.Equal(cities + 1, GGame.cities.Count);
 			Assert.NotNull(SSingleton<SGame>.Inst.GetCity(spot2));
 
-			PickCreative(Item("creativeCityRemove"));
-			Game.Do(ClickOn(spot2));
-			Unpick();
+			UseCreative(Item("creativeCityRemove"), spot2);
 			Assert.Equal(cities, GGame.cities.Count);
 
 			CItem depot = Item("depot");   // all free: built with none owned
 			depot.nbOwned = 0;
 			GCreativeMode.allFree.value = 1;
-			PickItem(depot);
-			Game.Do(ClickOn(spot2));
+			Build(depot, spot2);
 			Unpick();
 			Assert.Same(depot, World.GetContent(spot2));
 		}
@@ -82,8 +81,7 @@ public class TerraformTests
 			.Count(n => FreeLand(n) && World.GetGround(n) is CItem_GroundDirt) >= 6).First();
 		if (farm.IsItemUnlocked())
 		{
-			PickItem(farm);
-			Game.Do(ClickOn(spot));
+			Build(farm, spot);
 			Unpick();
 		}
 		else
@@ -106,9 +104,7 @@ public class TerraformTests
 		GCreativeMode.creativeOn = true;
 		try
 		{
-			PickCreative(Item("creativePaintGrass"));
-			Game.Do(ClickOn(spot));
-			Unpick();
+			UseCreative(Item("creativePaintGrass"), spot);
 		}
 		finally { GCreativeMode.creativeOn = false; }
 		var painted = World.GetNeighborsCoordsRange(spot, 2, true).ToList();
