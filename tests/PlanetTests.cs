@@ -33,23 +33,21 @@ public class PlanetTests
 		finally { store.SetValue(null, owned); }
 	}
 
-	[Fact] // J3
-	public void AnotherStartWithOtherOptionsGivesAnotherPlanet()
+	[Fact] // J3: the mountains choice, from "Very few" to "Very many", on the same seed
+	public void TheMountainsChoiceGivesFewerOrMoreMountains()
 	{
 		Game.Planet();
-		float[] altitudes = GHexes.altitude.Cast<float>().ToArray();
-		Game.Do("press SSceneHud.OnClick_Pause", "press SScenePause.OnClick_SaveAndQuitToMenu");
-		int seed = GWorld.randomSeed, resources = GPlanetOptions.resources.value;
-		GWorld.randomSeed = seed + 1;   // as the clock gives another seed at each start
-		Game.Do("press SSceneHome.OnClick_Play", "press SScenePlay.OnNew", "press SSceneNewPlanet.OnClick_OptionResources 4", "press SSceneNewPlanet.OnClick_Start");
-		for (int i = 0; i < 400 && !GGame.isPlaying; i++)
-			Game.Do("frames 5");
-		GWorld.randomSeed = seed;
-		Assert.True(GGame.isPlaying);
-		Assert.Equal(4, GPlanetOptions.resources.value);
-		Assert.NotEqual(altitudes, GHexes.altitude.Cast<float>().ToArray());
-		GPlanetOptions.resources.value = resources;
-		Game.Home();    // the next tests play the usual planet
+		var mountains = new System.Collections.Generic.Dictionary<int, int>();
+		foreach (int option in new[] { 0, 4, 2 })   // the usual planet comes last: the next tests play it
+		{
+			Game.Do("press SSceneHud.OnClick_Pause", "press SScenePause.OnClick_SaveAndQuitToMenu");
+			Game.Do("press SSceneHome.OnClick_Play", "press SScenePlay.OnNew", "press SSceneNewPlanet.OnClick_OptionMountains " + option, "press SSceneNewPlanet.OnClick_Start");
+			for (int i = 0; i < 400 && !GGame.isPlaying; i++)
+				Game.Do("frames 5");
+			Assert.Equal(option, GPlanetOptions.mountains.value);
+			mountains[option] = int.Parse(System.Text.RegularExpressions.Regex.Match(Game.Console("/locate mountain"), @"over (\d+)").Groups[1].Value);
+		}
+		Assert.True(mountains[0] < mountains[2] && mountains[2] < mountains[4], string.Join(", ", mountains));
 	}
 
 	[Fact] // J14

@@ -406,7 +406,7 @@ public static class SDll
         }
         var sorted = new List<Pair>(_pairs);
         sorted.Sort((p, q) => q.conv.CompareTo(p.conv));
-        int nbMountains = (int)(Mathf.Clamp01(mountainRatio * mountainsModifier) * sorted.Count);
+        int nbMountains = (int)(Mathf.Clamp01(mountainRatio / mountainsModifier) * sorted.Count);
         int nbHills = (int)(transitionRatio * sorted.Count);
         for (int i = 0; i < sorted.Count; i++)
         {
