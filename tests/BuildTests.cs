@@ -82,6 +82,25 @@ public class BuildTests
 		Assert.Empty(SSingleton<SSelection>.Inst.selection);
 	}
 
+	[Fact] // J30: a drag with the left button over buildings selects them
+	public void ARectangleDragSelectsTheBuildingsInIt()
+	{
+		Clear("depot 5");
+		int2 a = FreeLandSpot(2), b = FreeLandAt(a, 2);
+		Build(Item("depot"), a);
+		Build(Item("depot"), b);
+		Unpick();
+		Vector3 pa = Camera.main.WorldToScreenPoint(GHexes.Pos(a)), pb = Camera.main.WorldToScreenPoint(GHexes.Pos(b));
+		string output = Game.OutputOf($"mouse {Mathf.Min(pa.x, pb.x) - 60} {Mathf.Min(pa.y, pb.y) - 60}", "hold Mouse0",
+			$"mouse {Mathf.Max(pa.x, pb.x) + 60} {Mathf.Max(pa.y, pb.y) + 60}", "frames 3");
+		Assert.Equal(GScene3D.ActionModes.RectSelect, GScene3D.actionMode);
+		output += Game.OutputOf("release Mouse0", "frames 1");
+		Assert.DoesNotContain("Exception", output);
+		Assert.Contains(SSingleton<SSelection>.Inst.selection, s => s.coords == a);
+		Assert.Contains(SSingleton<SSelection>.Inst.selection, s => s.coords == b);
+		Game.Do("key Escape");
+	}
+
 	[Fact] // J33
 	public void CtrlZUndoesABuildAndCtrlShiftZRedoesIt()
 	{
@@ -95,11 +114,6 @@ public class BuildTests
 		Game.Do("hold LeftControl", "hold LeftShift", "key Z", "release LeftShift", "release LeftControl");
 		Assert.Same(depot, World.GetContent(spot));
 	}
-
-	// A free land hex at that distance from the start.
-	static int2 FreeLandAt(int2 start, int distance) => HexesNearFocus(c => FreeLand(c)
-		&& World.GetNeighborsCoordsRange(start, distance, false).Contains(c)
-		&& !World.GetNeighborsCoordsRange(start, distance - 1, true).Contains(c)).First();
 
 	// Roads and lines: the item picked, then a click on each end.
 	static void ClickBothEnds(CItem item, int2 start, int2 end)

@@ -34,6 +34,11 @@ public static class Building
 	public static int2 FreeLandSpot(int margin = 1) => HexesNearFocus(c => FreeLand(c)
 		&& World.GetNeighborsCoordsRange(c, margin, false).All(FreeLand)).First();
 
+	// A free land hex at that distance from the start.
+	public static int2 FreeLandAt(int2 start, int distance) => HexesNearFocus(c => FreeLand(c)
+		&& World.GetNeighborsCoordsRange(start, distance, false).Contains(c)
+		&& !World.GetNeighborsCoordsRange(start, distance - 1, true).Contains(c)).First();
+
 	// The planet with nothing picked nor selected, after the console gave the items, the camera on the first city.
 	public static void Clear(params string[] gives)
 	{

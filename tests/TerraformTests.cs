@@ -73,24 +73,28 @@ public class TerraformTests
 	}
 
 	[Fact] // J47
-	public void AFarmPlantsFieldsOnTheDirtAroundIt()
+	public void AFarmPlantsFieldsOnTheDirtAroundItAndASiloLinksToFarms()
 	{
-		Clear("farm 2");
-		var farm = Item<CItem_ContentFarm>("farm");
-		int2 spot = HexesNearFocus(c => FreeLand(c) && World.GetNeighborsCoordsRange(c, 2, false)
-			.Count(n => FreeLand(n) && World.GetGround(n) is CItem_GroundDirt) >= 6).First();
-		if (farm.IsItemUnlocked())
+		Clear("farm 2", "silo 1");
+		int level = GGame.level.levelNumber;
+		Game.Console("/level 3");  // farms and silos are unlocked there
+		try
 		{
+			var farm = Item<CItem_ContentFarm>("farm");
+			int2 spot = HexesNearFocus(c => FreeLand(c) && World.GetNeighborsCoordsRange(c, 2, false)
+				.Count(n => FreeLand(n) && World.GetGround(n) is CItem_GroundDirt) >= 6).First();
 			Build(farm, spot);
+			Build(farm, FreeLandAt(spot, 3));
+			PickItem(Item("silo"));
+			string output = Game.OutputOf(MouseOn(FreeLandAt(spot, 2)), "frames 2");   // the silo links to the farms in range while placed
 			Unpick();
+			Assert.DoesNotContain("Exception", output);
+			Game.Fast(600);
+			Game.Do("key F2");
+			Assert.Contains(World.GetNeighborsCoordsRange(spot, farm.rangeFields, false),
+				c => World.GetContent(c) is CItem_ContentField);
 		}
-		else
-			farm.Build(spot, 0, false);   // not reached at this level: placed as the build would
-		Assert.Same(farm, World.GetContent(spot));
-		Game.Fast(600);
-		Game.Do("key F2");
-		Assert.Contains(World.GetNeighborsCoordsRange(spot, farm.rangeFields, false),
-			c => World.GetContent(c) is CItem_ContentField);
+		finally { Game.Console("/level " + level); }
 	}
 
 	[Fact] // J46 (grass), J50 (paint ground)

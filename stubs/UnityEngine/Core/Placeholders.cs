@@ -65,8 +65,8 @@ namespace UnityEngine
                     if (!IsSerialized(f)) continue;
                     object v = f.GetValue(target);
                     if (v == null) v = Make(f.FieldType, f.Name, owner, depth);
-                    else if (f.FieldType.IsValueType && IsGame(f.FieldType) && f.FieldType.IsDefined(typeof(SerializableAttribute), false) && depth < MaxDepth)
-                        FillFields(v, f.FieldType, owner, depth + 1);   // boxed struct, set back below
+                    else if (IsGame(f.FieldType) && f.FieldType.IsDefined(typeof(SerializableAttribute), false) && depth < MaxDepth)
+                        FillFields(v, f.FieldType, owner, depth + 1);   // boxed struct (set back below) or instance made by the field's initialiser
                     else continue;
                     if (v != null) f.SetValue(target, v);
                 }

@@ -34,7 +34,7 @@ namespace UnityEngine
 
     public sealed class LineRenderer : Renderer
     {
-        Vector3[] _positions = new Vector3[0];
+        Vector3[] _positions = { Vector3.zero, Vector3.forward };    // as Unity makes it
 
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
