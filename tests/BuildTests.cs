@@ -65,6 +65,25 @@ public class BuildTests
 		Assert.False(Game.Scene<SSceneHud_ItemsBars>().IsDeleteOn());
 	}
 
+	[Fact] // J29, J31: a city is neither deleted nor moved
+	public void ACityIsNeitherDeletedNorCutAndMoved()
+	{
+		Clear();
+		int2 center = GGame.cities[0].center;
+		CItem city = World.GetContent(center);
+		int owned = city.nbOwned;
+		Game.Do("key Delete");
+		Game.Do(ClickOn(center));
+		Game.Do("key Delete");
+		Assert.Same(city, World.GetContent(center));
+		Assert.Equal(owned, city.nbOwned);
+		Game.Do(ClickOn(center));
+		Game.Do("hold LeftControl", "key X", "release LeftControl");
+		Assert.NotEqual(GScene3D.ActionModes.Drag, GScene3D.actionMode);
+		Game.Do("key Escape");
+		Assert.Same(city, World.GetContent(center));
+	}
+
 	[Fact] // J30
 	public void ClickingABuildingSelectsItAndShowsItsPanel()
 	{
