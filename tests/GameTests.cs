@@ -59,13 +59,24 @@ public class GameTests
 		Assert.NotEqual(before.alpha, GCamera.focusPosition.alpha);
 	}
 
-	[Fact] // J48
-	public void TheConsolePlacesTheSpaceLift()
+	[Fact] // J48: the site is placed as the level whose objective is the space lift begins
+	public void TheSpaceLiftSiteIsPlacedAsItsLevelBegins()
 	{
 		Game.Planet();
-		Game.Console("/spaceliftAdd");
-		Assert.True(SSpaceLift.Inst.coordsOnPlanet.Positive);
-		Assert.Equal(GItems.spaceliftBase.id, GHexes.contentId[SSpaceLift.Inst.coordsOnPlanet.x, SSpaceLift.Inst.coordsOnPlanet.y]);
+		int level = GGame.level.levelNumber;
+		CLevel before = GGame.levels.First(l => SGame.Inst.GetLevel(l.levelNumber + 1)?.objective is CCondition_FinishSpaceLiftRecipe);
+		Game.Console("/level " + before.levelNumber);
+		try
+		{
+			Assert.True(SSpaceLift.Inst.coordsOnPlanet.Negative);
+			Game.Console("/level up");
+			Game.Do("frames 2");
+			int2 site = SSpaceLift.Inst.coordsOnPlanet;
+			Assert.True(site.Positive);
+			Assert.Equal(GItems.spaceliftBase.id, GHexes.contentId[site.x, site.y]);
+			Assert.Contains(Game.Scene<SSceneHud_Minimap>().GetComponentsInChildren<Text>(), t => t.text == SLoc.Get("ITEM_NAME_spacelift"));
+		}
+		finally { Game.Console("/level " + level); }
 	}
 
 	[Fact] // J49

@@ -29,6 +29,7 @@ public class SMain : MonoBehaviour
         SViewBlocks.Inst.Init();
         SViewClouds.Inst.Init();
         SViewWaterflow.Inst.Init();
+        SGame.Inst.EventLevelUp += () => { if (GGame.level.objective is CCondition_FinishSpaceLiftRecipe) SSpaceLift.Inst.PlaceSpaceLiftIFP(); };
     }
 
     void Start()
