@@ -36,6 +36,21 @@ public class OptionsTests
 		Assert.Equal(0, PlayerPrefs.GetInt("OPTION_vsync"));
 	}
 
+	[Fact] // J8: the saved options are in force at the next start, before Options is opened
+	public void SavedOptionsAreInForceAtTheNextStart()
+	{
+		Game.Home();
+		Game.Do("press SSceneHome.OnClick_Options", "press SSceneOptions.OnClickTab 1");
+		GOptions.fullscreen_v2.Dropdown.value = 2;
+		Game.Do("press SSceneOptions.OnClose");
+		try
+		{
+			var (_, output) = Game.RunPlayer("frames 5\nquit\n", Game.DataDir);   // the program started again with the same data
+			Assert.Contains("- Apply fullscreenmode=ExclusiveFullScreen", output);
+		}
+		finally { Game.Do("press SSceneHome.OnClick_Options", "press SSceneOptions.OnClickTab 1", "press SSceneOptions.OnClick_ResetToDefault", "press SSceneOptions.OnClose"); }
+	}
+
 	[Fact] // J9
 	public void TheNextKeyRebindsAndDuplicatesAreFlagged()
 	{

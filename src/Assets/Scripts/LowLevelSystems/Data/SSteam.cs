@@ -47,7 +47,7 @@ public class SSteam : SStore
     public override GLoc.LanguageName GetLanguage()
     {
         if (!_initiliazed)
-            return null;
+            return SStore_Offline.SystemLanguage();
         string steamApi = SteamApps.GetCurrentGameLanguage();
         return GLoc.langages.Find(x => x.steamAPI == steamApi);
     }

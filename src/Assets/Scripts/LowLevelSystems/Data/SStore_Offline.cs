@@ -36,7 +36,9 @@ public class SStore_Offline : SStore
         Application.OpenURL(storeUrl);
     }
 
-    public override GLoc.LanguageName GetLanguage()
+    public override GLoc.LanguageName GetLanguage() => SystemLanguage();
+
+    public static GLoc.LanguageName SystemLanguage()
     {
         string system = Application.systemLanguage.ToString();
         string steamApi = system switch

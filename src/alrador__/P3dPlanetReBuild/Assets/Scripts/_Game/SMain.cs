@@ -39,6 +39,10 @@ public class SMain : MonoBehaviour
         SScenesManager.Inst.LoadScenes_Finalize();
         SBomb.Inst.Init();
         SScenesManager.Inst.InitAllScenes();
+        foreach (COption[] options in GOptions.listOptions)
+            foreach (COption option in options)
+                if (!(option is COptionList_Resolution))    // Unity restores the window's resolution itself
+                    option.Apply();
         _booted = true;
     }
 
