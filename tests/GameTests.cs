@@ -62,7 +62,8 @@ public class GameTests
 	[Fact] // J48: the site is placed as the level whose objective is the space lift begins
 	public void TheSpaceLiftSiteIsPlacedAsItsLevelBegins()
 	{
-		Game.Planet();
+		Game.Home();
+		Game.Planet();  // a new planet: no site yet (another test places one with /spaceliftAdd)
 		int level = GGame.level.levelNumber;
 		CLevel before = GGame.levels.First(l => SGame.Inst.GetLevel(l.levelNumber + 1)?.objective is CCondition_FinishSpaceLiftRecipe);
 		Game.Console("/level " + before.levelNumber);
