@@ -14,6 +14,10 @@ public class BuildTests
 		Assert.Equal("extractor", GSceneHud.itemInBarSelected.codeName);
 		Game.Do("frames 1");
 		Assert.Equal(GScene3D.ActionModes.Build, GScene3D.actionMode);
+		Game.Do(Game.PressOn<CUiBarElement>(e => e.Item == GSceneHud.itemInBarSelected, "toggleFavorite", "true"));    // the card's star
+		Assert.True(Item("extractor").isFavorite);
+		Game.Do(Game.PressOn<CUiBarElement>(e => e.Item == Item("extractor"), "toggleFavorite", "false"));
+		Assert.False(Item("extractor").isFavorite);
 		Game.Do("key Escape", "key Keypad0");
 		Assert.Null(GSceneHud.itemInBarSelected);
 		Assert.Null(GSceneHud.groupInBarSelected);
@@ -184,14 +188,13 @@ public class BuildTests
 	{
 		CLine line = TruckLine(out int2 start, out int2 end);
 		Game.Do(ClickOn(start));
-		var panel = Game.Scene<SSceneHud_Selection>().uiSelection;
 		int trucks = line.vehicles.Count;
-		panel.valueModifiable.buttonAdd.onClick.Invoke();
+		Game.Do("press SSceneHud_Selection.uiSelection.valueModifiable.buttonAdd");
 		Assert.Equal(trucks + 1, line.vehicles.Count);
-		panel.vehicles.btInverse.onClick.Invoke();
+		Game.Do("press SSceneHud_Selection.uiSelection.vehicles.btInverse");
 		Assert.Equal(end, line.stops[0].coords);
 		int lines = GWays.lines.Count(l => l != null);
-		panel.vehicles.btDestroy.onClick.Invoke();
+		Game.Do("press SSceneHud_Selection.uiSelection.vehicles.btDestroy");
 		Assert.Equal(lines - 1, GWays.lines.Count(l => l != null));
 		Game.Do("key Escape");
 	}
@@ -251,6 +254,16 @@ public class BuildTests
 		otherProgram.Copy();
 		string output = Game.OutputOf("hold LeftShift", "key V", "release LeftShift");
 		Assert.Contains(SLoc.Get("Message_PasteFromClipboardInvalid"), output);
+	}
+
+	[Fact] // J38: the follow button of a depot's panel
+	public void TheFollowButtonMakesTheCameraFollowTheSelectedDepot()
+	{
+		var (spot, _) = SelectedDepot();
+		Game.Do("press SSceneHud_Selection.uiSelection.buttonFollowCamera.button");
+		Assert.IsType<CinematicCameraFollow>(Game.Scene<SSceneCinematic>().Current);
+		Assert.Equal(spot, ((CinematicCameraFollow)Game.Scene<SSceneCinematic>().Current).coordsWatching);
+		Game.Scene<SSceneCinematic>().Current.Stop();
 	}
 
 	[Fact] // J29: Backspace deletes what is selected

@@ -69,12 +69,13 @@ public static class Building
 		Assert.Same(item, GSceneHud.itemInBarSelected);
 	}
 
-	// The creative group has no keypad shortcut: the player clicks its button in the item bar, then the item's shortcut.
+	// The creative group has no keypad shortcut: the player clicks its button in the item bar, then the item's card.
 	public static void PickCreative(CItem item)
 	{
-		Game.Scene<SSceneHud_ItemsBars>().GetComponentsInChildren<CUiBarElement>(true).First(e => e.ItemGroup == item.uiGroup).toggle.isOn = true;
-		Game.Do("frames 1");
-		PickInGroup(item);
+		Game.Do("frames 1");   // the bar shows the creative group once creative is on
+		Game.Do(Game.PressOn<CUiBarElement>(e => e.ItemGroup == item.uiGroup, "toggle", "true"));
+		Game.Do(Game.PressOn<CUiBarElement>(e => e.Item == item, "toggle", "true"));
+		Assert.Same(item, GSceneHud.itemInBarSelected);
 	}
 
 	public static void Build(CItem item, int2 c)
@@ -88,9 +89,7 @@ public static class Building
 	public static void PickInPopup(CItem item)
 	{
 		Assert.True(Game.Scene<SScenePopup>().Active);
-		CUiItem ui = Game.Scene<SScenePopup>().GetComponentsInChildren<CUiItem>(false).First(u => u.item == item);
-		ui.button.onClick.Invoke();
-		Game.Do("frames 1");
+		Game.Do(Game.PressOn<CUiItem>(u => u.item == item && u.transform.IsChildOf(Game.Scene<SScenePopup>().transform), "button"));
 	}
 
 	// Escape out of the item's popup and the item bar.

@@ -115,7 +115,7 @@ public class OptionsTests
 	static void DeleteMods()
 	{
 		foreach (CMod mod in GMods.mods.ToList())
-			Game.Scene<SSceneMods>().DeleteMod(mod);
+			Game.Do(Game.PressOn<CUiMod>(r => r.mod == mod, "OnDelete"), "key Return");   // confirmed in the popup
 		Game.Do("press SSceneMods.OnClose");
 		UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null);    // the popup's field had the focus
 	}
@@ -138,13 +138,12 @@ public class OptionsTests
 	{
 		Game.Home();
 		CMod a = NewMod("ModA"), b = NewMod("ModB");
-		CUiMod[] rows = Game.Scene<SSceneMods>().GetComponentsInChildren<CUiMod>();
-		CUiMod rowA = rows.First(r => r.mod == a), rowB = rows.First(r => r.mod == b);
-		rowA.OnToggle(false);
-		rowB.OnBeginDrag(null);
-		rowA.OnPointerEnter(null);
-		rowB.OnEndDrag(null);
+		Game.Do(Game.PressOn<CUiMod>(r => r.mod == a, "OnToggle", "false"));
+		Game.Do(Game.PressOn<CUiMod>(r => r.mod == b, "OnBeginDrag"));    // row B dragged over row A
+		Game.Do(Game.PressOn<CUiMod>(r => r.mod == a, "OnPointerEnter"));
+		Game.Do(Game.PressOn<CUiMod>(r => r.mod == b, "OnEndDrag"));
 		Assert.True(GMods.mods.IndexOf(b) < GMods.mods.IndexOf(a));
+		Assert.Contains("Application.OpenURL: file://" + a.path, Game.OutputOf(Game.PressOn<CUiMod>(r => r.mod == a, "OnClickFolder")));
 
 		SMods.Inst.Init();    // the next start, store initialised
 		CMod a2 = GMods.mods.Find(m => m.title == "ModA"), b2 = GMods.mods.Find(m => m.title == "ModB");

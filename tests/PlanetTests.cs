@@ -88,6 +88,8 @@ public class PlanetTests
 		Assert.Equal(5f, GMain.userGameSpeed);
 		Game.Do("key F3");
 		Assert.Equal(2.5f, GMain.userGameSpeed);
+		Game.Do("press SSceneHud.btsSpeed[1] true + SSceneHud.OnToggle_Speed 1");  // the HUD's speed toggle and the handler the scene wires to it
+		Assert.Equal(1f, GMain.userGameSpeed);
 	}
 
 	[Fact] // J17

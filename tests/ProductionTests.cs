@@ -40,8 +40,7 @@ public class ProductionTests
 		if (Game.Scene<SScenePopup>().Active)
 			Game.Do("key Escape");
 		Assert.Contains(SSingleton<SSelection>.Inst.selection, s => s.coords == spot);
-		Game.Scene<SSceneHud_Selection>().uiSelection.item.uiItem.button.onClick.Invoke();  // the item button of the panel
-		Game.Do("frames 1");
+		Game.Do("press SSceneHud_Selection.uiSelection.item.uiItem.button");  // the item button of the panel
 		PickInPopup(goods);   // goods are unlocked at level 1
 		Assert.False(Game.Scene<SScenePopup>().Active);
 		Assert.Same(goods, ((CItem_ContentDepot)World.GetContent(spot)).GetStack(spot).item);
@@ -54,19 +53,12 @@ public class ProductionTests
 		Clear();
 		CItem depot = Item("depot");
 		PickItem(depot);
-		CUiBarElement card = Game.Scene<SSceneHud_ItemsBars>().GetComponentsInChildren<CUiBarElement>().First(e => e.Item == depot);
-		card._numberBt.onClick.Invoke();
-		Game.Do("frames 1");
-		var popup = Game.Scene<SSceneUIOverlay>().popup;
-		Assert.True(popup.goRoot.activeSelf);
-		popup.inputField.text = "3";
-		popup.buttonConfirm.onClick.Invoke();
-		Game.Do("frames 1");
+		Game.Do(Game.PressOn<CUiBarElement>(e => e.Item == depot, "_numberBt"));
+		Assert.True(Game.Scene<SSceneUIOverlay>().popup.goRoot.activeSelf);
+		Game.Do("press SSceneUIOverlay.popup.inputField 3", "press SSceneUIOverlay.popup.buttonConfirm");
 		Assert.Equal(3, depot.nbOwnedMax);
-		card._numberBt.onClick.Invoke();
-		Game.Do("press SSceneUIOverlay.OnClickInfinite");
-		popup.buttonConfirm.onClick.Invoke();
-		Game.Do("frames 1");
+		Game.Do(Game.PressOn<CUiBarElement>(e => e.Item == depot, "_numberBt"));
+		Game.Do("press SSceneUIOverlay.OnClickInfinite", "press SSceneUIOverlay.popup.buttonConfirm");
 		Assert.Equal(-1, depot.nbOwnedMax);
 		Unpick();
 	}
@@ -113,7 +105,7 @@ public class ProductionTests
 			Unpick();
 			Game.Do(ClickOn(spot));
 			int dir = pump.dataDirection.GetValue(spot);
-			Game.Scene<SSceneHud_Selection>().uiSelection.rotate.buttonClockwise.onClick.Invoke();
+			Game.Do("press SSceneHud_Selection.uiSelection.rotate.buttonClockwise");
 			Assert.Equal((dir + 5) % 6, pump.dataDirection.GetValue(spot) % 6);
 			Game.Do("key Escape");
 		}
@@ -141,8 +133,8 @@ public class ProductionTests
 		finally { GHexes.water[spot.x, spot.y] = 0f; }
 	}
 
-	[Fact] // J43: a supply centre next to a city hands it the goods it holds (as the depots' drones fill it)
-	public void ASupplyCentreNextToACityHandsItsGoodsToTheCity()
+	[Fact] // J43: a supply centre next to a city hands it the goods that a depot's drones bring (a creative depot: it makes its item)
+	public void ASupplyCentreNextToACityHandsTheGoodsItIsBroughtToTheCity()
 	{
 		Clear("cityIn 1");
 		Game.Do("key Alpha2");  // the second city, away from where the other tests build
@@ -151,12 +143,17 @@ public class ProductionTests
 		Build(centre, spot);
 		Unpick();
 		CCity city = centre.GetInOutData(spot).city;
-		CStack goods = centre.GetStacks(spot).GetStack(false, 0);
-		goods.Add(goods.nbMax);
-		int full = goods.nb;
-		Game.Fast(300);
-		Assert.True(goods.nb < full, "goods taken");
-		Assert.True(city.GetInOutData(false).score > 0);
+		GCreativeMode.creativeOn = true;
+		try
+		{
+			PickCreative(Item("depotCreative"));
+			Game.Do(ClickOn(HexesNear(spot, 2, FreeLand).First()));
+			PickInPopup(Item("goods"));     // the depot asks for its item
+			Unpick();
+			Game.Fast(300);
+			Assert.True(city.GetInOutData(false).score > 0);
+		}
+		finally { GCreativeMode.creativeOn = false; }
 	}
 
 	[Fact] // J28: a site that builds an item (no containers out) waits while the owned item is at its limit

@@ -78,18 +78,17 @@ public class SaveTests
 		Game.Do("press SSceneHud.OnClick_Pause", "press SScenePause.OnClick_SaveAndQuitToMenu", "press SSceneHome.OnClick_Play", "press SScenePlay.OnChoose");
 		var rows = Game.Scene<SSceneChooseLoad>().saveRef.GetComponentsInChildren<CUiSavePlanetInfos>();
 		Assert.Equal(SSaveUtils.Inst.GetPlanetSavesByDate().Count, rows.Length);
-		CUiSavePlanetInfos row = rows.Single(r => r.textName.text == name);
+		Assert.Single(rows, r => r.textName.text == name);
 		Assert.Contains("Application.OpenURL: file://" + SaveFolder, Game.OutputOf("press SSceneChooseLoad.OnFolder"));
 
 		// delete the newest save of the planet (its QuitSave), confirmed in the popup
 		string quitSave = Path.Combine(SaveFolder, name + "_QuitSave.save");
-		row.toggle.isOn = true;
+		Game.Do(Game.PressOn<CUiSavePlanetInfos>(r => r.textName.text == name, "toggle", "true"));
 		Game.Do("press SSceneChooseLoad.OnDelete", "key Return");
 		Assert.False(File.Exists(quitSave));
 		Assert.True(File.Exists(Path.Combine(SaveFolder, name + "_QuickSave.save")));
 
-		row = Game.Scene<SSceneChooseLoad>().saveRef.GetComponentsInChildren<CUiSavePlanetInfos>().Single(r => r.textName.text == name);
-		row.toggle.isOn = true;
+		Game.Do(Game.PressOn<CUiSavePlanetInfos>(r => r.textName.text == name, "toggle", "true"));
 		string output = WaitLoaded(Game.OutputOf("press SSceneChooseLoad.OnPlay"));
 		Assert.True(GGame.isPlaying);
 		Assert.Equal(name, GPlanet.name);
@@ -108,7 +107,7 @@ public class SaveTests
 		try
 		{
 			Game.Do("press SSceneHud.OnClick_Pause", "press SScenePause.OnClick_Load");
-			Game.Scene<SSceneChooseLoad>().GetComponentsInChildren<CUiSavePlanetInfos>().Single(r => r.textName.text == name).toggle.isOn = true;
+			Game.Do(Game.PressOn<CUiSavePlanetInfos>(r => r.textName.text == name, "toggle", "true"));
 			string output = WaitLoaded(Game.OutputOf("press SSceneChooseLoad.OnPlay"));
 			Assert.Contains("Loading failed", output);
 			Assert.False(GGame.isPlaying);

@@ -1,5 +1,7 @@
 using System.Linq;
+using UnityEngine.UI;
 using Xunit;
+using static Building;
 
 public class StoryTests
 {
@@ -30,17 +32,29 @@ public class StoryTests
 		Assert.True(welcome.isComplete);
 	}
 
-	[Fact] // J41, J38
-	public void TheConsoleRenamesThePlanetAndTheCameraFollowsAHex()
+	static string[] MinimapLabels() => Game.Scene<SSceneHud_Minimap>().GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
+
+	[Fact] // J41: a city renamed from its panel's button, a landmark named in its panel, the planet from the console
+	public void ThePlayerNamesACityALandmarkAndThePlanet()
 	{
-		Game.Planet();
+		Clear("landmark 1");
+		CCity city = GGame.cities[0];
+		Game.Do(ClickOn(city.center));
+		Game.Do("press SSceneHud_Selection.uiSelection.button.button", "press SSceneUIOverlay.popup.inputField Arcadia", "press SSceneUIOverlay.popup.buttonConfirm", "frames 2");
+		Assert.Equal("Arcadia", city.name);
+		Assert.Contains(MinimapLabels(), l => l.EndsWith("Arcadia"));
+		Clear();    // the popup's field lets go of the keys
+
+		int2 spot = FreeLandSpot();
+		Build(Item("landmark"), spot);
+		Unpick();
+		Game.Do(ClickOn(spot));
+		Game.Do("press SSceneHud_Selection.uiSelection.input.input Tower", "frames 2");
+		Assert.Contains(MinimapLabels(), l => l.EndsWith("Tower"));
+		Game.Do("key Escape");
+
 		Game.Console("/renamePlanet Aurora");
 		Assert.Equal("Aurora", GPlanet.name);
-		int2 c = GGame.cities[0].center;
-		Game.Console("/cameraFollow " + c.x + " " + c.y);
-		Assert.IsType<CinematicCameraFollow>(Game.Scene<SSceneCinematic>().Current);
-		Assert.Equal(c, ((CinematicCameraFollow)Game.Scene<SSceneCinematic>().Current).coordsWatching);
-		Game.Scene<SSceneCinematic>().Current.Stop();
 	}
 
 	[Fact] // J55

@@ -23,9 +23,9 @@ public class TerraformTests
 		Assert.Equal(before + 1f, GHexes.altitude[spot.x, spot.y], 3);
 		Assert.True(tool.itemPileOfDirt.nbOwned < dirt);
 
-		Game.Scene<SSceneHud_Selection>().uiSelection.terrainTool.effectRadius.value = 4;   // the radius slider, kept for next time
+		Game.Do("press SSceneHud_Selection.uiSelection.terrainTool.effectRadius 4");   // the radius slider, kept for next time
 		Assert.Equal(4, PlayerPrefs.GetInt("TerrainTool.effectRadius"));
-		Game.Scene<SSceneHud_Selection>().uiSelection.terrainTool.effectRadius.value = 2;
+		Game.Do("press SSceneHud_Selection.uiSelection.terrainTool.effectRadius 2");
 		Unpick();
 	}
 

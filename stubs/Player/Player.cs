@@ -91,7 +91,7 @@ public class Player
 	readonly Dictionary<Text, string> _shown = new Dictionary<Text, string>();
 	void ShowScreen()
 	{
-		foreach (SScene scene in LoadedComponents(typeof(SScene)))
+		foreach (SScene scene in LoadedComponents(typeof(SScene), true))
 			if (scene.Active)
 				foreach (Text t in scene.GetComponentsInChildren<Text>())
 					if (!string.IsNullOrEmpty(t.text) && (!_shown.TryGetValue(t, out string old) || old != t.text))
@@ -122,7 +122,7 @@ public class Player
 		}
 		field.text = text;
 		Input.SetKey(KeyCode.Return, true);
-		foreach (var scene in LoadedComponents(typeof(SScene)))
+		foreach (var scene in LoadedComponents(typeof(SScene), true))
 		{
 			MethodInfo submit = scene.GetType().GetMethod("OnSubmit", new[] { typeof(string) });
 			if (submit != null && scene.GetType().GetFields().Any(f => ReferenceEquals(f.GetValue(scene), field)))
@@ -134,31 +134,74 @@ public class Player
 		Frames(1);
 	}
 
-	// The button that a scene wires to Class.Method is clicked: that public handler of the loaded component is called.
+	// `press Class[#N].Method [ARG]`: the button that a scene wires to that public handler of the first (N-th) active
+	// component of that class is clicked, as Unity's persistent listener calls it. `press Class[#N].field.path[i] [ARG]`:
+	// the widget held in that field is used as a player uses it, and the listeners the code wired run.
+	// `press A + B`: one click reaches both, e.g. a toggle and the handler that the scene wires to it.
 	void Press(string arg)
 	{
-		string[] w = arg.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
-		int dot = w[0].LastIndexOf('.');
-		Type type = Game.GetType(w[0].Substring(0, dot));
-		string methodName = w[0].Substring(dot + 1);
-		Component target = type == null ? null : LoadedComponents(type).FirstOrDefault();
-		MethodInfo method = type?.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
-			.FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == (w.Length > 1 ? 1 : 0));
-		if (method == null || (target == null && !method.IsStatic))
+		Action[] acts;
+		try { acts = arg.Split(" + ").Select(Pressed).ToArray(); }
+		catch (Exception e)
 		{
-			Console.WriteLine("Player: nothing to press for \"" + arg + "\"");
+			Console.WriteLine("Player: " + e.Message + " (press " + arg + ")");   // a mistake in the script: it goes on
 			return;
 		}
-		object[] args = w.Length > 1 ? new[] { Convert.ChangeType(w[1], method.GetParameters()[0].ParameterType, CultureInfo.InvariantCulture) } : null;
-		try { method.Invoke(method.IsStatic ? null : target, args); }
-		catch (TargetInvocationException e) { Debug.LogException(e.InnerException); } // as Unity logs an exception of a UI event
+		foreach (Action act in acts)
+			try { act(); }
+			catch (Exception e) { Debug.LogException(e is TargetInvocationException t ? t.InnerException : e); } // as Unity logs an exception of a UI event
 	}
 
-	static IEnumerable<Component> LoadedComponents(Type type)
+	static Action Pressed(string arg)
+	{
+		string[] w = arg.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+		string value = w.Length > 1 ? w[1] : null;
+		string[] path = w[0].Split('.');
+		string[] name = path[0].Split('#');
+		Type type = Game.GetType(name[0]) ?? throw new ArgumentException("no class " + name[0]);
+		int n = name.Length > 1 ? int.Parse(name[1]) : 0;
+		Component target = ActiveComponents(type).ElementAtOrDefault(n) ?? throw new ArgumentException("no active " + path[0]);
+		MethodInfo method = path.Length != 2 ? null : type.GetMethods(BindingFlags.Public | BindingFlags.Instance).FirstOrDefault(m => m.Name == path[1]
+			&& (m.GetParameters().Length == (value != null ? 1 : 0) || (value == null && m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType.IsAssignableFrom(typeof(PointerEventData)))));
+		if (method != null)
+		{
+			Type p = method.GetParameters().FirstOrDefault()?.ParameterType;
+			object[] args = p == null ? null : new[] { value == null ? new PointerEventData(EventSystem.current) : Convert.ChangeType(value, p, CultureInfo.InvariantCulture) };
+			return () => method.Invoke(target, args);
+		}
+		object widget = target;
+		foreach (string part in path.Skip(1))
+		{
+			string[] field = part.TrimEnd(']').Split('[');
+			FieldInfo f = null;
+			for (Type t = widget.GetType(); f == null && t != null; t = t.BaseType)
+				f = t.GetField(field[0], BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+			widget = f?.GetValue(widget) ?? throw new ArgumentException("no handler or field " + part + " in " + widget.GetType().Name);
+			if (field.Length > 1)
+				widget = ((System.Collections.IList)widget)[int.Parse(field[1])];
+		}
+		if (widget is Selectable s && (!s.IsActive() || !s.interactable))
+			throw new ArgumentException(path.Last() + " can't be pressed: hidden or not interactable");
+		switch (widget)
+		{
+			case Button b: return () => b.onClick.Invoke();
+			case Toggle t: bool on = value == null ? !t.isOn : bool.Parse(value); return () => t.isOn = on;
+			case Slider sl: float v = Float(value); return () => sl.value = v;
+			case Dropdown d: int i = int.Parse(value); return () => d.value = i;
+			case InputField input: return () => input.text = value ?? "";
+		}
+		throw new ArgumentException(path.Last() + " is not a widget");
+	}
+
+	// The components of that class on active objects of the loaded scenes, in hierarchy order.
+	public static IEnumerable<Component> ActiveComponents(Type type) =>
+		LoadedComponents(type).Where(c => c.gameObject.activeInHierarchy);
+
+	static IEnumerable<Component> LoadedComponents(Type type, bool rootsOnly = false)
 	{
 		for (int i = 0; i < UnityEngine.SceneManagement.SceneManager.sceneCount; i++)
 			foreach (GameObject root in UnityEngine.SceneManagement.SceneManager.GetSceneAt(i).GetRootGameObjects())
-				foreach (Component c in root.GetComponents<Component>())
+				foreach (Component c in rootsOnly ? root.GetComponents<Component>() : root.GetComponentsInChildren<Component>(true))
 					if (type.IsInstanceOfType(c))
 						yield return c;
 	}
