@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 
-// Save-file reader: BinaryReader plus the game's types, reads exactly what CBinaryWriter wrote.
-// Reads only the bytes asked for, so the stream position tells where the data read so far ends.
 public class CBinaryReader : BinaryReader
 {
     public CBinaryReader(Stream stream) : base(stream)

@@ -1,4 +1,3 @@
-// A bit field inside a packed uint (hex content data): value range 0..valueMax stored at bitOffset.
 public class CBitSection
 {
     private readonly int bitOffset;

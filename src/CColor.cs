@@ -2,8 +2,6 @@ using System;
 using UnityEngine;
 using MoonSharp.Interpreter;
 
-// A colour defined once (gamma space, as picked in a paint tool) and kept in both spaces:
-// ColorGamma for UI / textures, ColorLinear for vertex colours and GL drawing in linear rendering.
 [MoonSharpUserData]
 public struct CColor
 {

@@ -1,8 +1,5 @@
 using System;
 
-// LZF compression (the LibLZF stream format) of save files and copied selections.
-// Stream: control byte c < 32 -> c+1 literal bytes follow;
-//         else length l = c >> 5 (7 -> plus next byte), offset = ((c & 31) << 8 | next byte) + 1 back in the output, copy l+2 bytes.
 public static class SCompressor_CLZF2
 {
     const int HLOG = 16;

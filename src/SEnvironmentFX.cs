@@ -1,7 +1,5 @@
 using MoonSharp.Interpreter;
 
-// Living world around the camera: runs the animals, tractors and city cars, and keeps which animals the player has
-// controlled (achievement), saved with the planet.
 [MoonSharpUserData]
 public class SEnvironmentFX : SSingleton<SEnvironmentFX>
 {

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// Animals living around the camera: a bird (the first flying animal of GEnvironmentFX.animals) flies over the view,
-// walking animals spawn on valid hexes of the view at close zoom and are removed once far or long out of sight.
 public class SEnvironmentFXAnimals : SSingleton<SEnvironmentFXAnimals>
 {
     public Bird bird;

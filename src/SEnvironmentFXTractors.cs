@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// Tractors of the farms in view: each visible farm (SFarms.SiloData with fields) gets one tractor driving from field to field.
 public class SEnvironmentFXTractors : SSingleton<SEnvironmentFXTractors>
 {
     public class CTractor

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// Cars driving inside the cities in view, from hex to neighbouring hex of the city (GEnvironmentFX.vehiclesModels).
 public class SEnvironmentFXVehicles : SSingleton<SEnvironmentFXVehicles>
 {
     class Vehicle

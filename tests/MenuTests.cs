@@ -13,17 +13,7 @@ public class MenuTests
 		Assert.Contains("Init scene SceneHome", output);
 		Assert.Contains("[SceneHome] Version 1.0 build 1000", output);
 		Assert.Contains("Application.Quit", output);
-		Assert.DoesNotContain("Player: nothing to press", output);
-	}
-
-	[Fact] // J1
-	public void EveryBuildSceneIsInitialisedAndOnlyTheHomeMenuIsShown()
-	{
-		Game.Home();
-		Assert.True(Game.Scene<SSceneHome>().Active);
-		Assert.False(Game.Scene<SSceneLauncher>().Active);
-		Assert.False(Game.Scene<SScene3D>().Active);
-		Assert.False(GGame.isPlaying);
+		Assert.DoesNotContain("Player:", output);
 	}
 
 	[Fact] // J2

@@ -1,7 +1,6 @@
 using System.Globalization;
 using System.Text;
 
-// Reusable text buffer for numbers refreshed every frame: the string is rebuilt only when the watched value or the text changes.
 public class CStringFast
 {
 	private readonly StringBuilder _builder;

@@ -1,7 +1,6 @@
 using System.Runtime.InteropServices;
 using UnityEngine;
 
-// Per-item data handed to SDll (GItems.itemsDll, one entry per item id): colours, way types, mineral/mountain/grass, dams
 [StructLayout(LayoutKind.Sequential)]
 public struct CItemDll
 {

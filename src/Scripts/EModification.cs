@@ -1,4 +1,3 @@
-// Kind of change of a hex content, passed to SItems.OnChangeContent
 public enum EModification
 {
   added,

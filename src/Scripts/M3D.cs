@@ -1,4 +1,3 @@
-// Math constants (float)
 public static class M3D
 {
   public const float TWO_PI = 2f * (float)System.Math.PI;

@@ -3,8 +3,6 @@ using System.Diagnostics;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 
-// Debug helpers: log indentation of timed blocks (TimeStart/TimeEnd), profiling sections (FPS_Start/FPS_End),
-// debug lines drawn on the planet (hexes, lines between hexes, arrows).
 public static class SDebug
 {
   static readonly Stopwatch _clock = Stopwatch.StartNew();

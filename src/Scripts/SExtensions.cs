@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -18,12 +19,12 @@ public static class ArrayExtensions
 public static class MiscExtensions
 {
   // Element at index, wrapping around both ends of the list
-  public static T At<T>(this System.Collections.Generic.List<T> list, int index)
+  public static T At<T>(this List<T> list, int index)
   {
     return list[SMisc.Mod(index, list.Count)];
   }
 
-  public static void Shuffle<T>(this System.Collections.Generic.List<T> list)
+  public static void Shuffle<T>(this List<T> list)
   {
     SMisc.Shuffle(list);
   }

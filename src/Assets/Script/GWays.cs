@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using MoonSharp.Interpreter;
 
-// Ways & lines data: the vehicle lines (index 0 is kept empty, lines start at 1), the way mesh prefab and the way vertex colours.
 [GlobalData]
 [MoonSharpUserData]
 public static class GWays {

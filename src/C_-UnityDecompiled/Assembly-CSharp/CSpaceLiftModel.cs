@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// Model of the space lift (global object): station high above the base, elevator going up and down, cable made of parts
-// (the first half, from the ground, whose parts twist and fall when the lift is broken; the second half hangs under the station).
 public class CSpaceLiftModel : MonoBehaviour
 {
 	public GameObject station;

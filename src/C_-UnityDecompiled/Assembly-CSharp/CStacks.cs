@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-// The stacks of containers of one hex (GHexes.stacks) or of one vehicle: one CStack per CStackInfos of the stock item.
 public class CStacks
 {
 	public CStack[] stacks;

@@ -1,4 +1,3 @@
-// Marks the owners of CStacks whose containers drones carry: stock buildings and vehicles.
 public interface IStacksOwner
 {
 }

@@ -1,7 +1,6 @@
 using System.Runtime.InteropServices;
 using UnityEngine;
 
-// One RGB24 texture pixel (3 bytes, same layout as TextureFormat.RGB24 raw data)
 [StructLayout(LayoutKind.Sequential)]
 public struct Color24
 {

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// A vehicle line: 2 stops, the looping path between them (nodes; for container ships the outer line around them),
-// the vehicles running on it and the item they carry: loaded at stop 0, unloaded at stop 1.
 public class CLine
 {
 	public class Stop

@@ -1,5 +1,3 @@
-// How the game was launched. Menu: only the opened scene is used (editor test of a single menu scene).
-// Game: the whole game, every scene of the build is loaded. A built game has no editor launch setting, so it runs as Game.
 public static class LaunchMode
 {
 	public enum Mode

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Globalization;
 
-// Base of the console commands ("/name arg1 arg2..."), found by reflection by SSceneConsole.
 public abstract class Command
 {
     // One word typed after the command name, read as every type it can be.

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using MoonSharp.Interpreter;
 
-// Data of the living world around the camera (animals, tractors, city cars), set from Lua.
 [MoonSharpUserData]
 public static class GEnvironmentFX
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// Vehicle lines (GWays.lines): created from a line being built, removed, found by stop or path hex, updated, saved.
 public class SWays : SSingleton<SWays>
 {
 	public void Reset()

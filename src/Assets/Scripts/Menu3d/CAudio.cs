@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-// Audio of a UI scene (every SScene carries one): each button of the scene clicks with GAudio.uiClick.
 public class CAudio : MonoBehaviour
 {
     void Start()

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// Drones of the depots: created / removed with their depot, updated and drawn every frame, saved with the game.
 public class SDrones : SSingleton<SDrones>
 {
     public void Reset()

@@ -4,8 +4,6 @@ using System.Globalization;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
-// Misc helpers: deterministic per-hex random, maths (modulo, remap, angles, bezier), hex coords packing and cube coords,
-// simulation time slicing, colours, transform hierarchy, number formatting.
 public static class SMisc
 {
 	//======================================================================== Deterministic random

@@ -24,7 +24,7 @@ public class COptionGeneric<T> : COption where T : IEquatable<T>
 
 	public override void Save_IfChanged()
 	{
-		if (!System.Collections.Generic.EqualityComparer<T>.Default.Equals(value, GetSavedValue()))
+		if (!Equals(value, GetSavedValue()))
 			DoSave();
 	}
 

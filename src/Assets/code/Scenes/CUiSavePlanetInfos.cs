@@ -3,8 +3,6 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 
-// One planet in the load screen (SSceneChooseLoad): name, level, population, day, time played of its newest save,
-// and all its saves (newest first) in a dropdown; selecting the row chooses the save to load.
 public class CUiSavePlanetInfos : MonoBehaviour
 {
     public Toggle toggle;

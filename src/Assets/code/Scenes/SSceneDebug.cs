@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-// Debug overlay, always active: frame & game infos while GGame.debugInfos (F9), depots priorities while debugPriority (/debugprio).
 public class SSceneDebug : SSceneSingleton<SSceneDebug>
 {
     public Text textInfos;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// Pool of 3D models shared by many targets of one kind (vehicles of an item, drones): a target drawn this frame borrows a model
-// (created by the target the first time), placed where asked; models not drawn during a frame are hidden and lent again.
 public class CPoolModels<T> where T : class, IPoolTarget
 {
 	private string _name;

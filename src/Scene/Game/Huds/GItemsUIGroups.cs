@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using MoonSharp.Interpreter;
 
-// Item groups of the item bar, filled by main.lua (e.g. GItemsUIGroups.uiGroups = CreateLuaEntityList("CItemUIGroup", {...})).
 [GlobalData]
 [MoonSharpUserData]
 public static class GItemsUIGroups

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// Plays the game sounds: one-shot sounds (CAssetSound) on a pool of audio sources, and looped sounds (CAssetSoundLooped)
-// that sound while something asks for them each frame (volume and position follow the places that asked, with a fade).
 public class SSounds : SSingleton<SSounds>
 {
     const int poolSize = 32;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-// Button of the infos list (SSceneHud_Infos): title, icon, and a notification while its infos is not read.
 public class CUiToggleInfos : MonoBehaviour
 {
     public Toggle toggle;

@@ -1,5 +1,3 @@
-// Boot screen: shown while the game initialises, then hands over to the home menu.
-// (Options in launcher mode, COption.InstantiateUI(container, true), are not shown: the launcher only bridges the boot.)
 public class SSceneLauncher : SSceneSingleton<SSceneLauncher>
 {
 	protected override void OnUpdate()

@@ -4,7 +4,6 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 
-// New planet screen: name, planet options (GPlanetOptions, 5 steps each), creative mode options, then generation.
 public class SSceneNewPlanet : SSceneSingleton<SSceneNewPlanet>
 {
 	[Serializable]

@@ -3,8 +3,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
-// Recipe widget: inputs -> outputs (item and quantity) and duration. When the recipe can be changed, the widget is a button
-// (callback set by SetCallback). An element can be shown red (missing / not delivered) or full (output not taken).
 public class CUiRecipe : MonoBehaviour
 {
 	public Button button;

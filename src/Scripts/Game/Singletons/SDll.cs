@@ -246,11 +246,6 @@ public static class SDll
         int[] ids = At<int[]>(mountainsId);
         foreach (int2 c in hexes)
         {
-            if (isLoadingFromSave)
-            {
-                Set(c, Flag.IsMountain, Item(groundId[c.x, c.y]).isItemMountain != 0);
-                continue;
-            }
             int content = contentId[c.x, c.y];
             bool mountain = nbMountains > 0 && slopeMax[c.x, c.y] >= angleMountain_ && (content == 0 || Item(content).isDestructibleAuto != 0);
             Set(c, Flag.IsMountain, mountain);

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// One model instance of a CPoolModels, lent to a target each frame it is drawn.
 public class CPoolModel{
     public Transform transform;
     public Animator animator;

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// One stack of containers of a building / vehicle: the item it holds, how many, and what drones already plan to take or give.
 public class CStack{
 
     public enum Demand{

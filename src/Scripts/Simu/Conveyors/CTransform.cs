@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// Light position + rotation pair, used to place models and move drones without a Transform.
 public struct CTransform
 {
     public Vector3 pos;

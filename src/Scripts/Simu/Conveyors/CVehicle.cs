@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// A vehicle of a CLine: runs along the line path (t = distance of its back along the path), stops at stop 0 until drones
-// filled its stacks, then at stop 1 until drones emptied them.  While stopped it is registered on the stop hex
-// (CItem_WayStop.dataVehicleRegisteredId) so the depots drones around find it.  Drawn with the pool of its item.
 public class CVehicle : IPoolTarget, IStacksOwner{
 
     public static int idMax = 1;

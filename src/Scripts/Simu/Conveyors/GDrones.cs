@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using MoonSharp.Interpreter;
 
-// Drones data: the live drones, their model pools and assets (models set by main.lua), flight tuning, and the standard
-// neighbor deltas of a depot for each range (index range-1; first delta is the depot itself, then ring after ring).
 [GlobalData]
 [MoonSharpUserData]
 public static class GDrones{

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
-// Hex highlight meshes drawn over the planet (selection, mouse-over, building preview, depot range, way, dam pump arrow,
-// terrain tool preview). Each index is its own mesh object cloned from meshRef; SScene3D hides them all before each frame's drawing.
-// Corner k of a hex lies between its center and its neighbors k and k+1; its edge shared with neighbor k joins corners k-1 and k.
 [Serializable]
 public class UIHex
 {

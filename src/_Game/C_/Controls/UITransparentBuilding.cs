@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
-// Building preview: the model the item would get on that hex (same model and orientation as CItem_Content.SpawnContentModels),
-// drawn with a transparent material tinted with the preview color. One preview per index; SScene3D hides them before each frame's drawing.
 [Serializable]
 public class UITransparentBuilding
 {

@@ -1,4 +1,3 @@
-// A mod: a folder holding mod.lua (local, or installed from the store's workshop).
 public class CMod
 {
     public string path;                 // mod folder

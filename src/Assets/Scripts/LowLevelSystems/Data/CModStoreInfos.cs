@@ -1,4 +1,3 @@
-// Store (workshop) side of a mod.
 public class CModStoreInfos
 {
     public ulong id;    // workshop item id

@@ -5,8 +5,6 @@ using System.Reflection;
 using Steamworks;
 using UnityEngine;
 
-// Steam store: licence, player id, language, achievements & stats, workshop mods.
-// Without a running Steam client (SteamAPI.Init fails) nothing is owned and nothing is recorded on Steam.
 public class SSteam : SStore
 {
     const string storeUrl = "steam://openurl/https://store.steampowered.com/app/STEAM_APP_ID";

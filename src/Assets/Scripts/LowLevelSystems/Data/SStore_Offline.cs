@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
-// No store: the game runs on its own (trade-show builds). Achievements and stats are kept locally in PlayerPrefs,
-// the language follows the system, there is no workshop and no DLC.
 public class SStore_Offline : SStore
 {
     const string prefsPrefix = "store_";

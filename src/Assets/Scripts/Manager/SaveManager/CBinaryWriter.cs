@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 
-// Save-file writer: BinaryWriter (little endian, strings length-prefixed UTF-8) plus the game's types.
-// Writes go straight to the stream (no buffering), so the stream can be read at any time. Read back by CBinaryReader.
 public class CBinaryWriter : BinaryWriter
 {
 	public CBinaryWriter(Stream stream) : base(stream)

@@ -1,6 +1,5 @@
 using MoonSharp.Interpreter;
 
-// Story dialog, defined in Lua (GGame.dialogs): a character says DIALOG_<codeName> once openCondition is met.
 [MoonSharpUserData]
 public class CDialog : CLuaEntity
 {

@@ -1,7 +1,5 @@
 using MoonSharp.Interpreter;
 
-// Animation played after a dialog: one of the SSceneCinematic cinematics, named by its class (e.g. "CinematicCityBombing").
-// It starts once the HUD has slid out, and is finished when the cinematic stops.
 [MoonSharpUserData]
 public class CDialogAnimation
 {

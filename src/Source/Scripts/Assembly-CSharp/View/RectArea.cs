@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-// Area of the looping hex world: 'width' columns from xMin (wrapping around the world), rows yMin..yMax-1.
 public struct RectArea : IEquatable<RectArea>
 {
   public int xMin;

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using MoonSharp.Interpreter;
 
-// Integer hex coordinates on the world grid: x = column, y = row. int2.negative is the "no coords" value.
 [Serializable]
 [MoonSharpUserData]
 public struct int2 : IEquatable<int2>

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 
-// Easter egg of the home menu: the best Wordle starting words among the 5-letter words of the game's texts (current language).
-// A word scores the mean of what it reveals when played against each word of the list as the answer (green 2, yellow 1).
 public class SEasterEggWordle : SSingleton<SEasterEggWordle>
 {
     const int nbBestWords = 10;

@@ -1,10 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// Music player: plays GAudio.musics one after the other on GAudio.audioSourceMusic, for the current ambiance (menu or game).
-// Each music is chosen by score: bonus + bonusRandom, + bonusMenu in the menu, + bonusLevelUp right after a level up
-// (index 0 of these pairs for the first music after the change, 1 for the next ones), minus the times already played.
-// A change of ambiance fades the music out; in game a silence of GOptions.musicDelay separates two musics.
 public class SMusics : SSingleton<SMusics>
 {
     public enum Ambiance

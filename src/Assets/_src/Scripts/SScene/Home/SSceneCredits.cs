@@ -1,6 +1,5 @@
 using UnityEngine;
 
-// Credits: the credits text rolls up until its end; closed with its button or Escape.
 public class SSceneCredits : SSceneSingleton<SSceneCredits>
 {
     public bool hideBackground;         // false from the home menu; true to show the credits over the game

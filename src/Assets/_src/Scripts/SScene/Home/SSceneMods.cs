@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using UnityEngine;
 
-// Mods screen: one CUiMod row per mod (GMods.mods): enable, update on the store, delete, reorder by dragging; create a new mod.
 public class SSceneMods : SSceneSingleton<SSceneMods>
 {
     public CUiMod modPrefab;

@@ -2,8 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 
-// Options screen: tabs General / Graphics / Controls (GOptions.listOptions), key rebinding, reset to default.
-// Options apply as they change and are written to PlayerPrefs when the screen is closed.
 public class SSceneOptions : SSceneSingleton<SSceneOptions>
 {
     public Transform container;         // the options of the current tab are instantiated here

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using MoonSharp.Interpreter;
 using UnityEngine;
 
-// Sounds and musics of the game, set from Lua (main.lua). A null sound is simply not played where callers use ?.
 [MoonSharpUserData]
 public static class GAudio
 {

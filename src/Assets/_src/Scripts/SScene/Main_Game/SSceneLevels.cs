@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-// Levels panel: objective and progress of the current level, the levels already finished, and a preview of the next one,
-// each with the items it unlocks (while the next level is previewed, its items count as unlocked: CItem.IsItemUnlocked).
 public class SSceneLevels : SSceneSingleton<SSceneLevels>
 {
     public Text textLevelNumber;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-// Pause menu (Escape in game): the game is paused while it is open (SMain.IsPausedInMenu).
 public class SScenePause : SSceneSingleton<SScenePause>
 {
     public Text textPlanetName;

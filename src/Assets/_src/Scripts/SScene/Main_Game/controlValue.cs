@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 
-// Change detectors for UI refreshes: IsChanged(v) is true on the first call and whenever v differs from the previous call.
-// Structs, so a plain field works without being created.
 public struct controlValue<T>
 {
     bool _set;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-// Recipe block of an item tooltip (SSceneTooltip): the factory making the item, and its recipe.
 public class CUiTooltipRecipe : MonoBehaviour
 {
     public Image iconFactory;

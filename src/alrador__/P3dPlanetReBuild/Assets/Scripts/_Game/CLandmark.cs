@@ -1,7 +1,5 @@
 using UnityEngine;
 
-// Named marker of a city or of a landmark tower: label on the minimap and the 3D overlay, optional shortcut key (1-9).
-// Cities take the free shortcuts 1-3, towers 4-9 (chosen in the selection panel). Saved in SGame.
 public class CLandmark
 {
     public CCity city;                      // null for a tower

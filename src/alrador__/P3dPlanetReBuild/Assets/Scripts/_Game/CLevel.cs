@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using MoonSharp.Interpreter;
 
-// Game level, defined in Lua (GGame.levels): reaching its objective unlocks the next level and its items.
 [MoonSharpUserData]
 public class CLevel : CLuaEntity
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using MoonSharp.Interpreter;
 
-// Global game state: build flags, cheats/debug, UI state, content lists (filled by Lua main.lua), current game (cities, level, population)
 [GlobalData]
 [MoonSharpUserData]
 public static class GGame

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using UnityEngine;
 
-// The game's main MonoBehaviour: boots the systems and the scenes, then drives them every frame and advances GMain's times.
 public class SMain : MonoBehaviour
 {
     public static SMain Inst { get; private set; }

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Reflection;
 
-// Creates the game's plain singletons: one instance of every SSingleton<T> class, stored in its Inst.
 public class SModding
 {
     static SModding _inst;
