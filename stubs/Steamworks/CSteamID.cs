@@ -5,8 +5,6 @@ namespace Steamworks
     {
         public ulong m_SteamID;
 
-        public CSteamID(ulong id) { m_SteamID = id; }
-
         public override string ToString() => m_SteamID.ToString();
     }
 }

@@ -4,7 +4,5 @@ namespace Steamworks
     public struct PublishedFileId_t
     {
         public ulong m_PublishedFileId;
-
-        public PublishedFileId_t(ulong id) { m_PublishedFileId = id; }
     }
 }

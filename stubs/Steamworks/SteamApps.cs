@@ -4,9 +4,8 @@ namespace Steamworks
     public static class SteamApps
     {
         public static bool testOwnsApp;             // only tests set it
-        public static string testLanguage = "english";
 
         public static bool BIsSubscribed() => SteamAPI.testOnline && testOwnsApp;
-        public static string GetCurrentGameLanguage() => testLanguage;
+        public static string GetCurrentGameLanguage() => "english";
     }
 }

@@ -1,10 +1,8 @@
-// Stand-in for Steamworks.NET SteamUser (logged-in Steam user): the user id a test gives, 0 otherwise.
+// Stand-in for Steamworks.NET SteamUser (logged-in Steam user): user id 0.
 namespace Steamworks
 {
     public static class SteamUser
     {
-        public static CSteamID testSteamID;
-
-        public static CSteamID GetSteamID() => testSteamID;
+        public static CSteamID GetSteamID() => default;
     }
 }

@@ -12,14 +12,7 @@ namespace TriLibCore
         public bool AutomaticallyPlayLegacyAnimations;
     }
 
-    public class AssetLoaderContext
-    {
-        public string Filename;
-        public GameObject RootGameObject;
-        public GameObject WrapperGameObject;
-        public AssetLoaderOptions Options;
-        public object CustomData;
-    }
+    public class AssetLoaderContext { }
 
     public static class AssetLoader
     {
@@ -32,7 +25,7 @@ namespace TriLibCore
         {
             var root = new GameObject(Path.GetFileNameWithoutExtension(filename ?? "Model"));
             if (wrapperGameObject != null) root.transform.parent = wrapperGameObject.transform;
-            var context = new AssetLoaderContext { Filename = filename, RootGameObject = root, WrapperGameObject = wrapperGameObject, Options = assetLoaderOptions, CustomData = customContextData };
+            var context = new AssetLoaderContext();
             onPreLoad?.Invoke(context);
             onLoad?.Invoke(context);
             onProgress?.Invoke(context, 1f);

@@ -21,13 +21,11 @@ namespace UnityEngine
 
     public struct TextGenerationSettings
     {
-        public Font font;
         public int fontSize;
         public float scaleFactor;
         public bool resizeTextForBestFit;
         public int resizeTextMinSize;
         public int resizeTextMaxSize;
-        public VerticalWrapMode verticalOverflow;
         public Vector2 generationExtents;
     }
 

@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.Component / Behaviour / MonoBehaviour (Unity engine): forwarding to the GameObject, enabled state, coroutines; messages are sent by EngineRuntime.
-using System;
 using System.Collections;
 using System.Reflection;
 
@@ -16,8 +15,6 @@ namespace UnityEngine
         public Transform transform => _go?._transform;
 
         public T GetComponent<T>() => _go.GetComponent<T>();
-        public Component GetComponent(Type type) => _go.GetComponent(type);
-        public T[] GetComponents<T>() => _go.GetComponents<T>();
         public bool TryGetComponent<T>(out T component) => _go.TryGetComponent(out component);
         public T GetComponentInChildren<T>(bool includeInactive = false) => _go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _go.GetComponentsInChildren<T>(includeInactive);
@@ -47,7 +44,5 @@ namespace UnityEngine
         internal MethodInfo[] _messages;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Coroutine.Start(this, routine);
-        public void StopCoroutine(Coroutine routine) => routine?.Stop();
-        public void StopAllCoroutines() => Coroutine.StopAll(this);
     }
 }

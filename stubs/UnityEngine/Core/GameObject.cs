@@ -51,7 +51,6 @@ namespace UnityEngine
         public Component AddComponent(Type componentType) => AddComponentInternal(componentType, false, 0);
 
         public T GetComponent<T>() => Get(typeof(T), true) is T c ? c : default;
-        public Component GetComponent(Type type) => Get(type, true);
         public bool TryGetComponent<T>(out T component) { component = Get(typeof(T), false) is T c ? c : default; return component != null; }
 
         public T[] GetComponents<T>()

@@ -40,8 +40,6 @@ namespace UnityEngine
         // Deferred to the end of the frame, like Unity.
         public static void Destroy(Object obj) => EngineRuntime.QueueDestroy(obj);
 
-        public static void DontDestroyOnLoad(Object target) => SceneManager.MoveToDontDestroyOnLoad(target);
-
         public static T FindObjectOfType<T>() where T : Object => FindObjectOfType(typeof(T)) as T;
         public static Object FindObjectOfType(Type type)
         {

@@ -7,9 +7,6 @@ namespace UnityEngine.EventSystems
     {
         static readonly List<EventSystem> s_Systems = new List<EventSystem>();
 
-        // Set by the Player (or a test) when the mouse is to count as over the UI.
-        public static bool pointerOverUI;
-
         // The last enabled, not destroyed event system.
         public static EventSystem current
         {
@@ -36,7 +33,7 @@ namespace UnityEngine.EventSystems
 
         public void SetSelectedGameObject(GameObject selected) => m_Selected = selected;
 
-        public bool IsPointerOverGameObject() => pointerOverUI;
+        public bool IsPointerOverGameObject() => false;
 
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) => raycastResults.Clear();
     }

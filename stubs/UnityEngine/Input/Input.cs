@@ -12,7 +12,6 @@ namespace UnityEngine
 
         public static Vector3 mousePosition => _mousePosition;
         public static Vector2 mouseScrollDelta => _scroll;
-        public static bool anyKey => _held.Count > 0;
         public static bool anyKeyDown => _down.Count > 0;
 
         public static bool GetKey(KeyCode key) => _held.Contains(key);

@@ -68,6 +68,5 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue = "") => Prefs.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
         public static bool HasKey(string key) => Prefs.ContainsKey(key);
         public static void DeleteKey(string key) { if (key != null && Prefs.Remove(key)) Save(); } // Unity ignores a null key
-        public static void DeleteAll() { Prefs.Clear(); Save(); }
     }
 }

@@ -18,7 +18,6 @@ namespace UnityEngine
         public int width { get; set; }
         public int height { get; set; }
         public RefreshRate refreshRateRatio { get; set; }
-        public override string ToString() => $"{width} x {height} @ {refreshRateRatio}Hz";
     }
 
     public sealed class Screen

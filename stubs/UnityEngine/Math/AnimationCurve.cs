@@ -9,20 +9,16 @@ namespace UnityEngine
         public float value { get; set; }
         public float inTangent { get; set; }
         public float outTangent { get; set; }
-        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
-        public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
     }
 
-    public class AnimationCurve : IEquatable<AnimationCurve>
+    public class AnimationCurve
     {
         Keyframe[] _keys;
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
         public Keyframe[] keys
         {
-            get => (Keyframe[])_keys.Clone();
             set { _keys = value == null ? new Keyframe[0] : (Keyframe[])value.Clone(); Array.Sort(_keys, (a, b) => a.time.CompareTo(b.time)); }
         }
-        public int length => _keys.Length;
 
         public float Evaluate(float time)
         {
@@ -39,7 +35,5 @@ namespace UnityEngine
             return (2f * t3 - 3f * t2 + 1f) * k0.value + (t3 - 2f * t2 + t) * k0.outTangent * dt
                  + (-2f * t3 + 3f * t2) * k1.value + (t3 - t2) * k1.inTangent * dt;
         }
-
-        public bool Equals(AnimationCurve o) => o != null && ReferenceEquals(this, o);
     }
 }

@@ -7,7 +7,6 @@ namespace UnityEngine
     {
         public const float PI = MathF.PI;
         public const float Infinity = float.PositiveInfinity;
-        public const float NegativeInfinity = float.NegativeInfinity;
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
         public static readonly float Epsilon = float.Epsilon;
@@ -18,14 +17,11 @@ namespace UnityEngine
         public static float Cos(float f) => MathF.Cos(f);
         public static float Tan(float f) => MathF.Tan(f);
         public static float Asin(float f) => MathF.Asin(f);
-        public static float Acos(float f) => MathF.Acos(f);
-        public static float Atan(float f) => MathF.Atan(f);
         public static float Atan2(float y, float x) => MathF.Atan2(y, x);
         public static float Sqrt(float f) => MathF.Sqrt(f);
         public static float Pow(float f, float p) => MathF.Pow(f, p);
         public static float Exp(float p) => MathF.Exp(p);
         public static float Log(float f) => MathF.Log(f);
-        public static float Log(float f, float p) => MathF.Log(f, p);
         public static float Log10(float f) => MathF.Log10(f);
         public static float Sign(float f) => f >= 0f ? 1f : -1f;
         public static float Floor(float f) => MathF.Floor(f);
@@ -39,14 +35,12 @@ namespace UnityEngine
         public static int Min(int a, int b) => a < b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;
         public static int Max(int a, int b) => a > b ? a : b;
-        public static float Min(params float[] values) { if (values.Length == 0) return 0f; float m = values[0]; foreach (float v in values) if (v < m) m = v; return m; }
         public static float Max(params float[] values) { if (values.Length == 0) return 0f; float m = values[0]; foreach (float v in values) if (v > m) m = v; return m; }
         public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
         public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
         public static float Clamp01(float v) => v < 0f ? 0f : v > 1f ? 1f : v;
 
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-        public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
         public static float InverseLerp(float a, float b, float v) => a != b ? Clamp01((v - a) / (b - a)) : 0f;
         public static float SmoothStep(float from, float to, float t) { t = Clamp01(t); t = -2f * t * t * t + 3f * t * t; return to * t + from * (1f - t); }
         public static float MoveTowards(float current, float target, float maxDelta) =>
@@ -60,7 +54,6 @@ namespace UnityEngine
             if (-maxDelta < d && d < maxDelta) return target;
             return MoveTowards(current, current + d, maxDelta);
         }
-        public static bool Approximately(float a, float b) => Abs(b - a) < Max(1e-6f * Max(Abs(a), Abs(b)), Epsilon * 8f);
 
         // Gradient noise: integer lattice, hashed gradients, quintic fade. Deterministic, result in [0,1].
         static readonly int[] perm = BuildPerm();
@@ -75,14 +68,6 @@ namespace UnityEngine
         }
         static float Fade(float t) => t * t * t * (t * (t * 6f - 15f) + 10f);
         static float Grad1(int h, float x) => (h & 1) == 0 ? x * ((h >> 1 & 7) + 1) / 8f : -x * ((h >> 1 & 7) + 1) / 8f;
-        static float Grad2(int h, float x, float y)
-        {
-            switch (h & 7)
-            {
-                case 0: return x + y; case 1: return -x + y; case 2: return x - y; case 3: return -x - y;
-                case 4: return x; case 5: return -x; case 6: return y; default: return -y;
-            }
-        }
 
         public static float PerlinNoise1D(float x)
         {
@@ -91,17 +76,6 @@ namespace UnityEngine
             int a = xi & 255;
             float n = Lerp(Grad1(perm[a], xf), Grad1(perm[a + 1], xf - 1f), Fade(xf));
             return Clamp01(n + 0.5f);
-        }
-
-        public static float PerlinNoise(float x, float y)
-        {
-            int xi = (int)MathF.Floor(x), yi = (int)MathF.Floor(y);
-            float xf = x - xi, yf = y - yi;
-            int X = xi & 255, Y = yi & 255;
-            float u = Fade(xf), v = Fade(yf);
-            int aa = perm[perm[X] + Y], ab = perm[perm[X] + Y + 1], ba = perm[perm[X + 1] + Y], bb = perm[perm[X + 1] + Y + 1];
-            float n = Lerp(Lerp(Grad2(aa, xf, yf), Grad2(ba, xf - 1f, yf), u), Lerp(Grad2(ab, xf, yf - 1f), Grad2(bb, xf - 1f, yf - 1f), u), v);
-            return Clamp01((n + 1f) * 0.5f);
         }
     }
 }

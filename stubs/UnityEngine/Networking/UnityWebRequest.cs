@@ -23,7 +23,7 @@ namespace UnityEngine.Networking
             if (path.Contains("://")) { result = Result.ConnectionError; error = "Cannot connect to destination host"; }
             else if (!File.Exists(path)) { result = Result.ConnectionError; error = "Cannot connect to destination host: file not found: " + path; }
             else { downloadHandler?.Receive(path, File.ReadAllBytes(path)); result = Result.Success; }
-            return new UnityWebRequestAsyncOperation(this);
+            return new UnityWebRequestAsyncOperation();
         }
 
         public void Dispose() { }
@@ -31,14 +31,12 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        internal UnityWebRequestAsyncOperation(UnityWebRequest request) { webRequest = request; }
-        public UnityWebRequest webRequest { get; }
+        internal UnityWebRequestAsyncOperation() { }
     }
 
     public class DownloadHandler
     {
-        public byte[] data { get; private set; }
-        internal virtual void Receive(string path, byte[] bytes) { data = bytes; }
+        internal virtual void Receive(string path, byte[] bytes) { }
     }
 
     public sealed class DownloadHandlerAudioClip : DownloadHandler

@@ -19,19 +19,15 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public float spatialBlend { get; set; }
         public float spread { get; set; }
         public AudioRolloffMode rolloffMode { get; set; } = AudioRolloffMode.Logarithmic;
         public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
-        public float time { get; set; }
-        // Playing from Play until Stop or Pause: nothing is heard, so the clip never runs out.
+        // Playing from Play until Stop: nothing is heard, so the clip never runs out.
         public bool isPlaying => _playing;
 
         public void Play() { _playing = true; }
-        public void Stop() { _playing = false; time = 0f; }
-        public void Pause() { _playing = false; }
-        public void PlayOneShot(AudioClip clip) { }
+        public void Stop() { _playing = false; }
     }
 }

@@ -31,16 +31,6 @@ namespace UnityEngine
         public Bounds bounds { get; set; }
         public int vertexCount => _vertices.Count;
 
-        public Vector3[] vertices { get => _vertices.ToArray(); set => SetVertices(new List<Vector3>(value)); }
-        public Vector3[] normals { get => _normals.ToArray(); set => SetNormals(new List<Vector3>(value)); }
-        public Vector2[] uv { get => _uv.ToArray(); set => SetUVs(0, new List<Vector2>(value)); }
-        public Color[] colors { get => _colors.ToArray(); set => SetColors(new List<Color>(value)); }
-        public int[] triangles
-        {
-            get { var all = new List<int>(); foreach (var s in _submeshes) all.AddRange(s); return all.ToArray(); }
-            set { _submeshes.Clear(); _topologies.Clear(); SetTriangles(value, 0, value.Length, 0); }
-        }
-
         static List<T> Slice<T>(T[] a, int start, int length) => new List<T>(new System.ArraySegment<T>(a, start, length));
 
         public void SetVertices(List<Vector3> inVertices) { _vertices = new List<Vector3>(inVertices); }

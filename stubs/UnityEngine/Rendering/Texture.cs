@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Texture / Texture2D / RenderTexture / Sprite / ImageConversion / ScreenCapture (Unity engine): real pixel arrays and a real PNG encoder; image files are kept undecoded, nothing is rendered.
+// Stand-in for UnityEngine.Texture / Texture2D / RenderTexture / Sprite / ImageConversion / ScreenCapture (Unity engine): real pixel arrays and a real PNG encoder; image files are not decoded, nothing is rendered.
 using System;
 using System.Buffers.Binary;
 using System.IO;
@@ -23,7 +23,6 @@ namespace UnityEngine
     {
         Color32[] _pixels;
         Array _raw;
-        internal byte[] imageData;
 
         public Texture2D() : this(2, 2) { } // blank placeholder
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
@@ -59,8 +58,8 @@ namespace UnityEngine
 
     public static class ImageConversion
     {
-        // The file's bytes are kept, not decoded: the texture keeps its size and blank pixels.
-        public static bool LoadImage(this Texture2D tex, byte[] data) { tex.imageData = data; return true; }
+        // The file is not decoded: the texture keeps its size and blank pixels.
+        public static bool LoadImage(this Texture2D tex, byte[] data) => true;
 
         public static byte[] EncodeToPNG(this Texture2D tex)
         {

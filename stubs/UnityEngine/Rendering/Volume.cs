@@ -31,14 +31,13 @@ namespace UnityEngine.Rendering
 
     public abstract class VolumeParameter
     {
-        public bool overrideState { get; set; }
         internal abstract object boxed { get; }
     }
 
     public class VolumeParameter<T> : VolumeParameter
     {
         protected T m_Value;
-        public VolumeParameter(T value, bool overrideState = false) { m_Value = value; this.overrideState = overrideState; }
+        public VolumeParameter(T value, bool overrideState = false) { m_Value = value; }
         public virtual T value { get => m_Value; set => m_Value = value; }
         internal override object boxed => value;
         public void SetValue(VolumeParameter parameter) { if (parameter.boxed is T v) value = v; }

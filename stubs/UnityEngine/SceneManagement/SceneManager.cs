@@ -30,7 +30,6 @@ namespace UnityEngine.SceneManagement
         internal static IList<(string name, Type[] components)> s_build = new List<(string, Type[])>();
         static readonly List<SceneData> s_loaded = new List<SceneData>();
         static SceneData s_active;
-        internal static readonly SceneData s_dontDestroy = new SceneData { name = "DontDestroyOnLoad" };
         internal static readonly SceneData s_placeholders = new SceneData { name = "Placeholders" };   // objects GameObject.Find stood in for
 
         public static int sceneCountInBuildSettings => s_build.Count;
@@ -107,24 +106,13 @@ namespace UnityEngine.SceneManagement
         {
             foreach (SceneData s in s_loaded.ToArray())
                 foreach (GameObject go in s.roots.ToArray()) yield return go;
-            foreach (GameObject go in s_dontDestroy.roots.ToArray()) yield return go;
             foreach (GameObject go in s_placeholders.roots.ToArray()) yield return go;
-        }
-
-        internal static void MoveToDontDestroyOnLoad(Object target)
-        {
-            GameObject go = target as GameObject ?? (target as Component)?._go;
-            if (go == null) return;
-            Transform root = go._transform.Root();
-            root.Detach();
-            AddRoot(root._go, s_dontDestroy);
         }
 
         internal static void Clear()
         {
             s_loaded.Clear();
             s_active = null;
-            s_dontDestroy.roots.Clear();
             s_placeholders.roots.Clear();
         }
     }

@@ -11,13 +11,12 @@ namespace UnityEngine.UI
 
         public class OptionData
         {
-            public OptionData(string text) { this.text = text; }
-            public string text { get; set; }
+            public OptionData(string text) { }
         }
 
         int m_Value;
 
-        public List<OptionData> options { get; set; } = new List<OptionData>();
+        public List<OptionData> options { get; } = new List<OptionData>();
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
 
         public int value { get => m_Value; set => Set(value, true); }

@@ -26,9 +26,6 @@ namespace UnityEngine.UI
             }
         }
 
-        // Last mesh built (what Unity would hand to the CanvasRenderer).
-        public VertexHelper lastMesh { get; private set; }
-
         public virtual void SetAllDirty() { SetVerticesDirty(); SetMaterialDirty(); }
         public virtual void SetMaterialDirty() { }
 
@@ -36,9 +33,7 @@ namespace UnityEngine.UI
         public virtual void SetVerticesDirty()
         {
             if (!IsActive()) return;
-            var vh = new VertexHelper();
-            OnPopulateMesh(vh);
-            lastMesh = vh;
+            OnPopulateMesh(new VertexHelper());
         }
 
         protected override void OnEnable() { base.OnEnable(); SetAllDirty(); }

@@ -31,13 +31,11 @@ namespace UnityEngine.UI
         {
             return new TextGenerationSettings
             {
-                font = font,
                 fontSize = fontSize,
                 scaleFactor = pixelsPerUnit,
                 resizeTextForBestFit = resizeTextForBestFit,
                 resizeTextMinSize = resizeTextMinSize,
                 resizeTextMaxSize = resizeTextMaxSize,
-                verticalOverflow = verticalOverflow,
                 generationExtents = extents,
             };
         }

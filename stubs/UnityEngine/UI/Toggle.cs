@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Toggle : Selectable, IPointerClickHandler
+    public class Toggle : Selectable
     {
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
 
@@ -48,11 +48,6 @@ namespace UnityEngine.UI
                 m_Group.NotifyToggleOn(this, sendCallback);
             }
             if (sendCallback) onValueChanged.Invoke(m_IsOn);
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (IsClickable(eventData)) isOn = !isOn;
         }
     }
 
