@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 public class GameTests
@@ -64,10 +63,8 @@ public class GameTests
 	{
 		Game.Home();
 		Game.Planet();  // a new planet: no site yet (another test places one with /spaceliftAdd)
-		int level = GGame.level.levelNumber;
 		CLevel before = GGame.levels.First(l => SGame.Inst.GetLevel(l.levelNumber + 1)?.objective is CCondition_FinishSpaceLiftRecipe);
-		Game.Console("/level " + before.levelNumber);
-		try
+		Game.AtLevel(before.levelNumber, () =>
 		{
 			Assert.True(SSpaceLift.Inst.coordsOnPlanet.Negative);
 			Game.Console("/level up");
@@ -75,9 +72,8 @@ public class GameTests
 			int2 site = SSpaceLift.Inst.coordsOnPlanet;
 			Assert.True(site.Positive);
 			Assert.Equal(GItems.spaceliftBase.id, GHexes.contentId[site.x, site.y]);
-			Assert.Contains(Game.Scene<SSceneHud_Minimap>().GetComponentsInChildren<Text>(), t => t.text == SLoc.Get("ITEM_NAME_spacelift"));
-		}
-		finally { Game.Console("/level " + level); }
+			Assert.Contains(Game.MinimapLabels(), l => l == SLoc.Get("ITEM_NAME_spacelift"));
+		});
 	}
 
 	[Fact] // J49
@@ -149,7 +145,6 @@ public class GameTests
 		Assert.False(Game.Scene<SSceneHud_Minimap>().Active);
 		Game.Do("press SSceneHud.OnToggle_Minimap true", "frames 2");
 		Assert.True(Game.Scene<SSceneHud_Minimap>().Active);
-		string[] labels = Game.Scene<SSceneHud_Minimap>().GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
-		Assert.Contains(labels, l => l.EndsWith(GGame.cities[0].name));
+		Assert.Contains(Game.MinimapLabels(), l => l.EndsWith(GGame.cities[0].name));
 	}
 }

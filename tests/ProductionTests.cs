@@ -87,9 +87,7 @@ public class ProductionTests
 	public void FactoryRecipeIsPickedAndDamPumpRotates()
 	{
 		Clear("ghgFactory 1", "damPump 1");
-		int level = GGame.level.levelNumber;
-		Game.Console("/level 3");
-		try
+		Game.AtLevel(3, () =>
 		{
 			CItem ghg = Item("ghgFactory"), nf3 = Item("nf3");
 			int2 fac = FreeLandSpot();
@@ -108,8 +106,7 @@ public class ProductionTests
 			Game.Do("press SSceneHud_Selection.uiSelection.rotate.buttonClockwise");
 			Assert.Equal((dir + 5) % 6, pump.dataDirection.GetValue(spot) % 6);
 			Game.Do("key Escape");
-		}
-		finally { Game.Console("/level " + level); }
+		});
 	}
 
 	[Fact] // J23

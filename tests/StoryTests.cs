@@ -1,5 +1,4 @@
 using System.Linq;
-using UnityEngine.UI;
 using Xunit;
 using static Building;
 
@@ -32,8 +31,6 @@ public class StoryTests
 		Assert.True(welcome.isComplete);
 	}
 
-	static string[] MinimapLabels() => Game.Scene<SSceneHud_Minimap>().GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
-
 	[Fact] // J41: a city renamed from its panel's button, a landmark named in its panel, the planet from the console
 	public void ThePlayerNamesACityALandmarkAndThePlanet()
 	{
@@ -42,7 +39,7 @@ public class StoryTests
 		Game.Do(ClickOn(city.center));
 		Game.Do("press SSceneHud_Selection.uiSelection.button.button", "press SSceneUIOverlay.popup.inputField Arcadia", "press SSceneUIOverlay.popup.buttonConfirm", "frames 2");
 		Assert.Equal("Arcadia", city.name);
-		Assert.Contains(MinimapLabels(), l => l.EndsWith("Arcadia"));
+		Assert.Contains(Game.MinimapLabels(), l => l.EndsWith("Arcadia"));
 		Clear();    // the popup's field lets go of the keys
 
 		int2 spot = FreeLandSpot();
@@ -50,7 +47,7 @@ public class StoryTests
 		Unpick();
 		Game.Do(ClickOn(spot));
 		Game.Do("press SSceneHud_Selection.uiSelection.input.input Tower", "frames 2");
-		Assert.Contains(MinimapLabels(), l => l.EndsWith("Tower"));
+		Assert.Contains(Game.MinimapLabels(), l => l.EndsWith("Tower"));
 		Game.Do("key Escape");
 
 		Game.Console("/renamePlanet Aurora");

@@ -76,9 +76,7 @@ public class TerraformTests
 	public void AFarmPlantsFieldsOnTheDirtAroundItAndASiloLinksToFarms()
 	{
 		Clear("farm 2", "silo 1");
-		int level = GGame.level.levelNumber;
-		Game.Console("/level 3");  // farms and silos are unlocked there
-		try
+		Game.AtLevel(3, () =>   // farms and silos are unlocked there
 		{
 			var farm = Item<CItem_ContentFarm>("farm");
 			int2 spot = HexesNearFocus(c => FreeLand(c) && World.GetNeighborsCoordsRange(c, 2, false)
@@ -93,8 +91,7 @@ public class TerraformTests
 			Game.Do("key F2");
 			Assert.Contains(World.GetNeighborsCoordsRange(spot, farm.rangeFields, false),
 				c => World.GetContent(c) is CItem_ContentField);
-		}
-		finally { Game.Console("/level " + level); }
+		});
 	}
 
 	[Fact] // J46 (grass), J50 (paint ground)
