@@ -10,12 +10,14 @@ public class TerraformTests
 	{
 		Clear("pileOfDirt 50", "dynamite 50");
 		var tool = Item<CItem_TerrainTool>("terrainTool");
-		PlayerPrefs.SetInt("TerrainTool.buildMode", 0);
-		PlayerPrefs.SetInt("TerrainTool.effectMode", 0);
+		PlayerPrefs.SetInt("TerrainTool.buildMode", (int)CItem_TerrainTool.BuildModeType.Line);
+		PlayerPrefs.SetInt("TerrainTool.effectMode", (int)CItem_TerrainTool.EffectModeType.Smooth);
 		int2 spot = FreeLandSpot(2);
 		float before = GHexes.altitude[spot.x, spot.y];
 		int dirt = tool.itemPileOfDirt.nbOwned;
 		PickItem(tool);
+		Game.Do("frames 1", "press SSceneHud_Selection.uiSelection.terrainTool.buildMode[0]",   // the panel's Point and Flatten modes
+			"press SSceneHud_Selection.uiSelection.terrainTool.effectMode[0]");
 		Game.Do(MouseOn(spot), "frames 1", "key R", "key R");   // R raises the target altitude by half a unit
 		Assert.Equal(1f, tool.upOffset);
 		Assert.Equal(spot, GScene3D.mouseoverCoords);

@@ -136,7 +136,7 @@ public class Player
 
 	// `press Class[#N].Method [ARG]`: the button that a scene wires to that public handler of the first (N-th) active
 	// component of that class is clicked, as Unity's persistent listener calls it. `press Class[#N].field.path[i] [ARG]`:
-	// the widget held in that field is used as a player uses it, and the listeners the code wired run.
+	// the widget held in that field ([i]: of an array, a list or a toggle group) is used as a player uses it, and the listeners the code wired run.
 	// `press A + B`: one click reaches both, e.g. a toggle and the handler that the scene wires to it.
 	void Press(string arg)
 	{
@@ -178,7 +178,7 @@ public class Player
 				f = t.GetField(field[0], BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
 			widget = f?.GetValue(widget) ?? throw new ArgumentException("no handler or field " + part + " in " + widget.GetType().Name);
 			if (field.Length > 1)
-				widget = ((System.Collections.IList)widget)[int.Parse(field[1])];
+				widget = widget is ToggleGroup g ? g.transform.GetChild(int.Parse(field[1])).GetComponent<Toggle>() : ((System.Collections.IList)widget)[int.Parse(field[1])];
 		}
 		if (widget is Selectable s && (!s.IsActive() || !s.interactable))
 			throw new ArgumentException(path.Last() + " can't be pressed: hidden or not interactable");

@@ -79,7 +79,16 @@ namespace UnityEngine
             {
                 if (ft.IsAbstract || depth >= MaxDepth) return null;
                 GameObject child = NewChild(owner, name);
-                return typeof(Transform).IsAssignableFrom(ft) ? child._transform : child.AddComponentInternal(ft, true, depth + 1);
+                if (typeof(Transform).IsAssignableFrom(ft)) return child._transform;
+                Component made = child.AddComponentInternal(ft, true, depth + 1);
+                if (made is UI.ToggleGroup group)   // a scene holds a group's toggles as its children: a few blank ones (the code indexes them)
+                    for (int i = 0; i < WiredArrayLength; i++)
+                    {
+                        var toggle = new GameObject(name + i, true) { _placeholder = true };
+                        toggle._transform.AttachTo(child._transform);
+                        ((UI.Toggle)toggle.AddComponentInternal(typeof(UI.Toggle), true, depth + 1)).group = group;
+                    }
+                return made;
             }
             if (typeof(Object).IsAssignableFrom(ft))
             {
