@@ -256,14 +256,21 @@ public class BuildTests
 		Assert.Contains(SLoc.Get("Message_PasteFromClipboardInvalid"), output);
 	}
 
-	[Fact] // J38: the follow button of a depot's panel
-	public void TheFollowButtonMakesTheCameraFollowTheSelectedDepot()
+	[Fact] // J38: the follow button of a truck stop's panel; a depot's shows only in dev mode
+	public void TheFollowButtonMakesTheCameraFollowATruckOfTheSelectedStop()
 	{
-		var (spot, _) = SelectedDepot();
+		SelectedDepot();
+		Assert.Contains("Player: button ", Game.OutputOf("press SSceneHud_Selection.uiSelection.buttonFollowCamera.button"));
+		Assert.Null(Game.Scene<SSceneCinematic>().Current);
+		Game.Do("key Escape");
+
+		CLine line = TruckLine(out int2 start, out _);
+		Game.Do(ClickOn(start));
 		Game.Do("press SSceneHud_Selection.uiSelection.buttonFollowCamera.button");
-		Assert.IsType<CinematicCameraFollow>(Game.Scene<SSceneCinematic>().Current);
-		Assert.Equal(spot, ((CinematicCameraFollow)Game.Scene<SSceneCinematic>().Current).coordsWatching);
-		Game.Scene<SSceneCinematic>().Current.Stop();
+		var follow = Assert.IsType<CinematicCameraFollow>(Game.Scene<SSceneCinematic>().Current);
+		Assert.Contains(follow.vehicleFollowing, line.vehicles);
+		follow.Stop();
+		Game.Do("key Escape");
 	}
 
 	[Fact] // J29: Backspace deletes what is selected

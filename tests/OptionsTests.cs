@@ -18,7 +18,9 @@ public class OptionsTests
 	public void AGraphicsOptionAppliesAndIsReadBackAfterClosing()
 	{
 		Game.Home();
-		Game.Do("press SSceneHome.OnClick_Options", "press SSceneOptions.OnClickTab 1");
+		string output = Game.OutputOf("press SSceneHome.OnClick_Options", "press SSceneOptions.OnClickTab 1");
+		foreach (COptionList list in GOptions.listOptions[1].OfType<COptionList>())
+			Assert.Contains("[SceneOptions] " + list.Dropdown.options[list.value].text, output);   // each list shows its value
 		GOptions.vsync.Dropdown.value = 2;
 		GOptions.fpsMax.Dropdown.value = 1;
 		Assert.Equal(2, QualitySettings.vSyncCount);

@@ -75,21 +75,23 @@ public class SaveTests
 		Game.Planet();
 		Game.Do("key F5");
 		string name = GPlanet.name;
-		Game.Do("press SSceneHud.OnClick_Pause", "press SScenePause.OnClick_SaveAndQuitToMenu", "press SSceneHome.OnClick_Play", "press SScenePlay.OnChoose");
+		string output = Game.OutputOf("press SSceneHud.OnClick_Pause", "press SScenePause.OnClick_SaveAndQuitToMenu", "press SSceneHome.OnClick_Play", "press SScenePlay.OnChoose");
 		var rows = Game.Scene<SSceneChooseLoad>().saveRef.GetComponentsInChildren<CUiSavePlanetInfos>();
 		Assert.Equal(SSaveUtils.Inst.GetPlanetSavesByDate().Count, rows.Length);
-		Assert.Single(rows, r => r.textName.text == name);
+		Assert.Contains("[SceneChooseLoad] QuitSave - ", output);    // the row shows its newest save
 		Assert.Contains("Application.OpenURL: file://" + SaveFolder, Game.OutputOf("press SSceneChooseLoad.OnFolder"));
 
-		// delete the newest save of the planet (its QuitSave), confirmed in the popup
-		string quitSave = Path.Combine(SaveFolder, name + "_QuitSave.save");
-		Game.Do(Game.PressOn<CUiSavePlanetInfos>(r => r.textName.text == name, "toggle", "true"));
+		// the planet's QuickSave chosen in its row's dropdown, then deleted, confirmed in the popup
+		CUiSavePlanetInfos row = Assert.Single(rows, r => r.textName.text == name);
+		int quick = row.dropdownSaves.options.FindIndex(o => o.text.StartsWith("QuickSave - "));
+		Game.Do(Game.PressOn<CUiSavePlanetInfos>(r => r == row, "toggle", "true"));
+		Assert.Contains("[SceneChooseLoad] QuickSave - ", Game.OutputOf(Game.PressOn<CUiSavePlanetInfos>(r => r == row, "dropdownSaves", quick.ToString())));
 		Game.Do("press SSceneChooseLoad.OnDelete", "key Return");
-		Assert.False(File.Exists(quitSave));
-		Assert.True(File.Exists(Path.Combine(SaveFolder, name + "_QuickSave.save")));
+		Assert.False(File.Exists(Path.Combine(SaveFolder, name + "_QuickSave.save")));
+		Assert.True(File.Exists(Path.Combine(SaveFolder, name + "_QuitSave.save")));
 
 		Game.Do(Game.PressOn<CUiSavePlanetInfos>(r => r.textName.text == name, "toggle", "true"));
-		string output = WaitLoaded(Game.OutputOf("press SSceneChooseLoad.OnPlay"));
+		output = WaitLoaded(Game.OutputOf("press SSceneChooseLoad.OnPlay"));
 		Assert.True(GGame.isPlaying);
 		Assert.Equal(name, GPlanet.name);
 		Assert.False(Game.Scene<SSceneChooseLoad>().Active);

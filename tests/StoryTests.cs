@@ -39,6 +39,8 @@ public class StoryTests
 		Game.Do(ClickOn(city.center));
 		Game.Do("press SSceneHud_Selection.uiSelection.button.button", "press SSceneUIOverlay.popup.inputField Arcadia", "press SSceneUIOverlay.popup.buttonConfirm", "frames 2");
 		Assert.Equal("Arcadia", city.name);
+		Assert.Contains("Player: ", Game.OutputOf("press SSceneUIOverlay.popup.inputField Ghost", "press SSceneUIOverlay.popup.buttonConfirm"));   // the popup is closed
+		Assert.Equal("Arcadia", city.name);
 		Assert.Contains(Game.MinimapLabels(), l => l.EndsWith("Arcadia"));
 		Clear();    // the popup's field lets go of the keys
 

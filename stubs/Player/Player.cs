@@ -87,15 +87,19 @@ public class Player
 		return !Ended;
 	}
 
-	// Unity draws the screen; the Player prints the texts of the active scenes that appeared or changed during an action.
-	readonly Dictionary<Text, string> _shown = new Dictionary<Text, string>();
+	// Unity draws the screen; the Player prints the texts of the active scenes that appeared or changed during an action,
+	// a dropdown's text being its chosen option.
+	readonly Dictionary<Component, string> _shown = new Dictionary<Component, string>();
 	void ShowScreen()
 	{
 		foreach (SScene scene in LoadedComponents(typeof(SScene), true))
 			if (scene.Active)
-				foreach (Text t in scene.GetComponentsInChildren<Text>())
-					if (!string.IsNullOrEmpty(t.text) && (!_shown.TryGetValue(t, out string old) || old != t.text))
-						Console.WriteLine("[" + scene.name + "] " + (_shown[t] = t.text));
+				foreach (Component c in scene.GetComponentsInChildren<Component>())
+				{
+					string text = c is Text t ? t.text : c is Dropdown d && d.value < d.options.Count ? d.options[d.value].text : null;
+					if (!string.IsNullOrEmpty(text) && (!_shown.TryGetValue(c, out string old) || old != text))
+						Console.WriteLine("[" + scene.name + "] " + (_shown[c] = text));
+				}
 	}
 
 	public void Run(TextReader script)

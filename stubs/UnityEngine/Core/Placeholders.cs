@@ -59,6 +59,18 @@ namespace UnityEngine
 
         static void FillFields(object target, Type type, GameObject owner, int depth)
         {
+            if (!(target is Component))     // a panel class's widgets sit under its root object (its first GameObject field), as in a scene
+            {
+                FieldInfo root = null;
+                for (Type t = type; t != null && IsGame(t); t = t.BaseType)
+                    foreach (FieldInfo f in t.GetFields(Fields))
+                        if (f.FieldType == typeof(GameObject) && IsSerialized(f)) { root = f; break; }
+                if (root != null)
+                {
+                    if (root.GetValue(target) == null) root.SetValue(target, NewChild(owner, root.Name));
+                    owner = (GameObject)root.GetValue(target);
+                }
+            }
             for (Type t = type; t != null && IsGame(t); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(Fields))
                 {

@@ -11,7 +11,8 @@ namespace UnityEngine.UI
 
         public class OptionData
         {
-            public OptionData(string text) { }
+            public string text;
+            public OptionData(string text) { this.text = text; }
         }
 
         int m_Value;
