@@ -67,8 +67,8 @@ namespace UnityEngine
                         if (f.FieldType == typeof(GameObject) && IsSerialized(f)) { root = f; break; }
                 if (root != null)
                 {
-                    if (root.GetValue(target) == null) root.SetValue(target, NewChild(owner, root.Name));
-                    owner = (GameObject)root.GetValue(target);
+                    owner = (GameObject)root.GetValue(target) ?? NewChild(owner, root.Name);
+                    root.SetValue(target, owner);
                 }
             }
             for (Type t = type; t != null && IsGame(t); t = t.BaseType)
