@@ -196,6 +196,9 @@ public class BuildTests
 		int lines = GWays.lines.Count(l => l != null);
 		Game.Do("press SSceneHud_Selection.uiSelection.vehicles.btDestroy");
 		Assert.Equal(lines - 1, GWays.lines.Count(l => l != null));
+
+		// the selection still holds the stop, now with no line: R (its second action) finds none
+		Assert.DoesNotContain("Exception", Game.OutputOf("key R"));
 		Game.Do("key Escape");
 	}
 

@@ -38,7 +38,7 @@ public class CItem_WayStop : CItem_Way
 			uiSelection.valueModifiable.buttonAdd.interactable = line.ItemVehicle.nbOwned > 0 || GGame.AllFree;
 
 			uiSelection.item.Set(line.itemTransported, true, SLoc.Get("Selection_RoadStop_ItemTransported"));
-			uiSelection.vehicles.Set(line != null, "UI_Selection_Line_Change", "UI_Selection_Line_ChangeStart", "UI_Selection_Line_ChangeEnd", line != null && coords == line.stops[0].coords, line != null && line.stops.Count > 0 && coords == line.stops[1].coords);
+			uiSelection.vehicles.Set(line != null, "UI_Selection_Line_Change", "UI_Selection_Line_ChangeStart", "UI_Selection_Line_ChangeEnd", line != null && coords == line.stops[0].coords, line != null && line.stops.Count > 1 && coords == line.stops[1].coords);
 
 			// Additionnal info
 			uiSelection.textAdditional.Set(SLoc.Get("Selection_Stop_Additional", GetSpeedComputed(line), Mathf.Round(line.stats.GetAverageYearly())), false, SLoc.Get("Selection_Stop_AdditionalTooltip"), SLoc.Get("Selection_Stop_AdditionalTooltipDesc"));
@@ -163,7 +163,7 @@ public class CItem_WayStop : CItem_Way
 		// Inputs
 		if (GInputs.itemAction.IsKeyUp() && SSingleton<SSelection>.Inst.selection.Count == 1)
 			SSceneSingleton<SSceneHud_Selection>.Inst.uiSelection.item.uiItem.button.onClick.Invoke();
-		if (GInputs.itemAction2.IsKeyDown())
+		if (GInputs.itemAction2.IsKeyDown() && line != null)
 		{
 			if (line.stops[0].coords == coords)
 				SSceneSingleton<SSceneHud_Selection>.Inst.uiSelection.vehicles.btLocateEnd.onClick.Invoke();
