@@ -51,7 +51,7 @@ public class CItem_ContentDamPump : CItem_ContentDam
         base.Build(coords, indexInSelection, fx);
 
         int dir = _buildingDir;
-        if (GScene3D.actionMode != GScene3D.ActionModes.Build)
+        if (GScene3D.actionMode != GScene3D.ActionModes.Build && indexInSelection >= 0)
         {
             uint data         = SSelection.Inst.selection[indexInSelection].data;
             dir = dataDirection.GetValue(data);
