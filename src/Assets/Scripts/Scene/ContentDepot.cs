@@ -399,7 +399,7 @@ public class CItem_ContentDepot : CItem_ContentStock
                 }
                 // Get way line item
                 else if (itemContent is CItem_WayStop)
-                    item2 = SSingleton<SWays>.Inst.GetLine(neighboors[i]).itemTransported;
+                    item2 = SSingleton<SWays>.Inst.GetLine(neighboors[i])?.itemTransported;
                 else
                     continue;
                 // Check everything matches
