@@ -198,7 +198,7 @@ public class SBomb : SSingleton<SBomb>
 			{
 				Debug.Log($"- Bomb hit shield {GHexes.HasFlag(cBomb.objectiveCoords, GHexes.Flag.IsHexProtectedByShield)}");
 				GAudio.missileExplosionShield?.Play(int2.negative);
-				Explode(hit.point, hit.normal, cBomb);
+				Explode(cBomb.model.transform.position, cBomb.model.transform.up, cBomb);
 				bombImpactVisibility = 1f;
 			}
 			else if (cBomb.t >= 1f) {
