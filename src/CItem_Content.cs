@@ -261,12 +261,14 @@ public class CItem_Content : CItem
         int oldItemNb = oldItemNotNei != null ? oldItemNotNei.nbOwned : 0;
         if (IsBuildable(coords))
         {
-            if (addToHistory && oldItemNotNei != null && SSingleton<SWorld>.Inst.GetContent(coords) == this) // mouveup may not have OK build (from invalidcontenttype warning)
-                SSingleton<SHistory>.Inst.historyBuild.doing.Add(new SSelection.SelectedContent(coords), SHistory.ActionType.Destroyed);
+            bool recordOld = addToHistory && oldItemNotNei != null;
+            SSelection.SelectedContent oldContent = recordOld ? new SSelection.SelectedContent(coords) : default;
 
             CStacks oldStack = GHexes.stacks[coords.x, coords.y];
             Build(coords, indexInSelection, fx);
             built = true;
+            if (recordOld && SSingleton<SWorld>.Inst.GetContent(coords) == this) // mouveup may not have OK build (from invalidcontenttype warning)
+                SSingleton<SHistory>.Inst.historyBuild.doing.Add(oldContent, SHistory.ActionType.Destroyed);
 
             // Keep old stacks (at least for stockpiles)
             CStacks newStack = GHexes.stacks[coords.x, coords.y];
