@@ -374,7 +374,7 @@ public class CMesh_List : CMesh
         var center = SWorld.Inst.GetPosAbove(coords, upOffset, isFloatable: true);
         vertices.Add(center);
 
-        var nbVertices = vertices.Count;
+        var nbVertices = vertices.Count - 1;
 
         var nbPos = SWorld.Inst.GetNeighborsPosAbove(coords, neiPos, null, true, upOffset, addWater);
         for (int i = 0; i < nbPos; i++)
@@ -618,6 +618,11 @@ public class CMesh_List : CMesh
         for (int i = 0; i < nbNeighbors; i++)
         {
             var nei = neighbors[i];
+            if (altitudes[nei.x, nei.y] == float.MinValue)
+            {
+                continue;
+            }
+
             var up = GHexes.UpVector(nei).normalized * (altitudes[nei.x, nei.y] + GWorld.worldRadius);
 
             var nUp0 = (up - up0);
