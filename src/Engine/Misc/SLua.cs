@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Expressions;
 using System.Reflection;
 using System.IO;
 using MoonSharp.Interpreter;
@@ -300,7 +299,7 @@ New = New -- Hack so autocompletion is possible using vscode and Lua extension (
 		var typesToAdd = GetAdditionalTypeToRegister();
 		foreach(var type in typesToAdd)
 		{
-			luaDoc += GenerateClassDoc(type, BindingFlags.Public) + "\n";
+			luaDoc += GenerateClassDoc(type, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public) + "\n";
 		}
 
 		// Generate doc for all other classes tagged with [MoonSharpUserData]
@@ -318,7 +317,7 @@ New = New -- Hack so autocompletion is possible using vscode and Lua extension (
 				{
 					// skip classes already documented as globals
 					if (luaGlobals.Keys.Any(key => key == type.Name) == false)
-						luaDoc += GenerateClassDoc(type, BindingFlags.Public) + "\n";
+						luaDoc += GenerateClassDoc(type, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public) + "\n";
 				}
 			}
 		}
@@ -411,7 +410,11 @@ New = New -- Hack so autocompletion is possible using vscode and Lua extension (
 	//
 	private static string										ConvertToLuaMethod		(Delegate method)
 	{
-		var methodInfo = method.Method;
+		return ConvertToLuaMethod(method.Method);
+	}
+
+	private static string										ConvertToLuaMethod		(MethodInfo methodInfo)
+	{
 		string str = "";
 		foreach (var parm in methodInfo.GetParameters())
 		{
@@ -492,8 +495,7 @@ New = New -- Hack so autocompletion is possible using vscode and Lua extension (
 			if (func.DeclaringType != type)
 				continue;
 
-			var funcType = Expression.GetDelegateType(func.GetParameters().Select(parm => parm.ParameterType).Append(func.ReturnType).ToArray());
-			str += "---\t\t@field " + func.Name + " " + ConvertToLuaMethod(func.CreateDelegate(funcType)) + "\n";
+			str += "---\t\t@field " + func.Name + " " + ConvertToLuaMethod(func) + "\n";
 		}
 
 		return str + (isGlobal ? globstr : "");
