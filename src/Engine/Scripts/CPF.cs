@@ -167,7 +167,7 @@ internal class CPF_OpenListInteger
 
         for (int i = 0; i < 150; i++)
         {
-            int j = (_minF + i) % 150;
+            int j = ((_minF + i) % 150 + 150) % 150;
             if (_data[j].Count > 0)
             {
                 var a = _data[j];
