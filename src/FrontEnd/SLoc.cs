@@ -134,7 +134,7 @@ public class SLoc : SSingleton<SLoc>
             {
                 if (colidx >= sentence.words.Count)
                     Debug.LogError("Col " + colidx + " not found cols.count=" + sentence.words.Count + " line=" + sentence.line);
-                sentence.translation = sentence.words[colidx];
+                sentence.translation = colidx < sentence.words.Count ? sentence.words[colidx] : null;
             }
 
             if (sentence.translation == null || sentence.translation == "")
