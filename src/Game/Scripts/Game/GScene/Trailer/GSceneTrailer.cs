@@ -18,6 +18,7 @@ public class SSceneTrailer : SSceneSingleton<SSceneTrailer>
              float                  _afkTimer;
              bool                   isAfk           = true;
              float                  _fadeTimer;
+             RenderTexture          _trailerRT;
 
     public bool                 IsAfk() { return isAfk; }
     public float                GetAfkTimer() { return _afkTimer; }
@@ -48,7 +49,9 @@ public class SSceneTrailer : SSceneSingleton<SSceneTrailer>
 
         if (isAfk && time <= 5 && !videoPlayer.isPlaying)
         {
-            RenderTexture rt = new RenderTexture(1920, 1080, 32);
+            if (_trailerRT == null)
+                _trailerRT = new RenderTexture(1920, 1080, 32);
+            RenderTexture rt = _trailerRT;
             videoPlayer.targetTexture = rt;
             rawImage.texture = rt;
             _fadeTimer = 0;
