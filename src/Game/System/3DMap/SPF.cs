@@ -179,7 +179,7 @@ public static class SPF
                     queue.Enqueue(neiCoords);
             }
         }
-        return int2.zero;
+        return int2.negative;
     }
 
 
