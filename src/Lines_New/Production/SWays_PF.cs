@@ -167,12 +167,12 @@ public class SWays_PF : SSingleton<SWays_PF>
 		int n = SSingleton<SWorld>.Inst.GetNeighborsCoords(line.stops[0].coords, _neis, true);
 		for (int i = 0; i < n; i++)
 		{
-			if (GHexes.version[_neis[i].x, _neis[i].y] == version) //line node
+			if (!_neis[i].Negative && GHexes.version[_neis[i].x, _neis[i].y] == version) //line node
 			{
 				for (int j = 0; j < n; j++)
 				{
 					var nei = _neis[(i + 3 + j) % n];
-					if (GHexes.version[nei.x, nei.y] != version)
+					if (!nei.Negative && GHexes.version[nei.x, nei.y] != version)
 					{
 						line.containerShipOuterLine.Add(new CLine.Node(nei));
 						break;
@@ -194,7 +194,7 @@ public class SWays_PF : SSingleton<SWays_PF>
 			for (int i = 0; i < n; i++)
 			{
 				int iNext = (i + 1) % n;
-				if (GHexes.version[_neis[iNext].x, _neis[iNext].y] == version && GHexes.version[_neis[i].x, _neis[i].y] != version)
+				if (!_neis[iNext].Negative && !_neis[i].Negative && GHexes.version[_neis[iNext].x, _neis[iNext].y] == version && GHexes.version[_neis[i].x, _neis[i].y] != version)
 				{
 					line.containerShipOuterLine.Add(new CLine.Node(_neis[i]));
 					found = true;
