@@ -28,7 +28,7 @@ using UnityEngine.Networking;
 		
 		protected override void _Load()
 		{
-			if( _asset == null && _modPath != null)
+			if( _asset == null && _modPath != null && File.Exists( Path.Join( _modPath, fileName)))
 				_asset = LoadTexture2D( _modPath, fileName);
 			if( _asset == null)
 				_asset = Resources.Load<Texture2D>( fileName);
@@ -53,7 +53,7 @@ using UnityEngine.Networking;
 				var url = Path.Join( _modPath, fileName);
 				if( File.Exists( url))
 				{
-					var texture = LoadTexture2D( url, spriteName);
+					var texture = LoadTexture2D( _modPath, fileName);
 					_asset = Sprite.Create( texture, new Rect( 0, 0, texture.width, texture.height), Vector2.zero);
 				}
 			}
