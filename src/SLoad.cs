@@ -17,6 +17,8 @@ public class SLoad : SSingleton<SLoad>
     const int buildValidMin = 923;
     SSaveUtils.Header _loadedHeader;
     string _filename;
+    Coroutine _loadCoroutine;
+    Coroutine _subCoroutine;
 
 
     public int GetLoadedFileBuild()
@@ -45,7 +47,7 @@ public class SLoad : SSingleton<SLoad>
             GPlanet.name = SSceneSingleton<SSceneNewPlanet>.Inst.GenerateRandomName_BestGeneratorEver();
         }
         Debug.Log("- Loading new world...");
-        SMain.Inst.StartCoroutine(Load_Coroutine());
+        _loadCoroutine = SMain.Inst.StartCoroutine(Load_Coroutine());
     }
 
     public bool CanContinue()
@@ -80,7 +82,7 @@ public class SLoad : SSingleton<SLoad>
         }
         if (filename != null)
         {
-            SMain.Inst.StartCoroutine(Load_Coroutine(filename));
+            _loadCoroutine = SMain.Inst.StartCoroutine(Load_Coroutine(filename));
         }
     }
 
@@ -156,7 +158,8 @@ public class SLoad : SSingleton<SLoad>
 
         QuitGameAndUI();
 
-        yield return SMain.Inst.StartCoroutine(Load_SubCoroutine(filename));
+        _subCoroutine = SMain.Inst.StartCoroutine(Load_SubCoroutine(filename));
+        yield return _subCoroutine;
 
         yield return SMain.Inst.StartCoroutine(EndCoroutine());
     }
@@ -458,6 +461,14 @@ public class SLoad : SSingleton<SLoad>
         catch
         {
             _loadError = stepText + " - " + progress + "%";
+            if (_subCoroutine != null)
+            {
+                SMain.Inst.StopCoroutine(_subCoroutine);
+            }
+            if (_loadCoroutine != null)
+            {
+                SMain.Inst.StopCoroutine(_loadCoroutine);
+            }
             SMain.Inst.StartCoroutine(EndCoroutine());
             yield break;
         }

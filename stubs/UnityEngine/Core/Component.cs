@@ -44,5 +44,6 @@ namespace UnityEngine
         internal MethodInfo[] _messages;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Coroutine.Start(this, routine);
+        public void StopCoroutine(Coroutine routine) => routine.Stop();
     }
 }
