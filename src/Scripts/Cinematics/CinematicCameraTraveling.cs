@@ -39,6 +39,7 @@ public class CinematicCameraTraveling : Cinematic
 	public void PlayFromCoords(List<int2> coords)
 	{
 		this.coords = coords;
+		coordsIndex = 0;
 		Play();
 	}
 
