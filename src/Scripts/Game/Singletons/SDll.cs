@@ -851,7 +851,9 @@ public static class SDll
     public static int Dll_FindWayAStar(int2 startCoords, int2 endCoords, byte itemId, ref int hexesVersionCounter, bool shift, bool isRail)
     {
         ref CItemDll way = ref Item(itemId);
+        hexesVersionCounter = Math.Max(hexesVersionCounter, ver);
         int opened = ++hexesVersionCounter, closed = ++hexesVersionCounter;
+        ver = hexesVersionCounter;
         Vector3 endPos = pos[endCoords.x, endCoords.y];
         _open.Clear();
         pf_G[startCoords.x, startCoords.y] = 0;
