@@ -28,6 +28,7 @@ public class SItems : SSingleton<SItems>
   public int ConvertRecipeId(CItem_ContentFactory factory, int oldId)
   {
     if (factory.id < 0 || factory.id >= _itemsSavedRecipeConversion.Length
+      || _itemsSavedRecipeConversion[factory.id] == null
       || oldId < 0 || oldId >= _itemsSavedRecipeConversion[factory.id].Count)
     {
       Debug.LogWarning("Warning, recipe badly loaded oldId=" + oldId + " factory=" + factory.codeName);
@@ -187,7 +188,8 @@ public class SItems : SSingleton<SItems>
         CItem_Content content = GItems.items[contentId] as CItem_Content;
         if(content == null)
           Debug.Log("- Try to update10s not a content: " + GItems.items[contentId] + " at coords " + coords);
-        content.Update10s_Planet(coords, 10f);
+        else
+          content.Update10s_Planet(coords, 10f);
       }
     }
     SDebug.FPS_End();
