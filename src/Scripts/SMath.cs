@@ -35,7 +35,7 @@ public struct angles//Spherical coordinates
   public Vector3 GetPos() => new Vector3(radius * Mathf.Sin(beta) * Mathf.Cos(alpha), -radius * Mathf.Cos(beta), radius * Mathf.Sin(beta) * Mathf.Sin(alpha));
   public Vector3 GetPosNormalized() => new Vector3(Mathf.Sin(beta) * Mathf.Cos(alpha), -Mathf.Cos(beta), Mathf.Sin(beta) * Mathf.Sin(alpha));
 
-  public static angles Lerp(angles lhs, angles rhs, float t) => new angles(Mathf.LerpAngle(lhs.alpha * Mathf.Rad2Deg, rhs.alpha * Mathf.Rad2Deg, t) * Mathf.Deg2Rad, Mathf.LerpAngle(lhs.beta * Mathf.Rad2Deg, rhs.beta * Mathf.Rad2Deg, t) * Mathf.Deg2Rad, Mathf.LerpAngle(lhs.radius * Mathf.Rad2Deg, rhs.radius * Mathf.Rad2Deg, t) * Mathf.Deg2Rad);
+  public static angles Lerp(angles lhs, angles rhs, float t) => new angles(Mathf.LerpAngle(lhs.alpha * Mathf.Rad2Deg, rhs.alpha * Mathf.Rad2Deg, t) * Mathf.Deg2Rad, Mathf.LerpAngle(lhs.beta * Mathf.Rad2Deg, rhs.beta * Mathf.Rad2Deg, t) * Mathf.Deg2Rad, Mathf.Lerp(lhs.radius, rhs.radius, t));
 
   public float alpha;
   public float beta;
