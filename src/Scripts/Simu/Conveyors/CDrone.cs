@@ -143,8 +143,13 @@ public class CDrone : IPoolTarget{
             if(takeFrom.Stack.item != this.containerItem || takeFrom.Stack.nb < nbContainersToTake || !takeFrom.CheckIfValid()){ // stack changed / emptied / destroyed
                 takeFrom.Stack.nbToBeTaken -= nbContainersToTake;
                 giveTo.Stack.nbToBeGiven -= nbContainersToTake;
-                state = State.GoBackHome;
-                SetupMove(takeFrom.coords, depotCoords);
+                if(nbContainersCurrently > 0){ // deliver the containers already carried
+                    state = State.Giving;
+                    SetupMove(takeFrom.coords, giveTo.coords);
+                }else{
+                    state = State.GoBackHome;
+                    SetupMove(takeFrom.coords, depotCoords);
+                }
             }else
             if(changeTarget){ // arrived at target
                 int count = SMisc.Min(nbContainersToTake, takeFrom.Stack.nb, takeFrom.Stack.nbMax < 10 ? 2 : 1);
