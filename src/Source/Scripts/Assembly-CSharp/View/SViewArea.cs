@@ -186,7 +186,7 @@ public class SViewArea : SSingleton<SViewArea>
       int i = (offset + j) % GWorld.size.x;
       
       // cache line to cache line instead of row to row
-      i = (i * 64) % size.x + (i * 64 / size.x);
+      i = CacheLineOrder(i, size.x);
       
       for (int k = GWorld.rowsMin[i]; k < GWorld.rowsMax[i]; k++)
       {
@@ -209,6 +209,16 @@ public class SViewArea : SSingleton<SViewArea>
         }
       }
     }
+  }
+
+  private static int CacheLineOrder(int i, int width)
+  {
+    int lines = (width + 63) / 64;
+    int lastLine = width - 64 * (lines - 1);
+    if (i < lastLine * lines)
+      return (i % lines) * 64 + i / lines;
+    i -= lastLine * lines;
+    return (i % (lines - 1)) * 64 + lastLine + i / (lines - 1);
   }
 
   private void RefreshModels()
