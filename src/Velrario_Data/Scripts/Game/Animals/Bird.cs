@@ -8,16 +8,21 @@ public class Bird : AnimalInstance
     private Quaternion rotationAroundPlanet;
     private float rotationTimer;
     private Vector3 start = Vector3.zero;
+    private static readonly System.Collections.Concurrent.ConcurrentQueue<Object> pendingDestroy = new System.Collections.Concurrent.ConcurrentQueue<Object>();
 
     public Bird(AnimalInfos animal, int2[] neisBuffer) : base(animal, int2.negative, neisBuffer) { }
 
     ~Bird()
     {
-        Object.Destroy(gameObject);
+        pendingDestroy.Enqueue(gameObject);
     }
 
     public override void Update()
     {
+        Object pending;
+        while (pendingDestroy.TryDequeue(out pending))
+            Object.Destroy(pending);
+
         if (animal.isControlled)
             return;
 
