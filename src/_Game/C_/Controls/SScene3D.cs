@@ -1095,7 +1095,9 @@ public class SScene3D : SSceneSingleton<SScene3D>
 		// Compute bounds
 		RectInt bounds = new RectInt();
 		bounds.yMin = SSingleton<SSelection>.Inst.selection[0].relativeCoords.y;
-		bounds.yMax = SSingleton<SSelection>.Inst.selection[0].relativeCoords.x;
+		bounds.yMax = SSingleton<SSelection>.Inst.selection[0].relativeCoords.y;
+		bounds.xMin = SSingleton<SSelection>.Inst.selection[0].relativeCoords.x;
+		bounds.xMax = SSingleton<SSelection>.Inst.selection[0].relativeCoords.x;
 		for (int i = 1; i < imax; i++)
 		{
 			int2 coord = SSingleton<SSelection>.Inst.selection[i].relativeCoords;
@@ -1107,8 +1109,8 @@ public class SScene3D : SSceneSingleton<SScene3D>
 
 		// Draw
 		int count = 0;
-		for (int q = bounds.yMin; q < bounds.yMax; q++)
-			for (int r = bounds.xMin; r < bounds.xMax; r++)
+		for (int q = bounds.yMin; q <= bounds.yMax; q++)
+			for (int r = bounds.xMin; r <= bounds.xMax; r++)
 			{
 				int2 coord = SSingleton<SSelection>.Inst.GetCoordsTranslated(new int2(r, q), center);
 				if (SSingleton<SWorld>.Inst.IsInWorld(coord) && SSingleton<SWorld>.Inst.IsOutsideOfPoles(coord))
