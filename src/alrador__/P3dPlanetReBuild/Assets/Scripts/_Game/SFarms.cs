@@ -69,7 +69,7 @@ public class SFarms : SSingleton<SFarms>
 
         int silosIndex = SMisc.CoordToInt(coords);
         SiloData siloData;
-        if (silos.TryGetValue(silosIndex, out siloData))
+        if (silos.TryGetValue(silosIndex, out siloData) && siloData.coords.Positive)
             return siloData;
         if (!createIFN)
             return null;
