@@ -126,11 +126,13 @@ public class SGame : SSingleton<SGame>
         {
             string name = r.ReadString();
             CDialog dial = GGame.dialogs.Find(dial => dial.codeName == name);
+            bool hasFaceId = SSingleton<SLoad>.Inst.HasLoadedFileTag(SSaveUtils.Tags.CHARACTERS_AGING);
+            int faceId = hasFaceId ? r.ReadInt32() : 0;
             if (dial != null)
             {
                 dial.isComplete = true;
-                if (SSingleton<SLoad>.Inst.HasLoadedFileTag(SSaveUtils.Tags.CHARACTERS_AGING))
-                    dial.characterFaceId = r.ReadInt32();
+                if (hasFaceId)
+                    dial.characterFaceId = faceId;
             }
         }
 
@@ -142,10 +144,12 @@ public class SGame : SSingleton<SGame>
             {
                 string name = r.ReadString();
                 var chara = GGame.characters.Find(chara => chara.codeName == name);
+                int faceType = r.Readint();
+                int yearOfFirstApparition = r.Readint();
                 if (chara != null)
                 {
-                    chara.currentFaceType = r.Readint();
-                    chara.yearOfFirstApparition = r.Readint();
+                    chara.currentFaceType = faceType;
+                    chara.yearOfFirstApparition = yearOfFirstApparition;
                 }
             }
         }
