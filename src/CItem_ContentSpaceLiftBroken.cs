@@ -20,31 +20,31 @@ public class CItem_ContentSpaceLiftBroken : CItem_Content
 	public override void InitGlobal(int2 coords, GameObject model)
 	{
 		List<float> list = GCamera.zoomDistances;
-		float num = list[list.Count - 2] - 75f;
-		CSpaceLiftModel component = model.GetComponent<CSpaceLiftModel>();
+		float stationHeight = list[list.Count - 2] - 75f;
+		CSpaceLiftModel spaceLiftModel = model.GetComponent<CSpaceLiftModel>();
 		if (SSingleton<SSpaceLift>.Inst.cableLength == -1)
 		{
-			SSingleton<SSpaceLift>.Inst.cableLength = (int)(num - 12f);
+			SSingleton<SSpaceLift>.Inst.cableLength = (int)(stationHeight - 12f);
 		}
-		component.InitLowerPart(SSingleton<SSpaceLift>.Inst.cableLength);
-		component.InitUpperPart(num);
+		spaceLiftModel.InitLowerPart(SSingleton<SSpaceLift>.Inst.cableLength);
+		spaceLiftModel.InitUpperPart(stationHeight);
 		if (SSingleton<SSpaceLift>.Inst.coordsOnPlanet.Negative)
 		{
 			SSingleton<SSpaceLift>.Inst.coordsOnPlanet = coords;
 		}
-		Vector3 rhs = GHexes.UpVector(SSingleton<SSpaceLift>.Inst.coordsOnPlanet);
-		Vector3 rhs2 = CItem_ContentCable.GetRightVector(SSingleton<SSpaceLift>.Inst.coordsOnPlanet);
-		Vector3 cBot = Vector3.Cross(rhs, rhs2).normalized;
+		Vector3 up = GHexes.UpVector(SSingleton<SSpaceLift>.Inst.coordsOnPlanet);
+		Vector3 right = CItem_ContentCable.GetRightVector(SSingleton<SSpaceLift>.Inst.coordsOnPlanet);
+		Vector3 cBot = Vector3.Cross(up, right).normalized;
 		Vector3 posAbove_CBot = SSingleton<SWorld>.Inst.GetPosAbove(SSingleton<SSpaceLift>.Inst.coordsOnPlanet);
-		component.ComputeCablePartsPositionWithAngleTarget(SSingleton<SSpaceLift>.Inst.angleBottom, SSingleton<SSpaceLift>.Inst.angleTop, 0f, posAbove_CBot, cBot, rhs);
+		spaceLiftModel.ComputeCablePartsPositionWithAngleTarget(SSingleton<SSpaceLift>.Inst.angleBottom, SSingleton<SSpaceLift>.Inst.angleTop, 0f, posAbove_CBot, cBot, up);
 	}
 
 	public override void Update_IfGlobal(int2 coords, GameObject model)
 	{
 		CSpaceLiftModel modle = model.GetComponent<CSpaceLiftModel>();
-		int value = dataBrokenProgress.GetValue(coords);
+		int brokenProgress = dataBrokenProgress.GetValue(coords);
 		SSingleton<SSpaceLift>.Inst.t += Time.deltaTime;
-		switch (value)
+		switch (brokenProgress)
 		{
 		case 0:
 			UpdateState_Explosion(coords, modle);
@@ -56,33 +56,33 @@ public class CItem_ContentSpaceLiftBroken : CItem_Content
 			UpdateState_CableFalling(coords, modle);
 			break;
 		}
-		modle.gameObject.SetActive(value < 3);
-		float value2 = Mathf.Max(0f, (float)(SSingleton<SSpaceLift>.Inst.t - 1.0));
+		modle.gameObject.SetActive(brokenProgress < 3);
+		float stationRise = Mathf.Max(0f, SSingleton<SSpaceLift>.Inst.t - 1f);
 		List<float> list = GCamera.zoomDistances;
-		float num = list[list.Count - 2] - 75f;
-		modle.station.transform.localPosition = Vector3.up * (value2 + num);
+		float stationHeight = list[list.Count - 2] - 75f;
+		modle.station.transform.localPosition = Vector3.up * (stationRise + stationHeight);
 		modle.cablesSecondHalf.localPosition = modle.station.transform.localPosition;
 		modle.brokenStation.transform.localPosition = modle.station.transform.localPosition;
 	}
 
 	private void UpdateState_Explosion(int2 coordsSpaceLift, CSpaceLiftModel spaceLift)
 	{
-		float num = SSingleton<SSpaceLift>.Inst.t;
-		if (num > 1f && num < 1.2f && !spaceLift.explosion.isPlaying)
+		float time = SSingleton<SSpaceLift>.Inst.t;
+		if (time > 1f && time < 1.2f && !spaceLift.explosion.isPlaying)
 		{
 			GAudio.spaceliftExplosion?.Play(spaceLift.station.transform.position, AudioRolloffMode.Linear);
 			spaceLift.explosion.Play();
 			spaceLift.BreakSpaceStation();
 		}
-		if (num > 4f)
+		if (time > 4f)
 		{
 			spaceLift.ToggleLight(on: false);
 		}
-		else if (num > 1f && UnityEngine.Random.value < 0.1)
+		else if (time > 1f && UnityEngine.Random.value < 0.1)
 		{
 			spaceLift.ToggleLight(!spaceLift.on);
 		}
-		if (num >= 6f)
+		if (time >= durationExplosionState)
 		{
 			spaceLift.ToggleLight(on: false);
 			dataBrokenProgress.AddValue(coordsSpaceLift, 1);
@@ -91,20 +91,20 @@ public class CItem_ContentSpaceLiftBroken : CItem_Content
 
 	private void UpdateState_CableTakeOff(int2 coordsSpaceLift, CSpaceLiftModel spaceLift)
 	{
-		float num = (float)SSingleton<SSpaceLift>.Inst.t - 6f;
-		float value2 = Mathf.Pow(Mathf.Clamp01((num - 10f) / 20f), 3f);
+		float time = SSingleton<SSpaceLift>.Inst.t - durationExplosionState;
+		float drift = Mathf.Pow(Mathf.Clamp01((time - 10f) / 20f), 3f);
 		spaceLift.elevator.SetActive(value: false);
-		Vector3 rhs = GHexes.UpVector(coordsSpaceLift);
-		Vector3 rhs2 = CItem_ContentCable.GetRightVector(coordsSpaceLift);
-		Vector3 cBot = Vector3.Cross(rhs, rhs2).normalized;
+		Vector3 up = GHexes.UpVector(coordsSpaceLift);
+		Vector3 right = CItem_ContentCable.GetRightVector(coordsSpaceLift);
+		Vector3 cBot = Vector3.Cross(up, right).normalized;
 		Vector3 posAbove_CBot = SSingleton<SWorld>.Inst.GetPosAbove(coordsSpaceLift);
-		float num2 = Mathf.Lerp(0f, 90f, num / 30f);
-		Vector3 position = Vector3.Lerp(spaceLift.station.transform.position, spaceLift.station.transform.position + rhs2 * 50f, value2);
-		float value3 = num / 30f;
-		spaceLift.ComputeCablePartsPositionWithPosTarget(num2, Mathf.Lerp(0f, 5f, value3 * value3), position, posAbove_CBot, cBot, rhs);
-		if (num >= 30f)
+		float angle = Mathf.Lerp(0f, 90f, time / durationTakeOffState);
+		Vector3 position = Vector3.Lerp(spaceLift.station.transform.position, spaceLift.station.transform.position + right * 50f, drift);
+		float progress = time / durationTakeOffState;
+		spaceLift.ComputeCablePartsPositionWithPosTarget(angle, Mathf.Lerp(0f, 5f, progress * progress), position, posAbove_CBot, cBot, up);
+		if (time >= durationTakeOffState)
 		{
-			SSingleton<SSpaceLift>.Inst.angleTop = Vector3.Angle(spaceLift.cablesFirstHalf.up.normalized, rhs);
+			SSingleton<SSpaceLift>.Inst.angleTop = Vector3.Angle(spaceLift.cablesFirstHalf.up.normalized, up);
 			SSingleton<SSpaceLift>.Inst.coordsOnPlanet = coordsSpaceLift;
 			dataBrokenProgress.AddValue(coordsSpaceLift, 1);
 		}
@@ -112,11 +112,11 @@ public class CItem_ContentSpaceLiftBroken : CItem_Content
 
 	public override void Update_IfVisible(int2 coords, List<Transform> modelsTrs, bool updateAtBuild = false)
 	{
-		if (modelsTrs[0].TryGetComponent<CFxOnItem>(out var component))
+		if (modelsTrs[0].TryGetComponent<CFxOnItem>(out var fx))
 		{
-			bool flag = SSingleton<SSpaceLift>.Inst.coordsOnPlanet == coords;
-			component.UpdateParticlesToggle(flag && GOptions.itemsFx.value);
-			if (flag)
+			bool isCableFoot = SSingleton<SSpaceLift>.Inst.coordsOnPlanet == coords;
+			fx.UpdateParticlesToggle(isCableFoot && GOptions.itemsFx.value);
+			if (isCableFoot)
 			{
 				GAudio.spaceliftBaseExplosion?.Play(GHexes.Pos(coords), 1f, 1);
 				return;
@@ -136,25 +136,25 @@ public class CItem_ContentSpaceLiftBroken : CItem_Content
 	private void UpdateState_CableFalling(int2 coordsSpaceLift, CSpaceLiftModel spaceLift)
 	{
 		int2 coordsOnPlanet = SSingleton<SSpaceLift>.Inst.coordsOnPlanet;
-		int num = -1;
+		int lastLandedPart = -1;
 		for (int i = 0; i < spaceLift.cableTwisted.Count; i++)
 		{
 			Transform transform = spaceLift.cableTwisted[i].transform;
-			Vector3 vector = transform.position + transform.up;
-			Vector3 posAbove_CBot = SSingleton<SWorld>.Inst.GetPosAbove(GetCoordsUnderCablePart(vector));
-			if (vector.magnitude - posAbove_CBot.magnitude > 0.1f)
+			Vector3 partTop = transform.position + transform.up;
+			Vector3 posAbove_CBot = SSingleton<SWorld>.Inst.GetPosAbove(GetCoordsUnderCablePart(partTop));
+			if (partTop.magnitude - posAbove_CBot.magnitude > 0.1f)
 			{
-				Debug.DrawLine(vector, posAbove_CBot, Color.green);
+				Debug.DrawLine(partTop, posAbove_CBot, Color.green);
 				continue;
 			}
-			num = i;
-			Debug.DrawLine(vector, posAbove_CBot, Color.red);
+			lastLandedPart = i;
+			Debug.DrawLine(partTop, posAbove_CBot, Color.red);
 		}
-		for (int j = 0; j <= num; j++)
+		for (int j = 0; j <= lastLandedPart; j++)
 		{
-			Transform transform2 = spaceLift.cableTwisted.First().transform;
-			int2 coords = GetCoordsUnderCablePart(transform2.position);
-			SpawnOneCable(coordsSpaceLift, coords, spaceLift.GetCableType(transform2.gameObject));
+			Transform firstPart = spaceLift.cableTwisted.First().transform;
+			int2 coords = GetCoordsUnderCablePart(firstPart.position);
+			SpawnOneCable(coordsSpaceLift, coords, spaceLift.GetCableType(firstPart.gameObject));
 			coordsOnPlanet = SSingleton<SWorld>.Inst.GetNextValidCoords(coords, 1);
 			UnityEngine.Object.Destroy(spaceLift.cableTwisted.First());
 			spaceLift.cableTwisted.RemoveAt(0);
@@ -168,22 +168,22 @@ public class CItem_ContentSpaceLiftBroken : CItem_Content
 			return;
 		}
 		SDebug.DrawHexa(SSingleton<SSpaceLift>.Inst.coordsOnPlanet, Color.red);
-		Vector3 vector2 = GHexes.UpVector(SSingleton<SSpaceLift>.Inst.coordsOnPlanet);
-		Vector3 rhs = CItem_ContentCable.GetRightVector(SSingleton<SSpaceLift>.Inst.coordsOnPlanet);
-		Vector3 normalized = Vector3.Cross(vector2, rhs).normalized;
+		Vector3 up = GHexes.UpVector(SSingleton<SSpaceLift>.Inst.coordsOnPlanet);
+		Vector3 right = CItem_ContentCable.GetRightVector(SSingleton<SSpaceLift>.Inst.coordsOnPlanet);
+		Vector3 axis = Vector3.Cross(up, right).normalized;
 		SSingleton<SSpaceLift>.Inst.angleTop = Mathf.MoveTowards(SSingleton<SSpaceLift>.Inst.angleTop, 45f, Time.deltaTime / 2f);
-		SSingleton<SSpaceLift>.Inst.angleBottom = Vector3.Angle(spaceLift.GetTwistedCablePart(0).up, vector2) + Time.deltaTime * 10f;
-		spaceLift.GetTwistedCablePart(0).up = Quaternion.AngleAxis(SSingleton<SSpaceLift>.Inst.angleBottom, normalized) * vector2;
+		SSingleton<SSpaceLift>.Inst.angleBottom = Vector3.Angle(spaceLift.GetTwistedCablePart(0).up, up) + Time.deltaTime * 10f;
+		spaceLift.GetTwistedCablePart(0).up = Quaternion.AngleAxis(SSingleton<SSpaceLift>.Inst.angleBottom, axis) * up;
 		Vector3 posAbove_CBot2 = SSingleton<SWorld>.Inst.GetPosAbove(SSingleton<SSpaceLift>.Inst.coordsOnPlanet);
-		spaceLift.ComputeCablePartsPositionWithAngleTarget(SSingleton<SSpaceLift>.Inst.angleBottom, SSingleton<SSpaceLift>.Inst.angleTop, Mathf.Lerp(5f, 30f, (SSingleton<SSpaceLift>.Inst.t - 30f - 6f) / 15f), posAbove_CBot2, normalized, vector2);
+		spaceLift.ComputeCablePartsPositionWithAngleTarget(SSingleton<SSpaceLift>.Inst.angleBottom, SSingleton<SSpaceLift>.Inst.angleTop, Mathf.Lerp(5f, 30f, (SSingleton<SSpaceLift>.Inst.t - durationTakeOffState - durationExplosionState) / 15f), posAbove_CBot2, axis, up);
 	}
 
 	private void SpawnOneCable(int2 baseBuildingCoords, int2 coords, int type)
 	{
 		if (!(coords == baseBuildingCoords))
 		{
-			int neighborsCoords = SSingleton<SWorld>.Inst.GetNeighborsCoords(baseBuildingCoords, _neis, true);
-			for (int i = 0; i < neighborsCoords; i++)
+			int nbNeighbors = SSingleton<SWorld>.Inst.GetNeighborsCoords(baseBuildingCoords, _neis, true);
+			for (int i = 0; i < nbNeighbors; i++)
 			{
 				if (_neis[i] == coords)
 				{
