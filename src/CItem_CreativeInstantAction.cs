@@ -29,25 +29,25 @@ public class CItem_CreativeInstantAction : CItem_Content
 
 	public override void Build(int2 coords, int indexInSelection, bool fx = true)
 	{
-		float num = (GInputs.shift.IsKey() ? shiftMultiplier : 1f);
+		float multiplier = (GInputs.shift.IsKey() ? shiftMultiplier : 1f);
 		SSingleton<SWorld>.Inst.GetContent(coords);
 		CItem_Ground ground = SSingleton<SWorld>.Inst.GetGround(coords);
 		if (waterAdded != 0f)
 		{
 			SSingleton<SWorld>.Inst.GetNeighborsCoordsRange(coords, waterRange, true, null, _neis);
-			float num2 = num * waterAdded;
-			float num3 = 0f;
+			float waterToAdd = multiplier * waterAdded;
+			float added = 0f;
 			for (int i = 0; i < 5; i++)
 			{
-				for (int j = 0; j < _neis.Count && Mathf.Abs(num3) < Mathf.Abs(num2); j++)
+				for (int j = 0; j < _neis.Count && Mathf.Abs(added) < Mathf.Abs(waterToAdd); j++)
 				{
-					int2 @int = _neis[j];
-					float num4 = GHexes.water[@int.x, @int.y];
-					GHexes.water[@int.x, @int.y] = Mathf.Max(num4 + Mathf.Min(num2 - num3, num2 / (float)_neis.Count), 0f);
-					num3 += GHexes.water[@int.x, @int.y] - num4;
+					int2 nei = _neis[j];
+					float waterBefore = GHexes.water[nei.x, nei.y];
+					GHexes.water[nei.x, nei.y] = Mathf.Max(waterBefore + Mathf.Min(waterToAdd - added, waterToAdd / _neis.Count), 0f);
+					added += GHexes.water[nei.x, nei.y] - waterBefore;
 				}
 			}
-			Debug.Log($"- Water added around {coords}: {num3}/{num3}");
+			Debug.Log($"- Water added around {coords}: {added}/{added}");
 		}
 		if (bomb)
 		{
@@ -62,11 +62,11 @@ public class CItem_CreativeInstantAction : CItem_Content
 			{
 				if (popChanged_Mod != 0f)
 				{
-					double num5 = city.population;
-					double num6 = num5 * (double)Mathf.Pow(2f, popChanged_Mod * num) - num5;
-					num6 = (double)Math.Sign(num6) * Math.Max(Math.Abs(num6), 3.0);
-					city.population = Math.Max(3.0, num5 + num6);
-					Debug.Log($"- City {city.name} modified: {num5} => {city.population}");
+					double popBefore = city.population;
+					double popChange = popBefore * Mathf.Pow(2f, popChanged_Mod * multiplier) - popBefore;
+					popChange = Math.Sign(popChange) * Math.Max(Math.Abs(popChange), 3.0);
+					city.population = Math.Max(3.0, popBefore + popChange);
+					Debug.Log($"- City {city.name} modified: {popBefore} => {city.population}");
 				}
 				if (cityRemoved)
 				{
@@ -84,18 +84,18 @@ public class CItem_CreativeInstantAction : CItem_Content
 		{
 			return;
 		}
-		CItem_GroundMountain cItem_GroundMountain = ((setMountainType < GItems.itemsMountain.Length) ? (GItems.itemsMountain[setMountainType] as CItem_GroundMountain) : GItems.itemMountainDynamite);
-		Debug.Log("set " + setMountainType + " " + cItem_GroundMountain?.codeName + " " + cItem_GroundMountain);
+		CItem_GroundMountain mountain = ((setMountainType < GItems.itemsMountain.Length) ? (GItems.itemsMountain[setMountainType] as CItem_GroundMountain) : GItems.itemMountainDynamite);
+		Debug.Log("set " + setMountainType + " " + mountain?.codeName + " " + mountain);
 		if (ground is CItem_GroundMountain)
 		{
-			cItem_GroundMountain.Build(coords, indexInSelection, fx: false);
+			mountain.Build(coords, indexInSelection, fx: false);
 		}
-		int neighborsCoords = SSingleton<SWorld>.Inst.GetNeighborsCoords(coords, _neis2, true);
-		for (int k = 0; k < neighborsCoords; k++)
+		int nbNeighbors = SSingleton<SWorld>.Inst.GetNeighborsCoords(coords, _neis2, true);
+		for (int k = 0; k < nbNeighbors; k++)
 		{
 			if (SSingleton<SWorld>.Inst.GetGround(_neis2[k]) is CItem_GroundMountain)
 			{
-				cItem_GroundMountain.Build(_neis2[k], indexInSelection, fx: false);
+				mountain.Build(_neis2[k], indexInSelection, fx: false);
 			}
 		}
 	}

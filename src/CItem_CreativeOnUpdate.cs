@@ -32,22 +32,19 @@ public class CItem_CreativeOnUpdate : CItem_Content
 		{
 			for (int i = 0; i < neighborsCoordsRange.Count; i++)
 			{
-				GHexes.water[neighborsCoordsRange[i].x, neighborsCoordsRange[i].y] += waterAdded / (float)neighborsCoordsRange.Count;
+				GHexes.water[neighborsCoordsRange[i].x, neighborsCoordsRange[i].y] += waterAdded / neighborsCoordsRange.Count;
 			}
 			return;
 		}
-		float num = 0f;
+		float waterAround = 0f;
 		for (int j = 0; j < neighborsCoordsRange.Count; j++)
 		{
-			num += GHexes.water[neighborsCoordsRange[j].x, neighborsCoordsRange[j].y];
+			waterAround += GHexes.water[neighborsCoordsRange[j].x, neighborsCoordsRange[j].y];
 		}
-		float num2 = Mathf.Min((0f - waterAdded) / num, 1f);
-		float num3 = 0f;
+		float ratioRemoved = Mathf.Min((0f - waterAdded) / waterAround, 1f);
 		for (int k = 0; k < neighborsCoordsRange.Count; k++)
 		{
-			float num4 = num2 * GHexes.water[neighborsCoordsRange[k].x, neighborsCoordsRange[k].y];
-			num3 += num4;
-			GHexes.water[neighborsCoordsRange[k].x, neighborsCoordsRange[k].y] -= num2 * GHexes.water[neighborsCoordsRange[k].x, neighborsCoordsRange[k].y];
+			GHexes.water[neighborsCoordsRange[k].x, neighborsCoordsRange[k].y] -= ratioRemoved * GHexes.water[neighborsCoordsRange[k].x, neighborsCoordsRange[k].y];
 		}
 	}
 }
