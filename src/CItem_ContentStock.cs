@@ -78,14 +78,14 @@ public class CItem_ContentStock : CItem_Content, IStacksOwner
 		{
 			return CTransform.zero;
 		}
-		Quaternion quaternion = hexTransform.rot * Quaternion.Euler(0f, stacksInfos[iStack].angle, 0f);
-		Vector3 vector = GItems.containersSpacing.y * iContainer * Vector3.up;
-		Vector3 pos = hexTransform.pos + quaternion * (stacksInfos[iStack].pos + vector);
+		Quaternion rot = hexTransform.rot * Quaternion.Euler(0f, stacksInfos[iStack].angle, 0f);
+		Vector3 containerOffset = GItems.containersSpacing.y * iContainer * Vector3.up;
+		Vector3 pos = hexTransform.pos + rot * (stacksInfos[iStack].pos + containerOffset);
 		if (forceOnAltitude0)
 		{
-			pos -= quaternion * Vector3.up * stacksInfos[iStack].pos.y;
+			pos -= rot * Vector3.up * stacksInfos[iStack].pos.y;
 		}
-		return new CTransform(pos, quaternion);
+		return new CTransform(pos, rot);
 	}
 
 	public override void FillSelectionUI(bool fullReset, int2 coords, SSceneHud_Selection.UI uiSelection)
@@ -201,10 +201,10 @@ public class CItem_ContentStock : CItem_Content, IStacksOwner
 		{
 			if (before.stacks.Any((CStack x) => x.item != null && x.item == after.stacks[i].item))
 			{
-				CStack cStack = before.stacks.First((CStack x) => x.item == after.stacks[i].item);
-				int num = Mathf.Min(cStack.nb, after.stacks[i].nbMax);
-				after.stacks[i].nb = num;
-				cStack.nb -= num;
+				CStack beforeStack = before.stacks.First((CStack x) => x.item == after.stacks[i].item);
+				int nbKept = Mathf.Min(beforeStack.nb, after.stacks[i].nbMax);
+				after.stacks[i].nb = nbKept;
+				beforeStack.nb -= nbKept;
 			}
 		}
 	}

@@ -199,10 +199,10 @@ public class CItem_Way : CItem_Content
 			}
 			for (int i = 0; i < GItems.items.Count; i++)
 			{
-				CItem_WayCross cItem_WayCross = GItems.items[i] as CItem_WayCross;
-				if (cItem_WayCross != null && cItem_WayCross.HasCommonWayType(this) && cItem_WayCross.HasCommonWayType(existingWay))
+				CItem_WayCross cross = GItems.items[i] as CItem_WayCross;
+				if (cross != null && cross.HasCommonWayType(this) && cross.HasCommonWayType(existingWay))
 				{
-					contentId = cItem_WayCross.id;
+					contentId = cross.id;
 				}
 			}
 		}

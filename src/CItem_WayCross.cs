@@ -14,16 +14,16 @@ public class CItem_WayCross : CItem_Way
 		this.way1 = (this.way2 = null);
 		for (int i = 0; i < GItems.items.Count; i++)
 		{
-			CItem_Way cItem_Way = GItems.items[i] as CItem_Way;
-			if (cItem_Way != null && !(cItem_Way is CItem_WayStop) && !(cItem_Way is CItem_WayCross) && this.HasCommonWayType(cItem_Way))
+			CItem_Way way = GItems.items[i] as CItem_Way;
+			if (way != null && !(way is CItem_WayStop) && !(way is CItem_WayCross) && this.HasCommonWayType(way))
 			{
 				if (this.way1 == null)
 				{
-					this.way1 = cItem_Way;
+					this.way1 = way;
 				}
 				else if (this.way2 == null)
 				{
-					this.way2 = cItem_Way;
+					this.way2 = way;
 				}
 				else
 				{

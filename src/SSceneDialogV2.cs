@@ -202,15 +202,15 @@ public class SSceneDialogV2 : SSceneSingleton<SSceneDialogV2>
             else
             {
                 dialogTimer += Time.unscaledDeltaTime;
-                int num = Mathf.Min((int)(dialogTimer * 50f), dialogOpen.textLocalized.Length);
-                if (textDialog.text != dialogOpen.textLocalized.Substring(0, num))
+                int nbLettersShown = Mathf.Min((int)(dialogTimer * 50f), dialogOpen.textLocalized.Length);
+                if (textDialog.text != dialogOpen.textLocalized.Substring(0, nbLettersShown))
                 {
                     GAudio.uiDialogText.Play(int2.negative);
                 }
-                textDialog.text = dialogOpen.textLocalized.Substring(0, num);
+                textDialog.text = dialogOpen.textLocalized.Substring(0, nbLettersShown);
                 if (dialogTimer >= mouthMovementTime)
                 {
-                    character.SetMouth((num < dialogOpen.textLocalized.Length) && !character.MouthOpened);
+                    character.SetMouth((nbLettersShown < dialogOpen.textLocalized.Length) && !character.MouthOpened);
                     mouthMovementTime = dialogTimer + Random.Range(0.1f, 0.2f);
                 }
             }

@@ -54,8 +54,8 @@ public class CUIHelpText : MonoBehaviour
 	{
 		if (target_ != null)
 		{
-			Vector3 vector = target_.position - tr.position;
-			float z = Mathf.Atan2(vector.y, vector.x) * (180f / MathF.PI);
+			Vector3 toTarget = target_.position - tr.position;
+			float z = Mathf.Atan2(toTarget.y, toTarget.x) * Mathf.Rad2Deg;
 			RectTransform lineBelow = arrow.lineBelow;
 			RectTransform lineAbove = arrow.lineAbove;
 			Vector3 eulerAngles = new Vector3(0f, 0f, z);

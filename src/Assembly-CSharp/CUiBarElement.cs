@@ -143,24 +143,24 @@ public class CUiBarElement : MonoBehaviour
 	private void GetFormattedNb(int nb, CStringFast nbString)
 	{
 		nbString.Clear();
-		int num = Mathf.Max(0, Mathf.FloorToInt(Mathf.Log10(Mathf.Abs(nb))));
-		if (num % 3 == 0)
+		int exponent = Mathf.Max(0, Mathf.FloorToInt(Mathf.Log10(Mathf.Abs(nb))));
+		if (exponent % 3 == 0)
 		{
-			nbString.Append(Mathf.Round((float)nb / Mathf.Pow(10f, num - num % 3 - 1)) / 10f);
+			nbString.Append(Mathf.Round(nb / Mathf.Pow(10f, exponent - exponent % 3 - 1)) / 10f);
 		}
 		else
 		{
-			nbString.Append(Mathf.Round((float)nb / Mathf.Pow(10f, num - num % 3)));
+			nbString.Append(Mathf.Round(nb / Mathf.Pow(10f, exponent - exponent % 3)));
 		}
-		nbString.Append(abreviationLetters[num / 3]);
+		nbString.Append(abreviationLetters[exponent / 3]);
 	}
 
 	private void SetIconOrLabel(CAssetSprite iconSprite, string name)
 	{
-		bool flag = iconSprite != null && iconSprite.Asset != null;
-		_label.gameObject.SetActive(!flag);
-		_icon.gameObject.SetActive(flag);
-		if (flag)
+		bool hasIcon = iconSprite != null && iconSprite.Asset != null;
+		_label.gameObject.SetActive(!hasIcon);
+		_icon.gameObject.SetActive(hasIcon);
+		if (hasIcon)
 		{
 			_icon.sprite = iconSprite.Asset;
 		}

@@ -68,8 +68,7 @@ public class CUiItem : MonoBehaviour
 		textName.text = ((!(item != null)) ? ((!(SSingleton<SLoc>.Inst != null)) ? null : SLoc.Get("UI_Selection_NoItem")) : ((!(quantity >= 0f)) ? item.localizedName : SLoc.Get("UI_Selection_ProductName", item.localizedName, quantity)));
 		if (recipe != null && recipe.outputs.Count > 1)
 		{
-			Text obj = textName;
-			obj.text = obj.text + " + " + recipe.outputs[1].item.localizedName;
+			textName.text += " + " + recipe.outputs[1].item.localizedName;
 		}
 		if (tooltip != null)
 		{
@@ -81,13 +80,13 @@ public class CUiItem : MonoBehaviour
 			textName.rectTransform.sizeDelta = new Vector2(textName.rectTransform.sizeDelta.x, 30f);
 			bottomInfos.sizeDelta = new Vector2(bottomInfos.sizeDelta.x, 32f);
 			SMisc.DestroyChildren(recipeInputsParent.transform, recipeInputsParent.GetChild(0));
-			GameObject gameObject = recipeInputsParent.GetChild(0).gameObject;
-			gameObject.SetActive(value: false);
+			GameObject inputRef = recipeInputsParent.GetChild(0).gameObject;
+			inputRef.SetActive(value: false);
 			for (int i = 0; recipe != null && i < recipe.inputs.Count; i++)
 			{
-				GameObject obj2 = Object.Instantiate(gameObject, recipeInputsParent);
-				obj2.transform.GetChild(0).GetComponent<Image>().sprite = recipe.inputs[i].item.icon.Asset;
-				obj2.SetActive(value: true);
+				GameObject input = Object.Instantiate(inputRef, recipeInputsParent);
+				input.transform.GetChild(0).GetComponent<Image>().sprite = recipe.inputs[i].item.icon.Asset;
+				input.SetActive(value: true);
 			}
 		}
 		else

@@ -15,32 +15,32 @@ public class CUiItemList : MonoBehaviour
 	public void SetItemsFromStacks(CStacks stacks)
 	{
 		int i = 0;
-		int num = 0;
+		int nbShown = 0;
 		for (; i < stacks.stacks.Length; i++)
 		{
 			if (stacks.stacks[i].item == null || stacks.stacks[i].Empty)
 			{
 				continue;
 			}
-			num++;
-			if (num > _uiItems.Count)
+			nbShown++;
+			if (nbShown > _uiItems.Count)
 			{
 				_uiItems.Add(Object.Instantiate(itemRef, itemRef.transform.parent));
 			}
-			_uiItems[num - 1].SetItem(stacks.stacks[i].item, stacks.stacks[i].nb);
-			_uiItems[num - 1].textAdditional.text = null;
+			_uiItems[nbShown - 1].SetItem(stacks.stacks[i].item, stacks.stacks[i].nb);
+			_uiItems[nbShown - 1].textAdditional.text = null;
 		}
 		for (int j = 0; j < _uiItems.Count; j++)
 		{
-			_uiItems[j].gameObject.SetActive(j < num);
+			_uiItems[j].gameObject.SetActive(j < nbShown);
 		}
 	}
 
 	public void SetItemsFromSiloData(CItem_ContentSilo itemSilo, SFarms.SiloData siloData)
 	{
 		int i = 0;
-		int num = 2;
-		for (; i < num; i++)
+		int nbShown = 2;
+		for (; i < nbShown; i++)
 		{
 			if (i >= _uiItems.Count)
 			{
@@ -51,7 +51,7 @@ public class CUiItemList : MonoBehaviour
 		}
 		for (int j = 0; j < _uiItems.Count; j++)
 		{
-			_uiItems[j].gameObject.SetActive(j < num);
+			_uiItems[j].gameObject.SetActive(j < nbShown);
 		}
 	}
 }

@@ -23,20 +23,20 @@ public class CUiItemTerrainToolCost : MonoBehaviour
 		textItemName.text = item_.localizedName ?? "";
 		itemIcon.sprite = item_.icon.Asset;
 		tooltipTarget.SetItem(item_);
-		int num = item_ == terrainTool.itemDynamite ? (Mathf.Floor(terrainTool.costDynamite) > (float)terrainTool.itemDynamite.nbOwned ? 1 : 0) : (Mathf.Max(Mathf.Floor(terrainTool.costPileOfDirt) - terrainTool.costDynamite, 0f) > (float)terrainTool.itemPileOfDirt.nbOwned ? 1 : 0);
-		string text = ((num != 0) ? "red" : "black");
-		float num2 = Mathf.Floor(terrainTool.costPileOfDirt - terrainTool.costDynamite);
+		int notEnough = item_ == terrainTool.itemDynamite ? (Mathf.Floor(terrainTool.costDynamite) > terrainTool.itemDynamite.nbOwned ? 1 : 0) : (Mathf.Max(Mathf.Floor(terrainTool.costPileOfDirt) - terrainTool.costDynamite, 0f) > terrainTool.itemPileOfDirt.nbOwned ? 1 : 0);
+		string color = ((notEnough != 0) ? "red" : "black");
+		float dirtCost = Mathf.Floor(terrainTool.costPileOfDirt - terrainTool.costDynamite);
 		if (item_ == terrainTool.itemDynamite)
 		{
-			textCost.text = $"<color={text}>{Mathf.Floor(terrainTool.costDynamite)}</color>";
+			textCost.text = $"<color={color}>{Mathf.Floor(terrainTool.costDynamite)}</color>";
 		}
-		else if (num2 >= 0f)
+		else if (dirtCost >= 0f)
 		{
-			textCost.text = $"<color={text}>{num2}</color>";
+			textCost.text = $"<color={color}>{dirtCost}</color>";
 		}
 		else
 		{
-			textCost.text = $"<color={text}>0 (+ {-num2})</color>";
+			textCost.text = $"<color={color}>0 (+ {-dirtCost})</color>";
 		}
 		textNbOwned.text = string.Format("{0}", item.nbOwned);
 	}

@@ -24,8 +24,8 @@ public class SInputs : SSingleton<SInputs>
 		
 		public bool IsKeyDown_OrMouseShortPressed( KeyCode keyCode)
 		{
-			var flag = keyCode >= KeyCode.Mouse0 && keyCode <= KeyCode.Mouse6;
-			if( flag == false)
+			var isMouseButton = keyCode >= KeyCode.Mouse0 && keyCode <= KeyCode.Mouse6;
+			if( isMouseButton == false)
 			{
 				return Input.GetKeyDown( keyCode);
 			}
