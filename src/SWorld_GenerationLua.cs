@@ -225,10 +225,10 @@ public class SWorld_GenerationLua : SSingleton<SWorld_GenerationLua>
     //--------------------------------------------------------------------------------------------------
     static void SetMineral(CItem_GroundMineral mineral, int2 c, ref int nbSpawned, int nbMin, int nbMax)
     {
+        bool isFirst = GHexes.groundId[c.x, c.y] != mineral.id;
         GHexes.groundId[c.x, c.y] = mineral.id;
         int newAmount = Random.Range(nbMin, nbMax);
 
-        bool isFirst = GHexes.groundId[c.x, c.y] != mineral.id;
         GHexes.groundData[c.x, c.y] = (ushort)((isFirst ? 0 : GHexes.groundData[c.x, c.y]) + newAmount);
         nbSpawned += newAmount;
         Debug.Log("\t\t- Add " + newAmount.ToString() + " mineral " + mineral.codeName + " at " + c.ToString());

@@ -234,7 +234,6 @@ public class SSceneHud_Infos : SSceneSingleton<SSceneHud_Infos>
 
     public void RefreshPage()
     {
-        if (infoPage == infoNbPages - 1) Inst.infoSelected.CurrentState = CInfos.State.Read;
         string stringBase = "INFOS_" + Inst.infoSelected.codeName;
         string name = string.Format("{0}_{1}", stringBase, infoPage);
         string description = string.Format("{0}_{1}d", stringBase, infoPage);
@@ -244,6 +243,7 @@ public class SSceneHud_Infos : SSceneSingleton<SSceneHud_Infos>
         {
             infoNbPages++;
         }
+        if (infoPage == infoNbPages - 1) Inst.infoSelected.CurrentState = CInfos.State.Read;
 
         infos.title.text = SLoc.Get(name);
         infos.description.text = SLoc.Get(description, "<b><color=#dd0000>", "</color></b>");
